@@ -70,9 +70,9 @@ namespace PriraTo
                             _PersonInfo.CardID = BitConverter.ToUInt32(Packet, pos + 12);
                             _PersonInfo.AuthMode = (UserAuthMode)Packet[pos + 16];
                             _PersonInfo.AdminLevel = (PersonSecurityLevel)(byte)(Packet[pos + 17] & 0x0F);
-                            _PersonInfo.FingersCount = (int)Packet[pos + 18];
+                            _PersonInfo.FingersCount = Packet[pos + 18];
                             _PersonInfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                            _PersonInfo.Group = (int)Packet[pos + 20];
+                            _PersonInfo.Group = Packet[pos + 20];
                             _PersonInfo.Reserved = Packet[pos + 21];
 
                             persons.Add(_PersonInfo);
@@ -110,9 +110,9 @@ namespace PriraTo
                                 _PersonInfo.CardID = BitConverter.ToUInt32(Packet, pos + 12);
                                 _PersonInfo.AuthMode = (UserAuthMode)Packet[pos + 16];
                                 _PersonInfo.AdminLevel = (PersonSecurityLevel)(byte)(Packet[pos + 17] & 0x0F);
-                                _PersonInfo.FingersCount = (int)Packet[pos + 18];
+                                _PersonInfo.FingersCount = Packet[pos + 18];
                                 _PersonInfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                                _PersonInfo.Group = (int)Packet[pos + 20];
+                                _PersonInfo.Group = Packet[pos + 20];
                                 _PersonInfo.Reserved = Packet[pos + 21];
 
                                 persons.Add(_PersonInfo);
@@ -213,9 +213,9 @@ namespace PriraTo
                             _PersonInfo.CardID = BitConverter.ToUInt32(Packet, pos + 12);
                             _PersonInfo.AuthMode = (UserAuthMode)Packet[pos + 16];
                             _PersonInfo.AdminLevel = (PersonSecurityLevel)(byte)(Packet[pos + 17] & 0x0F);
-                            _PersonInfo.FingersCount = (int)Packet[pos + 18];
+                            _PersonInfo.FingersCount = Packet[pos + 18];
                             _PersonInfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                            _PersonInfo.Group = (int)Packet[pos + 20];
+                            _PersonInfo.Group = Packet[pos + 20];
                             _PersonInfo.Reserved = Packet[pos + 21];
 
                             persons.Add(_PersonInfo);
@@ -253,9 +253,9 @@ namespace PriraTo
                                 _PersonInfo.CardID = BitConverter.ToUInt32(Packet, pos + 12);
                                 _PersonInfo.AuthMode = (UserAuthMode)Packet[pos + 16];
                                 _PersonInfo.AdminLevel = (PersonSecurityLevel)(byte)(Packet[pos + 17] & 0x0F);
-                                _PersonInfo.FingersCount = (int)Packet[pos + 18];
+                                _PersonInfo.FingersCount = Packet[pos + 18];
                                 _PersonInfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                                _PersonInfo.Group = (int)Packet[pos + 20];
+                                _PersonInfo.Group = Packet[pos + 20];
                                 _PersonInfo.Reserved = Packet[pos + 21];
 
                                 persons.Add(_PersonInfo);
@@ -352,9 +352,9 @@ namespace PriraTo
                         personinfo.AuthMode = (UserAuthMode)Packet[pos + 16];
 
                         personinfo.AdminLevel = (PersonSecurityLevel)(byte)(Packet[pos + 17] & 0x0F);
-                        personinfo.FingersCount = (int)Packet[pos + 18];
+                        personinfo.FingersCount = Packet[pos + 18];
                         personinfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                        personinfo.Group = (int)Packet[pos + 20];
+                        personinfo.Group = Packet[pos + 20];
                         personinfo.Reserved = Packet[pos + 21];
                         ResultCode = GP_Return.GP_SUCCESS;
                         return true;
@@ -369,9 +369,9 @@ namespace PriraTo
                         personinfo.AuthMode = (UserAuthMode)Packet[pos + 16];
 
                         personinfo.AdminLevel = (PersonSecurityLevel)(byte)(Packet[pos + 17] & 0x0F);
-                        personinfo.FingersCount = (int)Packet[pos + 18];
+                        personinfo.FingersCount = Packet[pos + 18];
                         personinfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                        personinfo.Group = (int)Packet[pos + 20];
+                        personinfo.Group = Packet[pos + 20];
                         personinfo.Reserved = Packet[pos + 21];
 
                         j = GetExtraData();
@@ -515,9 +515,9 @@ namespace PriraTo
                         personinfo.AuthMode = (UserAuthMode)Packet[pos + 16];
 
                         personinfo.AdminLevel = (PersonSecurityLevel)(byte)(Packet[pos + 17] & 0x0F);
-                        personinfo.FingersCount = (int)Packet[pos + 18];
+                        personinfo.FingersCount = Packet[pos + 18];
                         personinfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                        personinfo.Group = (int)Packet[pos + 20];
+                        personinfo.Group = Packet[pos + 20];
                         personinfo.Reserved = Packet[pos + 21];
                         ResultCode = GP_Return.GP_SUCCESS;
                         return true;
@@ -532,9 +532,9 @@ namespace PriraTo
                         personinfo.AuthMode = (UserAuthMode)Packet[pos + 16];
 
                         personinfo.AdminLevel = (PersonSecurityLevel)(byte)(Packet[pos + 17] & 0x0F);
-                        personinfo.FingersCount = (int)Packet[pos + 18];
+                        personinfo.FingersCount = Packet[pos + 18];
                         personinfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                        personinfo.Group = (int)Packet[pos + 20];
+                        personinfo.Group = Packet[pos + 20];
                         personinfo.Reserved = Packet[pos + 21];
 
                         j = GetExtraData();
@@ -689,8 +689,8 @@ namespace PriraTo
                         personinfo.AdminLevel = (PersonSecurityLevel)Packet[pos + 17];
                         personinfo.FingersCount = (byte)Packet[pos + 18];
                         personinfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                        personinfo.Group = (int)Packet[pos + 20];
-                        personinfo.Reserved = (int)Packet[pos + 21];
+                        personinfo.Group = Packet[pos + 20];
+                        personinfo.Reserved = Packet[pos + 21];
 
                         ResultCode = GP_Return.GP_SUCCESS;
                         return true;
@@ -708,8 +708,8 @@ namespace PriraTo
                         personinfo.AdminLevel = (PersonSecurityLevel)Packet[pos + 17];
                         personinfo.FingersCount = (byte)Packet[pos + 18];
                         personinfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                        personinfo.Group = (int)Packet[pos + 20];
-                        personinfo.Reserved = (int)Packet[pos + 21];
+                        personinfo.Group = Packet[pos + 20];
+                        personinfo.Reserved = Packet[pos + 21];
 
                         SumPacketLength = GetExtraData();
                         personinfo.FingersCount = (byte)(SumPacketLength / 2);
@@ -860,9 +860,9 @@ namespace PriraTo
                             _PersonInfo.CardID = BitConverter.ToUInt32(Packet, pos + 12);
                             _PersonInfo.AuthMode = (UserAuthMode)Packet[pos + 16];
                             _PersonInfo.AdminLevel = (PersonSecurityLevel)Packet[pos + 17];
-                            _PersonInfo.FingersCount = (int)Packet[pos + 18];
+                            _PersonInfo.FingersCount = Packet[pos + 18];
                             _PersonInfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                            _PersonInfo.Group = (int)Packet[pos+20];
+                            _PersonInfo.Group = Packet[pos+20];
                             _PersonInfo.Reserved = Packet[pos + 21];
 
                             persons.Add(_PersonInfo);
@@ -901,9 +901,9 @@ namespace PriraTo
                                 _PersonInfo.CardID = BitConverter.ToUInt32(Packet, pos + 12);
                                 _PersonInfo.AuthMode = (UserAuthMode)Packet[pos + 16];
                                 _PersonInfo.AdminLevel = (PersonSecurityLevel)Packet[pos + 17];
-                                _PersonInfo.FingersCount = (int)Packet[pos + 18];
+                                _PersonInfo.FingersCount = Packet[pos + 18];
                                 _PersonInfo.AccessRelay = (AccessRelay)Packet[pos + 19];
-                                _PersonInfo.Group = (int)Packet[pos + 20];
+                                _PersonInfo.Group = Packet[pos + 20];
                                 _PersonInfo.Reserved = Packet[pos + 21];
 
                                 persons.Add(_PersonInfo);

@@ -318,7 +318,7 @@ namespace PriraTo
                 Packet[31] = (byte)user.AuthMode;
 
                 //command[32] = AdminLevel in the low bits, bits 32..35 of PersonNumber in the high bits
-                Packet[32] = Convert.ToByte((byte)user.AdminLevel |((user.PersonNumber &(0xFUL <<32))>>28));
+                Packet[32] = Convert.ToByte((byte)user.AdminLevel |((user.PersonNumber &(0xFL <<32))>>28));
 
                 //command[33] = Fingers count
                 Packet[33] = (byte)user.Fingers.Count;
@@ -505,7 +505,7 @@ namespace PriraTo
                 Packet[31] = (byte)user.AuthMode;
 
                 //command[32] = AdminLevel in the low bits, bits 32..35 of PersonNumber in the high bits
-                Packet[32] = Convert.ToByte((byte)user.AdminLevel | ((user.PersonNumber & (0xFUL << 32)) >> 28));
+                Packet[32] = Convert.ToByte((byte)user.AdminLevel | ((user.PersonNumber & (0xFL << 32)) >> 28));
 
                 //command[33] = Fingers count
                 Packet[33] = (byte)user.Fingers.Count;
@@ -720,7 +720,7 @@ namespace PriraTo
                     // The high nibble of byte 10 becomes bits 32..35 of the id. For example, a
                     // byte of 0x52 gives access level 2 and adds 0x5<<32 (0x500000000) to the
                     // 32-bit id.
-                    record.UserID = (BitConverter.ToUInt32(Log, offset + 4) | ((ulong)(Log[offset + 10] & 0xf0) << (32 - 0x4)));
+                    record.UserID = (BitConverter.ToUInt32(Log, offset + 4) | ((long)(Log[offset + 10] & 0xf0) << (32 - 0x4)));
                     record.EventID = Log[offset + 8];
                     record.PreCard = Log[offset + 9];
                     record.RelayActivity = Log[offset + 11];
@@ -862,7 +862,7 @@ namespace PriraTo
                         {
                             // The high nibble of byte 32 supplies bits 32..35 of the person
                             // number. For example, 0x35 gives AdminLevel 5 and adds 0x3<<32.
-                            item.PersonNumber = BitConverter.ToUInt32(Packet, start)|((ulong)(Packet[start+17]&0xf0) << (32-0x4));               
+                            item.PersonNumber = BitConverter.ToUInt32(Packet, start)|((long)(Packet[start+17]&0xf0) << (32-0x4));               
                             item.Password = BitConverter.ToInt32(Packet, start + 4);
                             item.CardID = BitConverter.ToUInt32(Packet, start + 12);
                             item.AuthMode = (UserAuthMode)Packet[start + 16];
@@ -877,7 +877,7 @@ namespace PriraTo
                         }
                         else if (IsValid() && GetError() == (byte)GP_Return.GP_SUCCESS)
                         {
-                            item.PersonNumber = BitConverter.ToUInt32(Packet, start)|((ulong)(Packet[start+17]&0xf0) << (32-0x4)); 
+                            item.PersonNumber = BitConverter.ToUInt32(Packet, start)|((long)(Packet[start+17]&0xf0) << (32-0x4)); 
                             item.Password = BitConverter.ToInt32(Packet, start + 4);
                             item.CardID = BitConverter.ToUInt32(Packet, start + 12);
                             item.AuthMode = (UserAuthMode)Packet[start + 16];

@@ -8,7 +8,7 @@ using System.ComponentModel;
 
 namespace PriraTo
 {
-    public class SDK
+    public partial class SDK
     {
         #region Objects
         //core Object 
@@ -61,6 +61,8 @@ namespace PriraTo
             GP_ERR_Unknown = 200,
 
             GP_ERR_FingerPrintCountInvalid = 201,
+            GP_ERR_ExtraData = GP_PacketAcknowledge,
+            GP_ERR_MorePackage = GP_CommandExecuteSuccessfully,
         }
 
         public enum KindMessage

@@ -8,7 +8,6 @@ namespace PriraTo
         public partial class SDK
         {
 
-            NetworkStream networkStream;
 
             /// <summary>
             /// Build a new TcpClient and connect it to the provided IP Address and port. 
