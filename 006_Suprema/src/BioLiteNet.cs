@@ -956,7 +956,8 @@ namespace Suprema
                 //duressMask
                 byte[] temp = new byte[2];
                 Array.Clear(temp, 0, 2);
-                Array.Copy(temp, 0, BLNUserCommonStructor.DuressMask, 0, 2);
+                Array.Copy(BLNUserCommonStructor.DuressMask, 0, temp, 0, 2);
+                BLNUserHDR.isDuress = temp;
                 //expiryTime
                 try
                 {
@@ -1280,6 +1281,7 @@ namespace Suprema
                 if (NumOfUser == 0)
                 {
                     //not user on device
+                    GlobalVariabl.IsSuprema1DevicesBusy = false;
                     return true;
                 }
                 //allocate memory buffer
@@ -1999,7 +2001,7 @@ namespace Suprema
             try
             {
                 ushort error = 0;
-                if (!SourceDevice.Type.Equals(SourceDevice.Type))
+                if (!SourceDevice.Type.Equals(TargetDevice.Type))
                 {
                     ResultCode = ServerResultCode.DeviceNotFoundInList;
                     ApplicationLog.CreateLogInEventViwer(AccessControlEnums.Enums.ApplicationLayer.ServerCommunicationCenter, "EnrolUserFromDeviceToDevice", new Exception("Device not found in database."), "Device ID: " + SourceDevice.ToString(), System.Diagnostics.EventLogEntryType.Error);

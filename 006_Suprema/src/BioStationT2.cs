@@ -1441,7 +1441,7 @@ namespace Suprema
                 BS2FingerprintConfig = new AccessControlViewModel.SupremaStructures.BS2FingerprintConfig()
                 {
                     fastMode = OldSettings.FingerPrintSettings_fastMode,
-                    matchTimeout = OldSettings.FingerPrintSettings_fastMode,
+                    matchTimeout = OldSettings.FingerPrintSettings_matchTimeout,
                     reserved5 = OldSettings.FingerPrintSettings_reserved5,
                     reserved2 = OldSettings.FingerPrintSettings_reserved2,
                     reserved3 = OldSettings.FingerPrintSettings_reserved3,
@@ -2232,11 +2232,11 @@ namespace Suprema
 
 
                 //Password Area
-                byte[] ByteArr = new byte[16];
-                // The first 16 bytes of the password field are read as ASCII with NULs removed.
+                byte[] ByteArr = new byte[32];
+                // The 32 bytes of the password field (one ASCII character a slot) are read as ASCII with NULs removed.
                 // The plain text is then stored AES-encrypted and also hashed with SHA-256 into a
                 // 32-byte value.
-                Buffer.BlockCopy(T2UserHDR.password, 0, ByteArr, 0, 16);
+                Buffer.BlockCopy(T2UserHDR.password, 0, ByteArr, 0, 32);
                 T2UserCommonStructor.password = Encoding.ASCII.GetString(ByteArr).Replace("\0", "");
                 // Encrypt The Custom2 Password
 
@@ -2286,13 +2286,12 @@ namespace Suprema
 
 
                 
-                // Names and departments are UTF-16. Only the first 48 bytes (24 characters) are
-                // decoded, and NULs are removed.
+                // Names and departments are UTF-16; NULs are removed.
                 byte[] name = new byte[T2UserHDR.name.Length * 2];
-                Buffer.BlockCopy(T2UserHDR.name, 0, name, 0, 48);   
+                Buffer.BlockCopy(T2UserHDR.name, 0, name, 0, name.Length);   
                 T2UserCommonStructor.name = Encoding.Unicode.GetString(name).Replace("\0", "");
                 byte[] department = new byte[T2UserHDR.department.Length * 2];
-                Buffer.BlockCopy(T2UserHDR.department, 0, department, 0, 48);
+                Buffer.BlockCopy(T2UserHDR.department, 0, department, 0, department.Length);
                 T2UserCommonStructor.department = Encoding.Unicode.GetString(department).Replace("\0", "");
 
                 DAL.SQLSelectt usersSelect = new DAL.SQLSelectt();
@@ -2307,6 +2306,7 @@ namespace Suprema
                 }
                 else
                 {
+                    T2UserCommonStructor.StatusInDataBaseDetail = new AccessControlViewModel.UserStatusDetail();
                     foreach (DataRow drUserFingerSuprema in dbUser.Rows)
                     {
                         T2UserCommonStructor.StatusInDataBase = 1;
@@ -3669,9 +3669,8 @@ namespace Suprema
 
                 List<AccessControlViewModel.SupremaStructures.BS2UserHdr> BS2Users = new List<AccessControlViewModel.SupremaStructures.BS2UserHdr>();
                 List<UInt64> FaildOnUserHeaderUserIDs = new List<ulong>();
-                // This copies the reference, not the list. Removing from RemovedUserList also
-                // shrinks UsersList, which later sizes the unmanaged header array.
-                List<AccessControlViewModel.CommonUserProperties> RemovedUserList = UsersList;
+                // A copy of the list: failed users are removed from it, not from the caller's list.
+                List<AccessControlViewModel.CommonUserProperties> RemovedUserList = new List<AccessControlViewModel.CommonUserProperties>(UsersList);
                 foreach (AccessControlViewModel.CommonUserProperties user in UsersList)
                 {
                     DataRow drUser = drs.Find((x) => Convert.ToUInt64(x["user_ID"]) == user.UserID);
@@ -3937,17 +3936,16 @@ namespace Suprema
 
 
 
-                // One header slot per remaining user. fAmArr must hold at least UsersList.Count
-                // headers in the same order.
-                IntPtr Enrollment = Marshal.AllocHGlobal(UsersList.Count * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
+                // One header slot per remaining user, in the order of fAmArr.
+                IntPtr Enrollment = Marshal.AllocHGlobal(RemovedUserList.Count * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
                 IntPtr TempEnrolment = Enrollment;
-                for (int i = 0; i < UsersList.Count; i++)
+                for (int i = 0; i < RemovedUserList.Count; i++)
                 {
                     Marshal.StructureToPtr(fAmArr[i], TempEnrolment, true);
                     TempEnrolment = new IntPtr((Int32)TempEnrolment + Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
                 }
                 int tmpReturnCode = 0;
-                tmpReturnCode = BSSDK.BS_EnrollMultipleUserBioStation2(Handler, UsersList.Count, Enrollment, Templates);
+                tmpReturnCode = BSSDK.BS_EnrollMultipleUserBioStation2(Handler, RemovedUserList.Count, Enrollment, Templates);
                 Marshal.FreeHGlobal(Enrollment);
                 // The connection is closed right after the single bulk call, whatever its result.
                 ConnectionManager.CloseConnection(DeviceID, Handler);

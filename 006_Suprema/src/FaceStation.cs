@@ -542,7 +542,7 @@ namespace Suprema
                 FSTUserCommonStructor.OPmode_BLN = 0;
 
                 byte[] buffer = new byte[(int)(FaceSTuserHDREX.name.Length * 2)];
-                Buffer.BlockCopy(FaceSTuserHDREX.name, 0, buffer, 0, FaceSTuserHDREX.name.Length);
+                Buffer.BlockCopy(FaceSTuserHDREX.name, 0, buffer, 0, buffer.Length);
                 string temp = "";
 
 
@@ -581,7 +581,7 @@ namespace Suprema
                 FSTUserCommonStructor.disabled = (short)FaceSTuserHDREX.disabled;
 
                 byte[] department = new byte[(int)(FaceSTuserHDREX.department.Length * 2)];
-                Buffer.BlockCopy(FaceSTuserHDREX.department, 0, department, 0, FaceSTuserHDREX.department.Length);
+                Buffer.BlockCopy(FaceSTuserHDREX.department, 0, department, 0, department.Length);
                 FSTUserCommonStructor.department = System.Text.Encoding.Unicode.GetString(department);
 
                 FSTUserCommonStructor.CommandCardFlag_BLN = 0;
@@ -666,6 +666,7 @@ namespace Suprema
                 }
                 else
                 {
+                    FSTUserCommonStructor.StatusInDataBaseDetail = new UserStatusDetail();
                     foreach (DataRow dr in dt.Rows)
                     {
                         FSTUserCommonStructor.StatusInDataBase = (int)Enums.Enums.UserStatusInDatabase.Exist;//Exist
@@ -1378,6 +1379,7 @@ namespace Suprema
                 }
 
                 ResultCode = (UInt16)Enums.Enums.ServerResultCode.Successful;
+                GlobalVariabl.IsSuprema1DevicesBusy = false;
                 return true;
             }
             catch (Exception ex)
