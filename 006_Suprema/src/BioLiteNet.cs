@@ -7,7 +7,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using AccessControlCommon;
 using AccessControlViewModel;
-using AccessControlEnums.Enums;
+using static AccessControlEnums.Enums;
 using DAL;
 using System.Data;
 namespace Suprema
@@ -1300,7 +1300,7 @@ namespace Suprema
                     {
 
                         CommonUserProperties zz = new CommonUserProperties();
-                        users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt32() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
+                        users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt64() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
                         if (!ValidateBLNUserHDRToCommon(users[i], DevicetemplateType, CardType, ref zz))
                         {
                         }
@@ -1971,7 +1971,7 @@ namespace Suprema
                 for (int i = 0; i <= (NumOfUser - 1); i++)
                 {
                     EnrolledUser us = new EnrolledUser();
-                    users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt32() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
+                    users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt64() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
                     us.ID = (UInt64)users[i].userID;
                     us.Name = "";
                     us.FingerCount = Convert.ToByte(users[i].numOfFinger);
@@ -2180,7 +2180,7 @@ namespace Suprema
                 for (int i = 0; i <= (NumOfUser - 1); i++)
                 {
                     EnroledUser2 us = new EnroledUser2();
-                    users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt32() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
+                    users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt64() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
                     us.UserID = (UInt64)users[i].userID;
                     us.DeviceID = DeviceID;
                     us.Name = "";

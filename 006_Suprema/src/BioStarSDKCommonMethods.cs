@@ -387,13 +387,13 @@ namespace Suprema
                     return false;
                 }
                 // Mask is handed to the SDK as given and is not checked here. A failure is
-                // reported with the cannotDeleteAllLogs code.
+                // reported with the ERR_OPERATION_FAILED code.
                 if (BSSDK.BS_FactoryDefault(handel, Mask) != 0)
                 {
                     Thread.Sleep(1000);
                     if (BSSDK.BS_FactoryDefault(handel, Mask) != 0)
                     {
-                        ResultCode = Convert.ToUInt16(Enums.LHServerAndClientErrors.cannotDeleteAllLogs);
+                        ResultCode = Convert.ToUInt16(Enums.LHServerAndClientErrors.ERR_OPERATION_FAILED);
                         ConnectionManager.CloseConnection(DeviceID, handel);
                         GlobalVariabl.IsSuprema1DevicesBusy = false;
                         return false;

@@ -358,7 +358,7 @@ namespace Suprema
 
                         // Record i sits i record-sizes past the start of the buffer. For example,
                         // with a 100-byte record, user 3 is read at offset 300.
-                        UsersIDList[i] = (BSUserHdrEx)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt32() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))), typeof(BSUserHdrEx));
+                        UsersIDList[i] = (BSUserHdrEx)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt64() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))), typeof(BSUserHdrEx));
 
                         Insertion.ID = UsersIDList[i].ID;
                         // The name field is decoded as UTF-8, and trailing NUL padding is trimmed.
@@ -383,6 +383,7 @@ namespace Suprema
             {
                 // The connection is closed on every exit path, including the early returns above.
                 ConnectionManager.CloseConnection(DeviceID, m_Handle);
+                GlobalVariabl.IsSuprema1DevicesBusy = false;
                 if (userInfo != IntPtr.Zero) { }
             }
         }
@@ -583,7 +584,7 @@ namespace Suprema
                     GlobalVariabl.LiveResult.Progress = GlobalVariabl.LiveResult.Progress + Percentage;
 
                     CommonUserProperties I = new CommonUserProperties();
-                    UserInformation[i] = (BSUserHdrEx)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt32() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))), typeof(BSUserHdrEx));
+                    UserInformation[i] = (BSUserHdrEx)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt64() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))), typeof(BSUserHdrEx));
                     if (!ValidateBioStationUserHDRToCommon(UserInformation[i], DeviceTemplateType, DeviceCardType, ref I))
                     {
                     }

@@ -121,7 +121,7 @@ namespace Suprema
                         UserDetails.department, UserDetails.name, UserDetails.adminLevel, (int)UserDetails.securityLevel, (double)UserDetails.accessGroupMask,
                         (int)UserDetails.authMode, (int)UserDetails.bypassCard, (int)UserDetails.disabled, (UInt64)(UInt32)UserDetails.CardcustomID,
                         UserDetails.startDateTime, UserDetails.expireDateTime, UserDetails.password, UserDetails.PasswordFaceST, (int)UserDetails.headerVersion,
-                        (int)UserDetails.reserved, (int)UserDetails.authLimitCount, UserDetails.DuressMask, (int)UserDetails.statusMask, (int)UserDetails.timedAntiPassback,
+                        UserDetails.reserved, (int)UserDetails.authLimitCount, UserDetails.DuressMask, (int)UserDetails.statusMask, (int)UserDetails.timedAntiPassback,
                         UserDetails.CardversionOrVersion, (int)UserDetails.CommandCardFlag_BLN, (int)UserDetails.CardFlag_BLN, UserDetails.OPmode_BLN, UserDetails.Dualmode_BLN,
                         UserDetails.Reserved2, UserDetails.Reserved1, UserDetails.FingerID_Toosun, (int)UserDetails.AccessRelay_Toosun, true))
                         {
@@ -499,7 +499,7 @@ namespace Suprema
                                                     UserDetails.name, UserDetails.adminLevel, (int)UserDetails.securityLevel, (double)UserDetails.accessGroupMask,
                                                     (int)UserDetails.authMode, (int)UserDetails.bypassCard, (int)UserDetails.disabled, (UInt64)(UInt32)UserDetails.CardcustomID,
                                                     UserDetails.startDateTime, UserDetails.expireDateTime, UserDetails.password, UserDetails.PasswordFaceST, (int)UserDetails.headerVersion,
-                                                    (int)UserDetails.reserved, (int)UserDetails.authLimitCount, UserDetails.DuressMask, (int)UserDetails.statusMask, (int)UserDetails.timedAntiPassback,
+                                                    UserDetails.reserved, (int)UserDetails.authLimitCount, UserDetails.DuressMask, (int)UserDetails.statusMask, (int)UserDetails.timedAntiPassback,
                                                     UserDetails.CardversionOrVersion, (int)UserDetails.CommandCardFlag_BLN, (int)UserDetails.CardFlag_BLN, UserDetails.OPmode_BLN, UserDetails.Dualmode_BLN,
                                                     UserDetails.Reserved2, UserDetails.Reserved1, UserDetails.FingerID_Toosun, (int)UserDetails.AccessRelay_Toosun, true))
                     {

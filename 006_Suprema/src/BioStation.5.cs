@@ -7,7 +7,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 
 using AccessControlCommon;
-using AccessControlEnums.Enums;
+using static AccessControlEnums.Enums;
 using AccessControlViewModel;
 using DAL;
 
@@ -18,8 +18,6 @@ namespace Suprema
 {
     public partial class BioStation
     {
-        private byte[] m_TemplateData;
-        IntPtr userInfo;
 
 
         //Enroll users to one biostation

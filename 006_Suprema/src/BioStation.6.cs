@@ -434,7 +434,7 @@ namespace Suprema
                                 // The pointer moves forward by the marshalled size of one header,
                                 // so the headers sit next to each other in the native buffer as
                                 // the SDK call reads them.
-                                ptrRunner = (IntPtr)((int)ptrRunner + Marshal.SizeOf(typeof(BSUserHdrEx)));
+                                ptrRunner = (IntPtr)((long)ptrRunner + Marshal.SizeOf(typeof(BSUserHdrEx)));
                             }
                             #endregion
 
@@ -758,7 +758,7 @@ namespace Suprema
                         for (int i = 0; i < UsersList_Part.Count; i++)
                         {
                             Marshal.StructureToPtr(a[i], ptrRunner, true);
-                            ptrRunner = (IntPtr)((int)ptrRunner + Marshal.SizeOf(typeof(BSUserHdrEx)));
+                            ptrRunner = (IntPtr)((long)ptrRunner + Marshal.SizeOf(typeof(BSUserHdrEx)));
                         }
                         #endregion
                          

@@ -5,6 +5,7 @@
  using System.Collections.Generic;
  using AccessControlCommon;
  using AccessControlViewModel;
+ using SupremaStructures = AccessControlViewModel.SupremaStructures;
 
     namespace Suprema
     {

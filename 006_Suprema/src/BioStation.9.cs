@@ -9,7 +9,8 @@ using System.Diagnostics;
 using AccessControlViewModel;
 using AccessControlCommon;
 using AccessControlViewModel.SupremaStructures;
-using AccessControlEnums.Enums;
+using static AccessControlEnums.Enums;
+using AccessControlEnums;
 using DAL;
 
 namespace Suprema
@@ -157,7 +158,7 @@ namespace Suprema
                     {
                         break;
                     }
-                    buf = new IntPtr(logRecord.ToInt32() + (recordReadenFromTerminal * logRecordSize));
+                    buf = new IntPtr(logRecord.ToInt64() + (recordReadenFromTerminal * logRecordSize));
                     Thread.Sleep(100);
 
                     if (recordReadenFromTerminal == 0)//First Calling
@@ -189,7 +190,7 @@ namespace Suprema
                 //-----Convert From Unmanaged To Managed-----
                 for (int i = 0; i < recordReadenFromTerminal; i++)
                 {
-                    record = (BSLogRecord)Marshal.PtrToStructure(new IntPtr(logRecord.ToInt32() + (i * Marshal.SizeOf(typeof(BSLogRecord)))), typeof(BSLogRecord));
+                    record = (BSLogRecord)Marshal.PtrToStructure(new IntPtr(logRecord.ToInt64() + (i * Marshal.SizeOf(typeof(BSLogRecord)))), typeof(BSLogRecord));
                     var aLog = new DeviceLog
                     {
                         DeviceID = deviceId,
@@ -250,6 +251,7 @@ namespace Suprema
 
             try
             {
+                Users = new List<AccessControlViewModel.EnroledUser2>();
                 ushort connectResult = 0;
                 //---------Find Device---------
                 Device_DB device = GlobalVariabl.DeviceList.Find(x => x.Id == DeviceID);
@@ -328,7 +330,7 @@ namespace Suprema
                 {
                     var user = new AccessControlViewModel.EnroledUser2();
                     //---Convert From Unmanaged To Managed User Infos---
-                    aUser[i] = (BSUserHdrEx)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt32() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))), typeof(BSUserHdrEx));
+                    aUser[i] = (BSUserHdrEx)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt64() + (i * Marshal.SizeOf(typeof(BSUserHdrEx)))), typeof(BSUserHdrEx));
                     user.UserID = aUser[i].ID;
                     user.Name = Encoding.UTF8.GetString(aUser[i].name).TrimEnd('\0');
                     user.FingerCount = Convert.ToByte(aUser[i].numOfFinger);
@@ -352,6 +354,7 @@ namespace Suprema
             finally
             {
                 ConnectionManager.CloseConnection(DeviceID, deviceHandle);
+                GlobalVariabl.IsSuprema1DevicesBusy = false;
             }
 
         }

@@ -2096,9 +2096,8 @@ namespace Suprema
                 for (int i = 0; i <= (numofusers - 1); i++)
                 {
                     AccessControlViewModel.CommonUserProperties _user = new AccessControlViewModel.CommonUserProperties();
-                    // Each header is read at offset i times the structure size. The address math
-                    // goes through ToInt32, so it relies on addresses fitting in 32 bits.
-                    _users[i] = (AccessControlViewModel.SupremaStructures.BS2UserHdr)Marshal.PtrToStructure(new IntPtr((userInfo).ToInt32() + (i * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)))), typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr));
+                    // Each header is read at offset i times the structure size.
+                    _users[i] = (AccessControlViewModel.SupremaStructures.BS2UserHdr)Marshal.PtrToStructure(new IntPtr((userInfo).ToInt64() + (i * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)))), typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr));
                     ValidateUserHDRToCommon(_users[i],_device.TemplateType,_device.CardType, ref _user);
                     _UserList.Add(_user);
                 }
@@ -2372,7 +2371,7 @@ namespace Suprema
                         AccessControlViewModel.UserBiometricData usrBiometric = new AccessControlViewModel.UserBiometricData();
                         // Fingerprint counts are compared with the database set for the device's
                         // template format. An unknown format always counts as different.
-                        if (!sqlSelect.GetBioMetricDataOfOneUserFromDB(T2UserHDR.ID, Convert.ToInt32(AccessControlEnums.Enums.UserBioMetricFlag.BS2__USERINFO__USERHEADER_ONLY), out usrBiometric))
+                        if (!sqlSelect.GetBioMetricDataOfOneUserFromDB(T2UserHDR.ID, Convert.ToInt32(AccessControlEnums.Enums.UserBioMetricFlag.BS2__USERINFO__USERHEADER_ONLY), ref usrBiometric))
                         {
                             return false;
                         }
@@ -2499,7 +2498,7 @@ namespace Suprema
                 AccessControlCommon.GlobalVariabl.IsSuprema1DevicesBusy = true;
                 DAL.SQLSelectt _SQLSelectt = new DAL.SQLSelectt();
                 bool idfound = false;
-                if (!_SQLSelectt.IsUserIDExists(UserID, out idfound))
+                if (!_SQLSelectt.IsUserIDExists(UserID, ref idfound))
                 {
                     ResultCode = 499;
                     AccessControlCommon.GlobalVariabl.IsSuprema1DevicesBusy = false;
@@ -2711,7 +2710,7 @@ namespace Suprema
 
                                 UInt64 UId = 0;
                                 DAL.SQLSelectt sqlSelect = new DAL.SQLSelectt();
-                                sqlSelect.FindUserIDFromCardNO(item.CardID, out UId);
+                                sqlSelect.FindUserIDFromCardNO(item.CardID, ref UId);
 
                                 // A card that is already on this user is skipped. Otherwise it is
                                 // merged in as an active card.
@@ -2732,9 +2731,9 @@ namespace Suprema
                                     Cards = new List<AccessControlViewModel.UserBiometricData.Card> { item },
                                     UserID = userCommon.UserID
                                 };
-                                AccessControlEnums.Enums.ServerResultCode serverResultCode;
+                                AccessControlEnums.Enums.ServerResultCode serverResultCode = 0;
                                 DAL.SQLInsertt sqlinsert = new DAL.SQLInsertt();
-                                if (!sqlinsert.MergeIntoTBlUser_Cards(commonCardList, out serverResultCode))
+                                if (!sqlinsert.MergeIntoTBlUser_Cards(commonCardList, ref serverResultCode))
                                 {
                                     ResultCode = (ushort)serverResultCode;
                                     AccessControlCommon.GlobalVariabl.IsSuprema1DevicesBusy = false;
@@ -3150,7 +3149,7 @@ namespace Suprema
                     // query returns both fingerprints and cards.
                     Int32 BioType = Convert.ToInt32(_device.TemplateType) + Convert.ToInt32(CardTyp);
 
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(usrHDR.UserID, BioType, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(usrHDR.UserID, BioType, ref EnrollmentUser))
                     {
                         User.ResultCode = 488;
                         AccessControlCommon.ApplicationLog.CreateLogInEventViwer(AccessControlEnums.Enums.ApplicationLayer.BIOSTATIONT2, "EnrollUserToDevice_New", new Exception("The method sqlSelect.GetBioMetricDataOfOneUserFromDB() returned with error."), "Device ID: " + DeviceID.ToString() + " - User ID: " + usrHDR.UserID.ToString() + " - Biometric Flag is: " + BioType.ToString(), EventLogEntryType.Error);
@@ -3436,7 +3435,7 @@ namespace Suprema
 
                     Int32 BioType = Convert.ToInt32(_device.TemplateType) + Convert.ToInt32(CardTyp);
 
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(usrHDR.UserID, BioType, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(usrHDR.UserID, BioType, ref EnrollmentUser))
                     {
                         // Ends the batch at the first user whose biometric data cannot be loaded.
                         // Users after it get no ResultCode.
@@ -3750,7 +3749,7 @@ namespace Suprema
                     AccessControlViewModel.UserBiometricData EnrollmentUser = new AccessControlViewModel.UserBiometricData();
                     // Flag 1 loads the header-only data, which gives the per-format finger counts
                     // used to size the template buffer.
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(user.UserID, 1, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(user.UserID, 1, ref EnrollmentUser))
                     {
                         user.ResultCode = 488;
                         FaildOnUserHeaderUserIDs.Add(user.UserID);
@@ -3820,7 +3819,7 @@ namespace Suprema
                 {
                     AccessControlViewModel.UserBiometricData EnrollmentUser = new AccessControlViewModel.UserBiometricData();
                     Int32 BioType = Convert.ToInt32(_device.TemplateType) + Convert.ToInt32(CardTyp);
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(user.UserID, BioType, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(user.UserID, BioType, ref EnrollmentUser))
                     {
                         user.ResultCode = 488;
                         FaildOnUserHeaderUserIDs.Add(user.UserID);
@@ -3942,7 +3941,7 @@ namespace Suprema
                 for (int i = 0; i < RemovedUserList.Count; i++)
                 {
                     Marshal.StructureToPtr(fAmArr[i], TempEnrolment, true);
-                    TempEnrolment = new IntPtr((Int32)TempEnrolment + Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
+                    TempEnrolment = new IntPtr((Int64)TempEnrolment + Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
                 }
                 int tmpReturnCode = 0;
                 tmpReturnCode = BSSDK.BS_EnrollMultipleUserBioStation2(Handler, RemovedUserList.Count, Enrollment, Templates);
@@ -4088,7 +4087,7 @@ namespace Suprema
                 for (int index = 0; index <= UsersList.Count - 1; index++)
                 {
                     AccessControlViewModel.UserBiometricData EnrollmentUser = new AccessControlViewModel.UserBiometricData();
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(UsersList[index].UserID, 1, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(UsersList[index].UserID, 1, ref EnrollmentUser))
                     {
                         return false;
                     }
@@ -4151,7 +4150,7 @@ namespace Suprema
 
                     Int32 BioType = Convert.ToInt32(_device.TemplateType) + Convert.ToInt32(CardTyp);
 
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(UsersList[i].UserID, BioType, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(UsersList[i].UserID, BioType, ref EnrollmentUser))
                     {
                         // A user whose data cannot be loaded keeps a default header slot but adds
                         // no templates.
@@ -4250,7 +4249,7 @@ namespace Suprema
                 for (int i = 0; i < UsersList.Count; i++)
                 {
                     Marshal.StructureToPtr(fAmArr[i], TempEnrolment, true);
-                    TempEnrolment = new IntPtr((Int32)TempEnrolment + Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
+                    TempEnrolment = new IntPtr((Int64)TempEnrolment + Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
                 }
                 try
                 {

@@ -9,7 +9,8 @@ using AccessControlViewModel;
 using AccessControlViewModel.SupremaStructures;
 using AccessControlCommon;
 using AccessControlEnums;
-using AccessControlEnums.Enums;
+using static AccessControlEnums.Enums;
+using Enums = AccessControlEnums;
 using System.Threading;
 using SOCKbs;
 using System.Net.NetworkInformation;
@@ -105,7 +106,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "ReadUDPConfig", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "ReadUDPConfig", ex, "FaceStation", EventLogEntryType.Error);
                 return false;
             }
         }
@@ -143,7 +144,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "ReadFaceAuthModeConfig", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "ReadFaceAuthModeConfig", ex, "FaceStation", EventLogEntryType.Error);
                 return false;
             }
         }
@@ -182,7 +183,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "NormalizeCardSettings", ex, "BioStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "NormalizeCardSettings", ex, "BioStation", EventLogEntryType.Error);
                 return false;
             }
         }
@@ -228,7 +229,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "ReadLanConfig", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "ReadLanConfig", ex, "FaceStation", EventLogEntryType.Error);
                 return false;
             }
         }
@@ -259,7 +260,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "ReadSysInfo2", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "ReadSysInfo2", ex, "FaceStation", EventLogEntryType.Error);
                 return false;
             }
         }
@@ -294,7 +295,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "ReadDisplayConfig", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "ReadDisplayConfig", ex, "FaceStation", EventLogEntryType.Error);
                 return false;
             }
         }
@@ -347,7 +348,7 @@ namespace Suprema
                 for (int i = 0; i <= userCnt - 1; i++)
                 {
                     CommonUserProperties TempUserCHeader = new CommonUserProperties();
-                    pUsers[i] = (AccessControlViewModel.SupremaStructures.FSUserHdrEx)Marshal.PtrToStructure(new IntPtr((pvalue1.ToInt32() + i * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.FSUserHdrEx)))), typeof(AccessControlViewModel.SupremaStructures.FSUserHdrEx));
+                    pUsers[i] = (AccessControlViewModel.SupremaStructures.FSUserHdrEx)Marshal.PtrToStructure(new IntPtr((pvalue1.ToInt64() + i * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.FSUserHdrEx)))), typeof(AccessControlViewModel.SupremaStructures.FSUserHdrEx));
 
                     if (ValidateFSTUserHDRToCommon(pUsers[i], CardType, ref TempUserCHeader) == false)
                     {
@@ -364,7 +365,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "ReadUserHeaderExFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "ReadUserHeaderExFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
                 return false;
             }
@@ -497,7 +498,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "ValidateFSTUserCommonToUserHDR", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "ValidateFSTUserCommonToUserHDR", ex, "FaceStation", EventLogEntryType.Error);
                 return false;
             }
         }
@@ -593,7 +594,7 @@ namespace Suprema
                     AccessControlViewModel.UserBiometricData.Card TempCard = new AccessControlViewModel.UserBiometricData.Card();
                     TempCard.Brand = DeviceBrandFlag.Suprema; //ورود کارت از طریق دستگاه همیشه با برند سوپرما است
                     TempCard.ByPass = (FaceSTuserHDREX.bypassCard == 0 ? false : true);
-                    TempCard.CardID = (Int64)FaceSTuserHDREX.cardID;
+                    TempCard.CardID = (UInt64)FaceSTuserHDREX.cardID;
                     TempCard.CardType = CardType;
                     TempCard.Card_CustomID = FaceSTuserHDREX.customID;
                     TempCard.RegisterDate = DateTime.Now;
@@ -852,7 +853,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "ValidateFSTUserHDRToCommon", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "ValidateFSTUserHDRToCommon", ex, "FaceStation", EventLogEntryType.Error);
                 return false;
             }
         }
@@ -873,7 +874,7 @@ namespace Suprema
                     if (dt != null)
                         dt.Dispose();
                     ResultCode = (UInt16)Enums.Enums.ServerResultCode.FailedToLoadUserInfoFromDataBase;
-                    ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("The method sqlSelect.GetUserPropertiesFromTblUsers() returned with error."), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
+                    ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("The method sqlSelect.GetUserPropertiesFromTblUsers() returned with error."), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
                     return false;
                 }
                 if (dt == null || dt.Rows.Count == 0)
@@ -881,7 +882,7 @@ namespace Suprema
                     if (dt != null)
                         dt.Dispose();
                     ResultCode = (UInt16)Enums.Enums.ServerResultCode.UserIDNotExists;
-                    ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("User ID not exists in database."), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
+                    ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("User ID not exists in database."), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
                     return false;
                 }
                 FSUserHdrEx userFSTDeviceHeader = new FSUserHdrEx();
@@ -927,7 +928,7 @@ namespace Suprema
                     if (ValidateFSTUserCommonToUserHDR(userCHeader, ref userFSTDeviceHeader) == false)
                     {
                         ResultCode = (UInt16)Enums.Enums.ServerResultCode.SomeThingIsWrongInEnrolUserToselectedDevice;
-                        ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("The method ValidateFSTUserCommonToUserHDR() returned with error."), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
+                        ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("The method ValidateFSTUserCommonToUserHDR() returned with error."), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
                         return false;
                     }
                     Enums.Enums.UserBioMetricFlag UserBioMetricFace = Enums.Enums.UserBioMetricFlag.DefaultNoData;
@@ -952,7 +953,7 @@ namespace Suprema
                     if (sqlSelect.GetBioMetricDataOfOneUserFromDB(UserID, (int)Enums.Enums.UserBioMetricFlag.Suprema1Face + (int)UserBioMetricFace, ref UserBioMetric) == false)
                     {
                         ResultCode = (UInt16)Enums.Enums.ServerResultCode.FailedToGetUserBioMetricFromDataBase;
-                        ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("The method sqlSelect.GetBioMetricDataOfOneUserFromDB() returned with error."), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
+                        ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("The method sqlSelect.GetBioMetricDataOfOneUserFromDB() returned with error."), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
                         return false;
                     }
 
@@ -1010,7 +1011,7 @@ namespace Suprema
                             {
                                 Marshal.FreeHGlobal(ptrUserHdr);
                                 ResultCode = (UInt16)Enums.Enums.ServerResultCode.TransferUsersFromServerToSelectedDeviceFail;
-                                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("The method BSSDK.BS_EnrollUserFStationEx() returned with error code: " + resultCodeOfSDK.ToString()), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
+                                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", new Exception("The method BSSDK.BS_EnrollUserFStationEx() returned with error code: " + resultCodeOfSDK.ToString()), "User ID: " + UserID.ToString(), EventLogEntryType.Error);
                                 return false;
                             }
                         }
@@ -1020,7 +1021,7 @@ namespace Suprema
                     }
                     catch (Exception ex)
                     {
-                        ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", ex, "User ID: " + UserID.ToString(), EventLogEntryType.Error);
+                        ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", ex, "User ID: " + UserID.ToString(), EventLogEntryType.Error);
                         return false;
                     }
                 }
@@ -1029,7 +1030,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", ex, "User ID: " + UserID.ToString(), EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "FaceStation.EnrollUserToDevice()", ex, "User ID: " + UserID.ToString(), EventLogEntryType.Error);
                 return false;
             }
         }
@@ -1384,7 +1385,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "GetUsersFaceTemplateAndOtherDetailFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "GetUsersFaceTemplateAndOtherDetailFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 return false;
             }
             finally
@@ -1427,7 +1428,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 ResultCode = 66;
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
                 return false;
@@ -1542,7 +1543,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 ConnectionManager.CloseConnection(FStSettings.FST_ID, m_Handle);
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
                 ResultCode = (UInt16)Enums.Enums.ServerResultCode.FailedToReadFSSerialConfig;
@@ -1571,7 +1572,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 ConnectionManager.CloseConnection(FStSettings.FST_ID, m_Handle);
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
                 ResultCode = (UInt16)Enums.Enums.ServerResultCode.FailedToReadFSSerialConfig;
@@ -1601,7 +1602,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 ConnectionManager.CloseConnection(FStSettings.FST_ID, m_Handle);
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
                 ResultCode = (UInt16)Enums.Enums.ServerResultCode.FailedToReadFSUSBConfig;
@@ -1643,7 +1644,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 ConnectionManager.CloseConnection(FStSettings.FST_ID, m_Handle);
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
                 ResultCode = (UInt16)Enums.Enums.ServerResultCode.FailedToReadTnaEventConfig;
@@ -1675,7 +1676,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 ResultCode = (UInt16)Enums.Enums.ServerResultCode.FailedToReadTnaEventExConfig;
                 ConnectionManager.CloseConnection(FStSettings.FST_ID, m_Handle);
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
@@ -1744,7 +1745,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 ResultCode = (UInt16)Enums.Enums.ServerResultCode.FailedToReadEntranceLimitConfig;
                 ConnectionManager.CloseConnection(FStSettings.FST_ID, m_Handle);
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
@@ -1834,7 +1835,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "GetSettingsFromDevice", ex, "FaceStation", EventLogEntryType.Error);
                 ResultCode = (UInt16)Enums.Enums.ServerResultCode.FailedToGetTimeFromDevice;
                 ConnectionManager.CloseConnection(FStSettings.FST_ID, m_Handle);
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
@@ -2331,7 +2332,7 @@ namespace Suprema
             }
             catch (Exception ex)
             {
-                ApplicationLog.CreateLogInEventViwer(Enums.ApplicationLayer.Device, "SetDeviceSettings", ex, "", EventLogEntryType.Error);
+                ApplicationLog.CreateLogInEventViwer(Enums.Enums.ApplicationLayer.Device, "SetDeviceSettings", ex, "", EventLogEntryType.Error);
                 GlobalVariabl.IsSuprema1DevicesBusy = false;
                 return false;
             }

@@ -145,7 +145,7 @@ namespace Suprema
                                 // index zero. This must be recomputed after
                                 // EnsureLogBufferCapacity, because reallocation can move the
                                 // buffer.
-                                IntPtr m_pRecord = new IntPtr(m_pRecords.ToInt32() + this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecord)));
+                                IntPtr m_pRecord = new IntPtr(m_pRecords.ToInt64() + this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecord)));
                                 Thread.Sleep(100);
                                 // The first packet has to be requested with BS_ReadLog and every
                                 // later packet with BS_ReadNextLog. logTotalCount stays zero until
@@ -176,7 +176,7 @@ namespace Suprema
                             l_DeviceLog = new List<AccessControlViewModel.DeviceLog>();
                             for (int i = 0; i <= logTotalCount - 1; i++)
                             {
-                                BSLogRecord BSLogRecord = (BSLogRecord)Marshal.PtrToStructure(new IntPtr(m_pRecords.ToInt32() + i * Marshal.SizeOf(typeof(BSLogRecord))), typeof(BSLogRecord));
+                                BSLogRecord BSLogRecord = (BSLogRecord)Marshal.PtrToStructure(new IntPtr(m_pRecords.ToInt64() + i * Marshal.SizeOf(typeof(BSLogRecord))), typeof(BSLogRecord));
                                 // Event types 211 and 212 are dropped here and never stored. These
                                 // are the deletion events excluded from the stored logs.
                                 if (BSLogRecord.eventType != 211 && BSLogRecord.eventType != 212)
@@ -228,7 +228,7 @@ namespace Suprema
                                 // one.
                                 this.Result = -1;
                                 m_pRecordsEx = EnsureLogBufferCapacity(m_pRecordsEx, ref recordCapacityEx, this.logTotalCount + maxLogCountPerPacketEx, Marshal.SizeOf(typeof(BSLogRecordEx)));
-                                IntPtr m_pRecordEx = new IntPtr(m_pRecordsEx.ToInt32() + (this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecordEx))));
+                                IntPtr m_pRecordEx = new IntPtr(m_pRecordsEx.ToInt64() + (this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecordEx))));
                                 Thread.Sleep(100);
                                 if (this.logTotalCount == 0)
                                 {
@@ -250,7 +250,7 @@ namespace Suprema
                             l_DeviceLog = new List<DeviceLog>();
                             for (int i = 0; i <= this.logTotalCount - 1; i++)
                             {
-                                BSLogRecordEx BSLogRecord = (BSLogRecordEx)Marshal.PtrToStructure(new IntPtr(m_pRecordsEx.ToInt32() + (i * Marshal.SizeOf(typeof(BSLogRecordEx)))), typeof(BSLogRecordEx));
+                                BSLogRecordEx BSLogRecord = (BSLogRecordEx)Marshal.PtrToStructure(new IntPtr(m_pRecordsEx.ToInt64() + (i * Marshal.SizeOf(typeof(BSLogRecordEx)))), typeof(BSLogRecordEx));
 
                                 // 0xd3 and 0xd4 are 211 and 212, the same two deletion events
                                 // filtered out for the older record layout.
@@ -469,7 +469,7 @@ namespace Suprema
                             do
                             {
                                 m_pRecords = EnsureLogBufferCapacity(m_pRecords, ref recordCapacity, logTotalCount + MaxNumberOfLogCountPerPacket, Marshal.SizeOf(typeof(BSLogRecord)));
-                                IntPtr m_pRecord = new IntPtr(m_pRecords.ToInt32() + this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecord)));
+                                IntPtr m_pRecord = new IntPtr(m_pRecords.ToInt64() + this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecord)));
                                 Thread.Sleep(100);
                                 if (logTotalCount == 0)
                                 {
@@ -490,7 +490,7 @@ namespace Suprema
                             l_DeviceLog = new List<AccessControlViewModel.DeviceLog>();
                             for (int i = 0; i <= logTotalCount - 1; i++)
                             {
-                                BSLogRecord BSLogRecord = (BSLogRecord)Marshal.PtrToStructure(new IntPtr(m_pRecords.ToInt32() + i * Marshal.SizeOf(typeof(BSLogRecord))), typeof(BSLogRecord));
+                                BSLogRecord BSLogRecord = (BSLogRecord)Marshal.PtrToStructure(new IntPtr(m_pRecords.ToInt64() + i * Marshal.SizeOf(typeof(BSLogRecord))), typeof(BSLogRecord));
                                 if (BSLogRecord.eventType != 211 && BSLogRecord.eventType != 212)
                                 {
                                     AccessControlViewModel.DeviceLog log = new AccessControlViewModel.DeviceLog();
@@ -527,7 +527,7 @@ namespace Suprema
                             {
                                 this.Result = -1;
                                 m_pRecordsEx = EnsureLogBufferCapacity(m_pRecordsEx, ref recordCapacityEx, this.logTotalCount + maxLogCountPerPacketEx, Marshal.SizeOf(typeof(BSLogRecordEx)));
-                                IntPtr m_pRecordEx = new IntPtr(m_pRecordsEx.ToInt32() + (this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecordEx))));
+                                IntPtr m_pRecordEx = new IntPtr(m_pRecordsEx.ToInt64() + (this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecordEx))));
                                 Thread.Sleep(100);
                                 if (this.logTotalCount == 0)
                                 {
@@ -548,7 +548,7 @@ namespace Suprema
                             l_DeviceLog = new List<DeviceLog>();
                             for (int i = 0; i <= this.logTotalCount - 1; i++)
                             {
-                                BSLogRecordEx BSLogRecord = (BSLogRecordEx)Marshal.PtrToStructure(new IntPtr(m_pRecordsEx.ToInt32() + (i * Marshal.SizeOf(typeof(BSLogRecordEx)))), typeof(BSLogRecordEx));
+                                BSLogRecordEx BSLogRecord = (BSLogRecordEx)Marshal.PtrToStructure(new IntPtr(m_pRecordsEx.ToInt64() + (i * Marshal.SizeOf(typeof(BSLogRecordEx)))), typeof(BSLogRecordEx));
                                 if ((BSLogRecord.eventType != 0xd3) && (BSLogRecord.eventType != 0xd4))
                                 {
                                     AccessControlViewModel.DeviceLog log = new AccessControlViewModel.DeviceLog();
@@ -749,7 +749,7 @@ namespace Suprema
                             do
                             {
                                 m_pRecords = EnsureLogBufferCapacity(m_pRecords, ref recordCapacity, logTotalCount + MaxNumberOfLogCountPerPacket, Marshal.SizeOf(typeof(BSLogRecord)));
-                                IntPtr m_pRecord = new IntPtr(m_pRecords.ToInt32() + this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecord)));
+                                IntPtr m_pRecord = new IntPtr(m_pRecords.ToInt64() + this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecord)));
                                 Thread.Sleep(100);
                                 if (logTotalCount == 0)
                                 {
@@ -777,7 +777,7 @@ namespace Suprema
                             while (logCount == MaxNumberOfLogCountPerPacket);
                             for (int i = 0; i <= logTotalCount - 1; i++)
                             {
-                                BSLogRecord BSLogRecord = (BSLogRecord)Marshal.PtrToStructure(new IntPtr(m_pRecords.ToInt32() + i * Marshal.SizeOf(typeof(BSLogRecord))), typeof(BSLogRecord));
+                                BSLogRecord BSLogRecord = (BSLogRecord)Marshal.PtrToStructure(new IntPtr(m_pRecords.ToInt64() + i * Marshal.SizeOf(typeof(BSLogRecord))), typeof(BSLogRecord));
                                 DateTime DateTime = new DateTime(1970, 1, 1).AddSeconds(BSLogRecord.eventTime);
                                 // Records are added straight to the caller's list, so any earlier
                                 // contents of RecordList are kept and a repeated call appends
@@ -865,7 +865,7 @@ namespace Suprema
                             do
                             {
                                 m_pRecordsEx = EnsureLogBufferCapacity(m_pRecordsEx, ref recordCapacityEx, this.logTotalCount + maxLogCountPerPacket, Marshal.SizeOf(typeof(BSLogRecordEx)));
-                                IntPtr m_pRecordEx = new IntPtr(m_pRecordsEx.ToInt32() + (this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecordEx))));
+                                IntPtr m_pRecordEx = new IntPtr(m_pRecordsEx.ToInt64() + (this.logTotalCount * Marshal.SizeOf(typeof(BSLogRecordEx))));
                                 Thread.Sleep(100);
                                 if (this.logTotalCount == 0)
                                 {
@@ -888,7 +888,7 @@ namespace Suprema
                             while (logCount == maxLogCountPerPacket);
                             for (int i = 0; i <= logTotalCount - 1; i++)
                             {
-                                BSLogRecordEx BSLogRecord = (BSLogRecordEx)Marshal.PtrToStructure(new IntPtr(m_pRecordsEx.ToInt32() + (i * Marshal.SizeOf(typeof(BSLogRecordEx)))), typeof(BSLogRecordEx));
+                                BSLogRecordEx BSLogRecord = (BSLogRecordEx)Marshal.PtrToStructure(new IntPtr(m_pRecordsEx.ToInt64() + (i * Marshal.SizeOf(typeof(BSLogRecordEx)))), typeof(BSLogRecordEx));
                                 // 0x7b2 is 1970, so this is the same 1970-01-01 epoch used
                                 // elsewhere.
                                 DateTime DateTime = new DateTime(0x7b2, 1, 1).AddSeconds(BSLogRecord.eventTime);

@@ -4,13 +4,13 @@ using System.Text;
 using System.Diagnostics;
 
 using AccessControlViewModel;
-using AccessControlViewModel.TorvinixStructures;
+using AccessControlViewModel.SupremaStructures;
 using System.Data;
 using DAL;
 using EncryptionLayer;
 using AccessControlEnums;
 
-namespace Torvinix
+namespace Suprema
 {
     public partial class BioStation
     {
