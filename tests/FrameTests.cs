@@ -11,9 +11,9 @@ namespace AccessControl.Tests
         [Fact]
         public void EncryptionKeysForADeviceId()
         {
-            Assert.Equal("{ \"return\": \"11914764\" }", Server.Run("Encryption ServerKey1 12345"));
-            Assert.Matches("^\\{ \"return\": \"-?\\d{1,8}\" \\}$", Server.Run("Encryption ServerKey2 12345"));
-            Assert.Matches("^\\{ \"return\": \"-?\\d{1,8}\" \\}$", Server.Run("Encryption DeviceKey 12345"));
+            Assert.Equal("{ \"return\": \"11914764\" }", Server.Run("TorsaTra.Encryption ServerKey1 12345"));
+            Assert.Matches("^\\{ \"return\": \"-?\\d{1,8}\" \\}$", Server.Run("TorsaTra.Encryption ServerKey2 12345"));
+            Assert.Matches("^\\{ \"return\": \"-?\\d{1,8}\" \\}$", Server.Run("TorsaTra.Encryption DeviceKey 12345"));
         }
 
         [Fact]

@@ -7,7 +7,7 @@ namespace ZKTrapper.CommonEnums
             /// <summary>
             /// none is the last member, 10, not the default; an unset field reads as Format1.
             /// </summary>
-            Format1, Format2, Format3, Format4, Format5, Format6, Format7, Format8, Format9, Format10, none
+            Format1, Format2, Format3, Format4, Format5, Format6, Format7, Format8, Format9, Format10, none, yyyymmdd
         }
         /// <summary>
         /// Each member's underlying value is its position, not the threshold it names, so
@@ -35,7 +35,7 @@ namespace ZKTrapper.CommonEnums
         }
         public enum DeviceType
         {
-            ZMM, Iface, unknown
+            ZMM, Iface, unknown, F007, F12
         }
         public enum Pripherar
         {
