@@ -97,7 +97,7 @@ namespace zkemkeeper
         {
             if (terminal == null)
             {
-                lastError = ErrorNotConnected;
+                lastError = lastError != 0 ? lastError : ErrorNotConnected;
                 return null;
             }
             if (terminal.MachineNumber == 0)

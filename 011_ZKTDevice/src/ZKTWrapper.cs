@@ -522,7 +522,7 @@ namespace ZKTDevice
                     doorState = settings.doorState,
                     faceCount = settings.faceCount,
                     faceVer = settings.faceVer,
-                    fpCount = settings.faceCount,
+                    fpCount = settings.fingerCount,
                     fpVer = settings.fingerprintVer,
                     fw = settings.firmware,
                     highSpeedComparision = settings.highSpeedComparision,
@@ -1468,13 +1468,17 @@ namespace ZKTDevice
                 List<ZKTrapper.Model.UserInfo> UserInfos = new List<ZKTrapper.Model.UserInfo>();
                 GlobalVariabl.IsZKTDeviceBusy = true;
 
-                if (api.GetUserInfos((int)device_DB.Id, device_DB.Ip, (int)device_DB.Port,
+                if (!api.GetUserInfos((int)device_DB.Id, device_DB.Ip, (int)device_DB.Port,
                     device_DB.ConnectionPassword, ref UserInfos, out ex, ref ErrMsg))
-                    if (UserInfos.Count == 0)
-                    {
-                        ResultCode = (ushort)Enums.ServerResultCode.__Successful___OPERATION;
-                        return true;
-                    }
+                {
+                    ResultCode = (ushort)Enums.ServerResultCode.GetDataFromDevice_Fail;
+                    return false;
+                }
+                if (UserInfos.Count == 0)
+                {
+                    ResultCode = (ushort)Enums.ServerResultCode.__Successful___OPERATION;
+                    return true;
+                }
 
                 foreach (ZKTrapper.Model.UserInfo item in UserInfos)
                 {
@@ -1537,7 +1541,7 @@ namespace ZKTDevice
                         item.StatusInDataBase = 3;
                         item.StatusInDataBaseDetail.NumOfFaceIsDiff = true;
                     }
-                    if (item.cards.Count != userBiometricData.Cards.Count)
+                    if ((item.cards == null ? 0 : item.cards.Count) != userBiometricData.Cards.Count)
                     {
                         item.StatusInDataBase = 3;
                         item.StatusInDataBaseDetail.CardNOIsDiff = true;
@@ -1548,7 +1552,7 @@ namespace ZKTDevice
 
                 UsersList.RemoveAll(a => a.name == "GetDate");
 
-
+                ResultCode = (ushort)Enums.ServerResultCode.__Successful___OPERATION;
                 return true;
             }
             catch (Exception ex)
@@ -2068,7 +2072,7 @@ namespace ZKTDevice
                                                     sqlSelect.FindUserIDFromCardNO(item.CardID, ref UserId);
                                                     if (UserId > 0 && UserId != Item.UserID)
                                                     {
-                                                        sqlDelete.DeleteFromTblUser_Cards(Item.UserID, item.CardID);
+                                                        sqlDelete.DeleteFromTblUser_Cards(UserId, item.CardID);
                                                     }
                                                     else if (UserId > 0 && UserId == Item.UserID)
                                                     {

@@ -1841,6 +1841,7 @@ namespace ZKTrapper
                     user.UserName = name;
                     user.Privilage = (ushort)privilege;
                     user.Enabled = enabled;
+                    user.pin = password;
 
                     // Finger slots 0–9 are probed, and each slot that holds a template adds one to
                     // the count.
@@ -1962,6 +1963,7 @@ namespace ZKTrapper
                     user.UserName = name;
                     user.Privilage = (ushort)privilege;
                     user.Enabled = enabled;
+                    user.pin = password;
 
                     for (int fingerIndex = 0; fingerIndex < 10; fingerIndex++)
                     {
@@ -2099,6 +2101,7 @@ namespace ZKTrapper
                                 cardNumber = user.Cards[0].ToString();
                             password = user.pin;
                             privilege = user.Privilage;
+                            user.CardCount = user.FingerCount = user.FaceCount = 0;
 
                             // The card must be set before SSR_SetUserInfo, because that call
                             // attaches the pending card number to the user it writes.
@@ -2160,6 +2163,7 @@ namespace ZKTrapper
                             cardNumber = user.Cards[0].ToString();
                         password = user.pin;
                         privilege = user.Privilage;
+                        user.CardCount = user.FingerCount = user.FaceCount = 0;
 
                         if (cardNumber != "" && cardNumber != "0")
                         {
@@ -2311,6 +2315,7 @@ namespace ZKTrapper
                     user.UserName = name;
                     user.Privilage = (ushort)privilege;
                     user.Enabled = enabled;
+                    user.pin = password;
                     user.Fingers = new List<FingerInfo>();
 
                     for (int fingerIndex = 0; fingerIndex < 10; fingerIndex++)
