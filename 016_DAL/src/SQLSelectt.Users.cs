@@ -18,13 +18,7 @@ namespace DAL
         {
             try
             {
-                using (SqliteConnection con = DataBase.Open())
-                using (SqliteCommand cmd = DataBase.Command(con, "SELECT * FROM tblUsers ORDER BY User_ID"))
-                using (SqliteDataReader reader = cmd.ExecuteReader())
-                {
-                    dt = new DataTable();
-                    dt.Load(reader);
-                }
+                dt = Table("SELECT * FROM tblUsers ORDER BY User_ID");
                 return true;
             }
             catch (Exception)
@@ -38,23 +32,15 @@ namespace DAL
         /// </summary>
         public static int FindPartIDFromPartName(string PartName)
         {
-            using (SqliteConnection con = DataBase.Open())
-            using (SqliteCommand cmd = DataBase.Command(con, "SELECT PartID FROM tblParts WHERE PartName = @p0", PartName ?? ""))
-            {
-                object id = cmd.ExecuteScalar();
-                return id == null ? 0 : Convert.ToInt32(id);
-            }
+            object id = Scalar("SELECT PartID FROM tblParts WHERE PartName = @p0", PartName ?? "");
+            return id == null ? 0 : Convert.ToInt32(id);
         }
 
         public bool IsUserIDExists(ulong UserID, ref bool IsExists)
         {
             try
             {
-                using (SqliteConnection con = DataBase.Open())
-                using (SqliteCommand cmd = DataBase.Command(con, "SELECT COUNT(*) FROM tblUsers WHERE User_ID = @p0", (long)UserID))
-                {
-                    IsExists = Convert.ToInt64(cmd.ExecuteScalar()) > 0;
-                }
+                IsExists = Convert.ToInt64(Scalar("SELECT COUNT(*) FROM tblUsers WHERE User_ID = @p0", (long)UserID)) > 0;
                 return true;
             }
             catch (Exception)
@@ -70,13 +56,7 @@ namespace DAL
         {
             try
             {
-                using (SqliteConnection con = DataBase.Open())
-                using (SqliteCommand cmd = DataBase.Command(con, "SELECT * FROM tblUsers WHERE User_ID = @p0", (long)UserID))
-                using (SqliteDataReader reader = cmd.ExecuteReader())
-                {
-                    dt = new DataTable();
-                    dt.Load(reader);
-                }
+                dt = Table("SELECT * FROM tblUsers WHERE User_ID = @p0", (long)UserID);
                 return true;
             }
             catch (Exception)
@@ -92,12 +72,8 @@ namespace DAL
         {
             try
             {
-                using (SqliteConnection con = DataBase.Open())
-                using (SqliteCommand cmd = DataBase.Command(con, "SELECT User_ID FROM tblUser_Cards WHERE CardID = @p0 LIMIT 1", (long)CardID))
-                {
-                    object id = cmd.ExecuteScalar();
-                    UserID = id == null ? 0 : (ulong)Convert.ToInt64(id);
-                }
+                object id = Scalar("SELECT User_ID FROM tblUser_Cards WHERE CardID = @p0 LIMIT 1", (long)CardID);
+                UserID = id == null ? 0 : (ulong)Convert.ToInt64(id);
                 return true;
             }
             catch (Exception)
@@ -163,6 +139,27 @@ namespace DAL
             catch (Exception)
             {
                 return false;
+            }
+        }
+
+        static object Scalar(string sql, params object[] values)
+        {
+            using (SqliteConnection con = DataBase.Open())
+            using (SqliteCommand cmd = DataBase.Command(con, sql, values))
+            {
+                return cmd.ExecuteScalar();
+            }
+        }
+
+        static DataTable Table(string sql, params object[] values)
+        {
+            using (SqliteConnection con = DataBase.Open())
+            using (SqliteCommand cmd = DataBase.Command(con, sql, values))
+            using (SqliteDataReader reader = cmd.ExecuteReader())
+            {
+                DataTable dt = new DataTable();
+                dt.Load(reader);
+                return dt;
             }
         }
     }
