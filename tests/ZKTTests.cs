@@ -28,13 +28,13 @@ namespace AccessControl.Tests
             return JsonDocument.Parse(Server.Run(command)).RootElement;
         }
 
-        static uint Device(uint id)
+        static uint Device(uint id, int commKey = 0)
         {
             Server.Start();
             using (SqliteConnection con = DataBase.Open())
             {
-                DataBase.Command(con, "INSERT OR REPLACE INTO tblDevices (Id, Ip, Port, TemplateType, CardType) VALUES (@p0, '127.0.0.1', @p1, @p2, @p3)",
-                    id, 14000 + id, Enums.UserBioMetricFlag.DEVICE_ZKT_TYPE_9_2, Enums.CardType.ZKTWeigan26Bits).ExecuteNonQuery();
+                DataBase.Command(con, "INSERT OR REPLACE INTO tblDevices (Id, Ip, Port, TemplateType, CardType, ConnectionPassword) VALUES (@p0, '127.0.0.1', @p1, @p2, @p3, @p4)",
+                    id, 14000 + id, Enums.UserBioMetricFlag.DEVICE_ZKT_TYPE_9_2, Enums.CardType.ZKTWeigan26Bits, commKey).ExecuteNonQuery();
             }
             GlobalVariabl.DeviceList = SQLSelectt.GetAllDevicesFromTblDevices();
             return id;
@@ -461,6 +461,18 @@ namespace AccessControl.Tests
             Assert.Equal((ushort)Enums.ServerResultCode.You_can_not_OveWrite_and_Merge_together, list[0].ResultCode);
         }
 
+        [Fact]
+        public void ADeviceWithACommKeyServesTheUserJobsWithThatKeyOnly()
+        {
+            uint id = Device(4124, 77);
+            Assert.Equal(1000, Run("ZKTWrapper SearchDeviceTCP 127.0.0.1 " + id + " " + Port(id) + " 77").GetProperty("ResultCode").GetInt32());
+            DbUser(412401, "Keyed", 0, "", 0, null, "FINGER-KEYED");
+            Assert.Equal(207, Run("ZKTWrapper EnrollUserToDevice " + id + " [{\"UserID\":412401}]").GetProperty("ResultCode").GetInt32());
+            JsonElement users = Run("ZKTWrapper GetUserInfos {\"Id\":" + id + ",\"Ip\":\"127.0.0.1\",\"Port\":" + Port(id) + ",\"ConnectionPassword\":77}").GetProperty("UsersList");
+            Assert.Equal(412401UL, users[0].GetProperty("UserID").GetUInt64());
+            Assert.Equal("-2", Run("Api GetBasicInfo " + id + " 127.0.0.1 " + Port(id) + " 5").GetProperty("ResultMessage").GetString());
+        }
+
         [Theory]
         [InlineData("ZKTWrapper GetDeviceSettings 4199")]
         [InlineData("ZKTWrapper GetDeviceDateTime 4199")]
@@ -478,7 +490,7 @@ namespace AccessControl.Tests
         [Fact]
         public void AnAddressTheStandInDoesNotServeFailsToConnect()
         {
-            JsonElement r = Run("ZKTWrapper SearchDeviceTCP 192.0.2.1 4124 4370 0");
+            JsonElement r = Run("ZKTWrapper SearchDeviceTCP 192.0.2.1 4125 4370 0");
             Assert.False(r.GetProperty("return").GetBoolean());
             Assert.Equal(601, r.GetProperty("ResultCode").GetInt32());
         }

@@ -1783,8 +1783,7 @@ namespace ZKTrapper
 
         /// <summary>
         /// Worker for GetUserInfos. It lists every user with card, finger and face counts, but no
-        /// template data. It uses the shared SDK object instead of a new one per call, and it never
-        /// sets the comm password.
+        /// template data. It uses the shared SDK object instead of a new one per call.
         /// </summary>
         private bool GetUserInfos(int DevID, string ip, int port, int key)
         {
@@ -1807,6 +1806,7 @@ namespace ZKTrapper
                 int faceIndex = 50;
                 int errorCode = 0;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -1932,6 +1932,7 @@ namespace ZKTrapper
                 int faceIndex = 50;
                 int errorCode = 0;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -2074,6 +2075,7 @@ namespace ZKTrapper
                 // are made directly on the caller's UserInfo objects.
                 List<UserInfo> users = userInfos_g;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -2281,6 +2283,7 @@ namespace ZKTrapper
                 int faceIndex = 50;
                 int errorCode = 0;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -2400,6 +2403,7 @@ namespace ZKTrapper
                 ResultMessage_g = "";
                 exception_g = new Exception();
                 int errorCode = 0;
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -2491,6 +2495,7 @@ namespace ZKTrapper
                 string password = "";
                 int privilege = 0;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
