@@ -287,7 +287,7 @@ namespace AccessControl.Tests
             Assert.Equal("Reza", reza["Name"]);
             Assert.Equal(1L, reza["AdminLevel"]);
             Assert.Equal("4321", new EncryptionLayer.Encryption().AES_Decrypt((string)reza["password_string"]));
-            Assert.Equal((long)SQLSelectt.FindPartIDFromPartName("Sales"), reza["PartID"]);
+            Assert.Equal(SQLSelectt.FindPartIDFromPartName("Sales"), reza["PartID"]);
             UserBiometricData bio = DbBiometrics(411201);
             Assert.Equal("FINGER-REZA", Encoding.ASCII.GetString(bio.ZKTFingers.Single().Template));
             Assert.Equal("FACE-REZA", Encoding.ASCII.GetString(bio.ZKTFace.Single().FaceTemplates));

@@ -519,8 +519,8 @@ namespace AccessControlEnums
 
         public enum SupremaConfigurationTypeCode
         {
-            SYS_INFO,
-            TCPIP
+            SYS_INFO = 65,
+            TCPIP = 16
         }
 
         public enum SupremaResultCodes

@@ -25,3 +25,15 @@ namespace AccessControlViewModel
         }
     }
 }
+
+namespace BioStationCommonData
+{
+    /// <summary>The SDK result code BioStation's multi-user enrolment compares with.</summary>
+    public static class CodeLibrary
+    {
+        public enum ReturnCode
+        {
+            BS_SDK_SUCCESS = 0
+        }
+    }
+}

@@ -19,6 +19,7 @@ namespace DAL
             try
             {
                 dt = Table("SELECT * FROM tblUsers ORDER BY User_ID");
+                UsersAsTerminalsReadThem(dt);
                 return true;
             }
             catch (Exception)
@@ -57,6 +58,7 @@ namespace DAL
             try
             {
                 dt = Table("SELECT * FROM tblUsers WHERE User_ID = @p0", (long)UserID);
+                UsersAsTerminalsReadThem(dt);
                 return true;
             }
             catch (Exception)
@@ -132,6 +134,7 @@ namespace DAL
                             }
                         }
                     }
+                    AddSupremaBiometrics(con, Data, BioMetricFlag);
                 }
                 Data.Infos.ZKTFace.FaceCount = Data.ZKTFace.Count;
                 return true;

@@ -96,3 +96,50 @@ CREATE TABLE IF NOT EXISTS tblDeviceOperations
     IsSet INTEGER NOT NULL,
     PRIMARY KEY (DevID, Operation)
 );
+
+-- Suprema (BioStar 1): the logs read from the terminals, a device's status, FaceStation faces.
+CREATE TABLE IF NOT EXISTS tblLogs
+(
+    LogID INTEGER PRIMARY KEY AUTOINCREMENT,
+    DeviceID INTEGER NOT NULL,
+    UserID INTEGER NOT NULL DEFAULT 0,
+    LogDateTime TEXT NOT NULL,
+    EventID INTEGER NOT NULL DEFAULT 0,
+    TNA INTEGER NOT NULL DEFAULT 0,
+    DevIP TEXT,
+    CardNO TEXT,
+    DeviceType INTEGER NOT NULL DEFAULT 0,
+    RelayActivity INTEGER NOT NULL DEFAULT -1,
+    UserLevel INTEGER NOT NULL DEFAULT -1
+);
+
+CREATE TABLE IF NOT EXISTS tblDeviceStatus
+(
+    DevID INTEGER PRIMARY KEY,
+    LastReadLogCount INTEGER NOT NULL DEFAULT 0,
+    OperationResult INTEGER NOT NULL DEFAULT 0,
+    CommunicationStatus INTEGER NOT NULL DEFAULT 0,
+    CardIDBitOrder INTEGER NOT NULL DEFAULT 0,
+    CardIDByteOrder INTEGER NOT NULL DEFAULT 0,
+    CardIDType INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS tblUserFace_StillCut
+(
+    User_ID INTEGER NOT NULL,
+    FaceType INTEGER NOT NULL,
+    Image BLOB NOT NULL,
+    Length INTEGER NOT NULL DEFAULT 0
+);
+
+CREATE TABLE IF NOT EXISTS tblUserFace_Template
+(
+    User_ID INTEGER NOT NULL,
+    FaceType INTEGER NOT NULL,
+    TemplateNo INTEGER NOT NULL,
+    Template BLOB NOT NULL,
+    Size INTEGER NOT NULL DEFAULT 0,
+    CheckSum INTEGER NOT NULL DEFAULT 0,
+    Compressed INTEGER NOT NULL DEFAULT 0,
+    UpdatedIndex INTEGER NOT NULL DEFAULT 0
+);

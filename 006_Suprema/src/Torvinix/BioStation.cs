@@ -128,7 +128,7 @@ namespace Suprema
                 BioStationUserCommonStructor.cards = new List<UserBiometricData.Card>();
                 if (BioStationUserHDR.cardID != 0)
                 {
-                    UserBiometricData.Card card = new UserBiometricData.Card { Brand = AccessControlEnums.Enums.DeviceBrandFlag.BioStation, CardID = BioStationUserHDR.cardID, Card_CustomID = BioStationUserHDR.customID, ByPass = (BioStationUserHDR.bypassCard == 0 ? false : true), RegisterDate = DateTime.Now, CardType = DeviceCardType };
+                    UserBiometricData.Card card = new UserBiometricData.Card { Brand = AccessControlEnums.Enums.DeviceBrandFlag.BioStation, CardID = BioStationUserHDR.cardID, Card_CustomID = (uint)BioStationUserHDR.customID, ByPass = (BioStationUserHDR.bypassCard == 0 ? false : true), RegisterDate = DateTime.Now, CardType = DeviceCardType };
                     BioStationUserCommonStructor.cards.Add(card);
                 }
 
