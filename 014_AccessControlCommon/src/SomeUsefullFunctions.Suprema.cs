@@ -63,7 +63,7 @@ namespace AccessControlCommon
                     CardType = mifare ? Enums.CardType.WiegandCardFullByte : Enums.CardType.WiegandCardNormal;
                     break;
                 default:
-                    CardType = mifare ? Enums.CardType.MifareIso : em ? Enums.CardType.EM16h : Enums.CardType.ReserveT;
+                    CardType = mifare ? Enums.CardType.MifareIso : em ? Enums.CardType.EM16h : Enums.CardType.HIDProx;
                     break;
             }
             BitOrder = 0;

@@ -54,30 +54,44 @@ namespace DAL
             }
         }
 
-        /// <summary>Adds a user's BioStar 1 fingers (Suprema, ANSI, ISO, Torvinix formats) and FaceStation still-cuts asked for by the flag.</summary>
+        /// <summary>
+        /// Adds a user's BioStar 1 fingers (Suprema, ANSI, ISO, Torvinix formats): the templates of the formats the flag asks
+        /// for, and in Infos every stored template counted by format; and the FaceStation still-cuts when the flag asks for faces.
+        /// </summary>
         static void AddSupremaBiometrics(SqliteConnection con, UserBiometricData Data, long BioMetricFlag)
         {
             using (SqliteCommand cmd = DataBase.Command(con, "SELECT FingerIndex, Template, CheckSum, TemplateType FROM tblUserFingers WHERE User_ID = @p0 AND Kind = 0 "
-                + "AND (TemplateType & @p1) <> 0 AND TemplateType IN (@p2, @p3, @p4, @p5) ORDER BY FingerIndex", (long)Data.UserID, BioMetricFlag,
+                + "AND TemplateType IN (@p1, @p2, @p3, @p4) ORDER BY FingerIndex", (long)Data.UserID,
                 Enums.UserBioMetricFlag.SUPREMA, Enums.UserBioMetricFlag.ANSI, Enums.UserBioMetricFlag.ISO, Enums.UserBioMetricFlag.TorvinixFinger))
             using (SqliteDataReader reader = cmd.ExecuteReader())
             {
                 while (reader.Read())
                 {
                     UserBiometricData.Finger finger = new UserBiometricData.Finger { Index = reader.GetInt32(0), Template = (byte[])reader.GetValue(1), Checksum = reader.GetInt32(2) };
-                    switch ((Enums.UserBioMetricFlag)reader.GetInt64(3))
+                    long type = reader.GetInt64(3);
+                    bool asked = (type & BioMetricFlag) != 0;
+                    switch ((Enums.UserBioMetricFlag)type)
                     {
                         case Enums.UserBioMetricFlag.SUPREMA:
-                            Data.SupremaFingers.Add(finger);
                             Data.Infos.SupremaFinger.Add(finger);
+                            if (asked)
+                            {
+                                Data.SupremaFingers.Add(finger);
+                            }
                             break;
                         case Enums.UserBioMetricFlag.ANSI:
-                            Data.AnsiFingers.Add(finger);
                             Data.Infos.AnsiFinger.Add(finger);
+                            if (asked)
+                            {
+                                Data.AnsiFingers.Add(finger);
+                            }
                             break;
                         case Enums.UserBioMetricFlag.ISO:
-                            Data.IsoFingers.Add(finger);
                             Data.Infos.ISOFinger.Add(finger);
+                            if (asked)
+                            {
+                                Data.IsoFingers.Add(finger);
+                            }
                             break;
                         default:
                             Data.Infos.TorvinixFinger.Add(finger);

@@ -54,6 +54,7 @@ CREATE TABLE IF NOT EXISTS tblUsers
     Reserved1 BLOB,
     FingerID_Toosun INTEGER NOT NULL DEFAULT 0,
     AccessRelay_Toosun INTEGER NOT NULL DEFAULT 0,
+    AccessRelay_Obvidor INTEGER NOT NULL DEFAULT 0,
     IsActive INTEGER NOT NULL DEFAULT 1
 );
 

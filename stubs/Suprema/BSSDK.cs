@@ -123,7 +123,7 @@ namespace Suprema
             lock (gate)
             {
                 Load();
-                terminals.RemoveAll(x => x.Ip == terminal.Ip && x.Port == terminal.Port);
+                terminals.RemoveAll(x => x.Ip == terminal.Ip && x.Port == terminal.Port && x.UsbDrive == terminal.UsbDrive);
                 terminals.Add(terminal);
                 return terminal;
             }
@@ -135,7 +135,7 @@ namespace Suprema
             lock (gate)
             {
                 Load();
-                return terminals.Find(x => x.Ip == ip && x.Port == port);
+                return terminals.Find(x => x.Ip == ip && x.Port == port && x.UsbDrive == null);
             }
         }
 
