@@ -106,14 +106,6 @@ namespace AccessControlViewModel.SupremaStructures
     }
 
     [StructLayout(LayoutKind.Sequential)]
-    public struct BETnaEventConfigBLN
-    {
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)] public byte[] enabled;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 16)] public byte[] useRelay;
-        [MarshalAs(UnmanagedType.ByValArray, SizeConst = 256)] public byte[] eventStr;
-    }
-
-    [StructLayout(LayoutKind.Sequential)]
     public struct BETnaEventExConfigBLN
     {
         public int fixedTnaIndex;
@@ -151,7 +143,7 @@ namespace AccessControlViewModel.SupremaStructures
         public int tnaMode;
         public int tnaChange;
         public int tnaReserved;
-        public BETnaEventConfigBLN tnaEventConfig;
+        public BSTnaEventConfig tnaEventConfig;
         public BETnaEventExConfigBLN tnaEventExConfig;
         public int securityLevel;
         public int fastMode;

@@ -1,6 +1,3 @@
-using System;
-using Microsoft.Data.Sqlite;
-
 namespace DAL
 {
     public partial class SQLInsertt
@@ -8,32 +5,15 @@ namespace DAL
         /// <summary>Stores one still-cut (JPEG) of a FaceStation user, face type 1 to 5.</summary>
         public bool InsertIntoTblUserFace_StillCut(ulong UserID, int FaceType, byte[] Image, int Length)
         {
-            return Insert("INSERT INTO tblUserFace_StillCut (User_ID, FaceType, Image, Length) VALUES (@p0, @p1, @p2, @p3)", (long)UserID, FaceType, Image, Length);
+            return SQLUpdatee.Execute("INSERT INTO tblUserFace_StillCut (User_ID, FaceType, Image, Length) VALUES (@p0, @p1, @p2, @p3)", (long)UserID, FaceType, Image, Length);
         }
 
         /// <summary>Stores one face template of a FaceStation user (face type 1 to 5, template 1 to 25).</summary>
         public bool InsertIntoTblUserFace_Template(ulong UserID, int FaceType, int TemplateNo, byte[] Template, int Size, int CheckSum, int Reserved,
             byte Compressed, int UpdatedIndex)
         {
-            return Insert("INSERT INTO tblUserFace_Template (User_ID, FaceType, TemplateNo, Template, Size, CheckSum, Compressed, UpdatedIndex) "
+            return SQLUpdatee.Execute("INSERT INTO tblUserFace_Template (User_ID, FaceType, TemplateNo, Template, Size, CheckSum, Compressed, UpdatedIndex) "
                 + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", (long)UserID, FaceType, TemplateNo, Template, Size, CheckSum, Compressed, UpdatedIndex);
-        }
-
-        static bool Insert(string sql, params object[] values)
-        {
-            try
-            {
-                using (SqliteConnection con = DataBase.Open())
-                using (SqliteCommand cmd = DataBase.Command(con, sql, values))
-                {
-                    cmd.ExecuteNonQuery();
-                }
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
         }
     }
 }

@@ -6,7 +6,8 @@ namespace DAL
 {
     public partial class SQLUpdatee
     {
-        static bool Execute(string sql, params object[] values)
+        /// <summary>Runs one statement with its values as parameters; false when it fails.</summary>
+        internal static bool Execute(string sql, params object[] values)
         {
             try
             {

@@ -42,22 +42,7 @@ namespace Suprema
         /// <summary>Enrols numOfUser BS2UserHdr headers; their templates follow one another, numOfFinger × 768 bytes each.</summary>
         public static int BS_EnrollMultipleUserBioStation2(int handle, int numOfUser, IntPtr userHdr, byte[] templateData)
         {
-            return On(handle, t =>
-            {
-                Type type = StructType("BS2UserHdr");
-                int offset = 0;
-                for (int i = 0; i < numOfUser; i++)
-                {
-                    object header = Marshal.PtrToStructure(userHdr + i * Marshal.SizeOf(type), type);
-                    int r = EnrollUser(t, header, templateData, offset, "ID", null);
-                    if (r != BS_SDK_SUCCESS)
-                    {
-                        return r;
-                    }
-                    offset += Convert.ToInt32(Get(header, "numOfFinger")) * FingerBytes;
-                }
-                return BS_SDK_SUCCESS;
-            });
+            return EnrollUsers(handle, numOfUser, userHdr, templateData, "BS2UserHdr");
         }
 
         /// <summary>The number of users and of face templates (the FSUserHdrEx numOfFace counts).</summary>

@@ -108,12 +108,17 @@ namespace Suprema
             return On(handle, t => EnrollUser(t, Marshal.PtrToStructure(userHdr, StructType("BSUserHdrEx")), templateData, 0, "ID", null));
         }
 
-        /// <summary>Enrols numOfUser headers; their templates follow one another in templateData, numOfFinger × 768 bytes each.</summary>
         public static int BS_EnrollMultipleUserEx(int handle, int numOfUser, IntPtr userHdr, byte[] templateData)
+        {
+            return EnrollUsers(handle, numOfUser, userHdr, templateData, "BSUserHdrEx");
+        }
+
+        /// <summary>Enrols numOfUser headers of a layout; their templates follow one another in templateData, numOfFinger × 768 bytes each.</summary>
+        static int EnrollUsers(int handle, int numOfUser, IntPtr userHdr, byte[] templateData, string layout)
         {
             return On(handle, t =>
             {
-                Type type = StructType("BSUserHdrEx");
+                Type type = StructType(layout);
                 int offset = 0;
                 for (int i = 0; i < numOfUser; i++)
                 {

@@ -387,12 +387,12 @@ namespace Suprema
 
         public static int BS_ReadLog(int handle, int startTime, int endTime, ref int numOfLog, IntPtr logRecord)
         {
-            return ReadLog(handle, true, startTime, endTime, ref numOfLog, logRecord, "BSLogRecord", 8192);
+            return ReadLog(handle, true, startTime, endTime, ref numOfLog, logRecord, "BSLogRecord", 0);
         }
 
         public static int BS_ReadNextLog(int handle, int startTime, int endTime, ref int numOfLog, IntPtr logRecord)
         {
-            return ReadLog(handle, false, startTime, endTime, ref numOfLog, logRecord, "BSLogRecord", 8192);
+            return ReadLog(handle, false, startTime, endTime, ref numOfLog, logRecord, "BSLogRecord", 0);
         }
 
         public static int BS_ReadLogEx(int handle, int startTime, int endTime, ref int numOfLog, IntPtr logRecord)
@@ -407,7 +407,8 @@ namespace Suprema
 
         /// <summary>
         /// The first read takes the logs from startTime to endTime (0 = no bound, device seconds) and writes
-        /// the first packet; each next read writes the following packet of that range.
+        /// the first packet; each next read writes the following packet of that range. A packet holds at most
+        /// 21845 Ex records, or 32768 records of a BioStation (SDK type 8) and 8192 of the other terminals.
         /// </summary>
         static int ReadLog(int handle, bool first, int startTime, int endTime, ref int numOfLog, IntPtr buffer, string layout, int packet)
         {
@@ -417,6 +418,10 @@ namespace Suprema
                 if (!sessions.TryGetValue(handle, out s) || s.Terminal == null)
                 {
                     return (int)BSErr.BS_ERR_INVALID_HANDLE;
+                }
+                if (packet == 0)
+                {
+                    packet = s.Terminal.Type == 8 ? 32768 : 8192;
                 }
                 if (first)
                 {
