@@ -732,6 +732,24 @@ namespace AccessControlEnums
         }
 
         /// <summary>
+        /// Outcomes of copying a user from one terminal to another, cast into ServerResultCode.
+        /// </summary>
+        public enum GetUserResult
+        {
+            UserNotEnrolled = (int)ServerResultCode.CanNotReadDataFromDevice
+        }
+
+        public enum EnrollUserResult
+        {
+            CannotReadUserData = (int)ServerResultCode.CanNotEroleInDevice
+        }
+
+        public enum VerifyResult
+        {
+            Successful = (int)ServerResultCode.__Successful___OPERATION
+        }
+
+        /// <summary>
         /// Task states stored in CommonUserProperties.StatusInDataBase (4 = transferred to the device).
         /// </summary>
         public static class TaskStatements
