@@ -6,7 +6,7 @@ namespace DAL
     public partial class SQLDelete
     {
         /// <summary>
-        /// Deletes the user's tblUsers row; with AlsoRelated also its cards and templates.
+        /// Deletes the user's tblUsers row; with AlsoRelated also its cards, templates and FaceStation faces.
         /// </summary>
         public bool DeleteUserFromTblUsers(ulong UserID, bool AlsoRelated)
         {
@@ -19,6 +19,7 @@ namespace DAL
                     {
                         DataBase.Command(con, "DELETE FROM tblUser_Cards WHERE User_ID = @p0", (long)UserID).ExecuteNonQuery();
                         DataBase.Command(con, "DELETE FROM tblUserFingers WHERE User_ID = @p0", (long)UserID).ExecuteNonQuery();
+                        DeleteFaceStationFaces(UserID);
                     }
                 }
                 return true;
@@ -50,7 +51,7 @@ namespace DAL
         }
 
         /// <summary>
-        /// Deletes the user's templates whose type has a bit of TemplateType.
+        /// Deletes the user's templates whose type has a bit of TemplateType (Suprema1Face: the FaceStation faces).
         /// </summary>
         public bool DeleteBioMetricDataOfUser(ulong UserID, int TemplateType)
         {
@@ -60,6 +61,10 @@ namespace DAL
                 using (SqliteCommand cmd = DataBase.Command(con, "DELETE FROM tblUserFingers WHERE User_ID = @p0 AND (TemplateType & @p1) <> 0", (long)UserID, TemplateType))
                 {
                     cmd.ExecuteNonQuery();
+                }
+                if ((TemplateType & (int)AccessControlEnums.Enums.UserBioMetricFlag.Suprema1Face) != 0)
+                {
+                    DeleteFaceStationFaces(UserID);
                 }
                 return true;
             }

@@ -110,6 +110,7 @@ namespace DAL
                     }
                 }
                 Data.Infos.Suprema1Face.FaceCount = Data.SupremaFace.ImageDataList.Count;
+                AddSupremaFaceTemplates(con, Data);
             }
         }
     }
