@@ -77,15 +77,15 @@ namespace SFM3520Rapper
                 // (4-7), source (8-11), reserved/sub-command (12), checksum (13) and ETX (14). The
                 // copies below rely on these offsets.
                 byte[] Test = new byte[checked(1 + 2 + 1 + 4 + 4 + 1 + 1 + 1 - 1 + 1)];
-                Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
+                Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
                 // BitConverter writes the length little-endian, so 1 goes out as 0x01, 0x00.
                 Array.Copy(BitConverter.GetBytes(FieldLen), 0, Test, 1, 2);
-                Array.Copy(BitConverter.GetBytes(ID), 0, Test, 3, 1);
+                Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 3, 1);
                 Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 4, 4);
                 Array.Copy(BitConverter.GetBytes(SrcMachineID), 0, Test, 8, 4);
-                Array.Copy(BitConverter.GetBytes(Reserved), 0, Test, 12, 1);
-                Array.Copy(BitConverter.GetBytes(CheckSum), 0, Test, 13, 1);
-                Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 14, 1);
+                Array.Copy(BitConverter.GetBytes((short)Reserved), 0, Test, 12, 1);
+                Array.Copy(BitConverter.GetBytes((short)CheckSum), 0, Test, 13, 1);
+                Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 14, 1);
 
                 // No ReadTimeout is set, so the Read below waits until the sensor answers or the
                 // socket is closed.
@@ -152,14 +152,14 @@ namespace SFM3520Rapper
                 byte ETX = 0x0A;
 
                 byte[] Test = new byte[checked(1 + 2 + 1 + 4 + 4 + 1 + 1 + 1 - 1 + 1)];
-                Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
+                Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
                 Array.Copy(BitConverter.GetBytes(FieldLen), 0, Test, 1, 2);
-                Array.Copy(BitConverter.GetBytes(ID), 0, Test, 3, 1);
+                Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 3, 1);
                 Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 4, 4);
                 Array.Copy(BitConverter.GetBytes(SrcMachineID), 0, Test, 8, 4);
-                Array.Copy(BitConverter.GetBytes(Reserved), 0, Test, 12, 1);
-                Array.Copy(BitConverter.GetBytes(CheckSum), 0, Test, 13, 1);
-                Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 14, 1);
+                Array.Copy(BitConverter.GetBytes((short)Reserved), 0, Test, 12, 1);
+                Array.Copy(BitConverter.GetBytes((short)CheckSum), 0, Test, 13, 1);
+                Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 14, 1);
 
                 TcpClient tcpClient = new TcpClient(SensorIP, SensorPort);
                 NetworkStream stream = tcpClient.GetStream();
@@ -208,14 +208,14 @@ namespace SFM3520Rapper
                 byte ETX = 0x0A;
 
                 byte[] Test = new byte[checked(1 + 2 + 1 + 4 + 4 + 1 + 1 + 1 - 1 + 1)];
-                Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
+                Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
                 Array.Copy(BitConverter.GetBytes(FieldLen), 0, Test, 1, 2);
-                Array.Copy(BitConverter.GetBytes(ID), 0, Test, 3, 1);
+                Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 3, 1);
                 Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 4, 4);
                 Array.Copy(BitConverter.GetBytes(SrcMachineID), 0, Test, 8, 4);
-                Array.Copy(BitConverter.GetBytes(Reserved), 0, Test, 12, 1);
-                Array.Copy(BitConverter.GetBytes(CheckSum), 0, Test, 13, 1);
-                Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 14, 1);
+                Array.Copy(BitConverter.GetBytes((short)Reserved), 0, Test, 12, 1);
+                Array.Copy(BitConverter.GetBytes((short)CheckSum), 0, Test, 13, 1);
+                Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 14, 1);
 
                 TcpClient tcpClient = new TcpClient(SensorIP, SensorPort);
                 NetworkStream stream = tcpClient.GetStream();
@@ -262,14 +262,14 @@ namespace SFM3520Rapper
                 byte ETX = 0x0A;
 
                 byte[] Test = new byte[checked(1 + 2 + 1 + 4 + 4 + 1 + 1 + 1 - 1 + 1)];
-                Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
+                Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
                 Array.Copy(BitConverter.GetBytes(FieldLen), 0, Test, 1, 2);
-                Array.Copy(BitConverter.GetBytes(ID), 0, Test, 3, 1);
+                Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 3, 1);
                 Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 4, 4);
                 Array.Copy(BitConverter.GetBytes(SrcMachineID), 0, Test, 8, 4);
-                Array.Copy(BitConverter.GetBytes(Reserved), 0, Test, 12, 1);
-                Array.Copy(BitConverter.GetBytes(CheckSum), 0, Test, 13, 1);
-                Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 14, 1);
+                Array.Copy(BitConverter.GetBytes((short)Reserved), 0, Test, 12, 1);
+                Array.Copy(BitConverter.GetBytes((short)CheckSum), 0, Test, 13, 1);
+                Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 14, 1);
 
                 TcpClient tcpClient = new TcpClient(SensorIP, SensorPort);
                 NetworkStream stream = tcpClient.GetStream();
@@ -314,14 +314,14 @@ namespace SFM3520Rapper
                 byte ETX = 0x0A;
 
                 byte[] Test = new byte[checked(1 + 2 + 1 + 4 + 4 + 1 + 1 + 1 - 1 + 1)];
-                Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
+                Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
                 Array.Copy(BitConverter.GetBytes(FieldLen), 0, Test, 1, 2);
-                Array.Copy(BitConverter.GetBytes(ID), 0, Test, 3, 1);
+                Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 3, 1);
                 Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 4, 4);
                 Array.Copy(BitConverter.GetBytes(SrcMachineID), 0, Test, 8, 4);
-                Array.Copy(BitConverter.GetBytes(Reserved), 0, Test, 12, 1);
-                Array.Copy(BitConverter.GetBytes(CheckSum), 0, Test, 13, 1);
-                Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 14, 1);
+                Array.Copy(BitConverter.GetBytes((short)Reserved), 0, Test, 12, 1);
+                Array.Copy(BitConverter.GetBytes((short)CheckSum), 0, Test, 13, 1);
+                Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 14, 1);
 
                 TcpClient tcpClient = new TcpClient(SensorIP, SensorPort);
                 NetworkStream stream = tcpClient.GetStream();
@@ -367,14 +367,14 @@ namespace SFM3520Rapper
                 byte ETX = 0x0A;
 
                 byte[] Test = new byte[checked(1 + 2 + 1 + 4 + 4 + 1 + 1 + 1 - 1 + 1)];
-                Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
+                Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
                 Array.Copy(BitConverter.GetBytes(FieldLen), 0, Test, 1, 2);
-                Array.Copy(BitConverter.GetBytes(ID), 0, Test, 3, 1);
+                Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 3, 1);
                 Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 4, 4);
                 Array.Copy(BitConverter.GetBytes(SrcMachineID), 0, Test, 8, 4);
-                Array.Copy(BitConverter.GetBytes(Reserved), 0, Test, 12, 1);
-                Array.Copy(BitConverter.GetBytes(CheckSum), 0, Test, 13, 1);
-                Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 14, 1);
+                Array.Copy(BitConverter.GetBytes((short)Reserved), 0, Test, 12, 1);
+                Array.Copy(BitConverter.GetBytes((short)CheckSum), 0, Test, 13, 1);
+                Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 14, 1);
 
                 TcpClient tcpClient = new TcpClient(SensorIP, SensorPort);
                 NetworkStream stream = tcpClient.GetStream();
@@ -422,18 +422,18 @@ namespace SFM3520Rapper
                 uint CS_Tx = Convert.ToByte(BitConverter.GetBytes(RetParamTX)[0] + BitConverter.GetBytes(RetParamTX)[1] + BitConverter.GetBytes(RetParamTX)[2] + BitConverter.GetBytes(RetParamTX)[3]);
                 byte Reserved_tx = 0;
                 // The sum is 0x40 + 0x18 = 88, plus 0 + 115 + 0, giving 203. That is not above
-                // 256, so 203 is sent unchanged. Convert.ToByte throws if the final value is over
+                // 255, so 203 is sent unchanged. Convert.ToByte throws if the final value is over
                 // 255.
-                byte Checksum_Tx = Convert.ToByte(RuntimeHelpers.GetObjectValue(Interaction.IIf(checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) > 256L, checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256L, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
+                byte Checksum_Tx = Convert.ToByte(RuntimeHelpers.GetObjectValue(Interaction.IIf(checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) > 255L, checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256L, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
                 byte ETX = 0x0A;
                 byte[] Test = new byte[13];
-                Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
-                Array.Copy(BitConverter.GetBytes(ID), 0, Test, 1, 1);
+                Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
+                Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 1, 1);
                 Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 2, 4);
                 Array.Copy(BitConverter.GetBytes(RetParamTX), 0, Test, 6, 4);
-                Array.Copy(BitConverter.GetBytes(Reserved_tx), 0, Test, 10, 1);
-                Array.Copy(BitConverter.GetBytes(Checksum_Tx), 0, Test, 11, 1);
-                Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 12, 1);
+                Array.Copy(BitConverter.GetBytes((short)Reserved_tx), 0, Test, 10, 1);
+                Array.Copy(BitConverter.GetBytes((short)Checksum_Tx), 0, Test, 11, 1);
+                Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 12, 1);
 
                 TcpClient tcpClient = new TcpClient(SensorIP, SensorPort);
                 NetworkStream networkStream = tcpClient.GetStream();
@@ -481,10 +481,10 @@ namespace SFM3520Rapper
                         var UserInfo = new ListOfUsers();
                         byte[] RetParam = new byte[4];
                         Array.Copy(ServerResponse, RetParamPosition, RetParam, 0, 4);
-                        // The ID is rebuilt as text from the hex of bytes 3, 2, 1, 0 and parsed
+                        // The ID is rebuilt as text from two hex digits of each of bytes 3, 2, 1, 0 and parsed
                         // back. The checked casts throw above int.MaxValue, which ends up in the
                         // catch.
-                        int UserID = checked((int)Conversions.ToUInteger(Conversion.Hex(RetParam[3]) + Conversion.Hex(RetParam[2]) + Conversion.Hex(RetParam[1]) + Conversion.Hex(RetParam[0])));
+                        int UserID = checked((int)Conversions.ToUInteger(RetParam[3].ToString("X2") + RetParam[2].ToString("X2") + RetParam[1].ToString("X2") + RetParam[0].ToString("X2")));
                         UserInfo.UserID = checked((uint)UserID);
                         RetParamPosition = checked(RetParamPosition + 4);
                         UsersIDList.Add(UserInfo);
@@ -539,16 +539,16 @@ namespace SFM3520Rapper
             int RetParamTX = 0;
             uint CS_Tx = Convert.ToByte(BitConverter.GetBytes(RetParamTX)[0] + BitConverter.GetBytes(RetParamTX)[1] + BitConverter.GetBytes(RetParamTX)[2] + BitConverter.GetBytes(RetParamTX)[3]);
             byte Reserved_tx = 0;
-            byte Checksum_Tx = Convert.ToByte(RuntimeHelpers.GetObjectValue(Interaction.IIf(checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) > 256L, checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256L, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
+            byte Checksum_Tx = Convert.ToByte(RuntimeHelpers.GetObjectValue(Interaction.IIf(checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) > 255L, checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256L, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
             byte ETX = 0x0A;
             byte[] Test = new byte[13];
-            Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
-            Array.Copy(BitConverter.GetBytes(ID), 0, Test, 1, 1);
+            Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
+            Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 1, 1);
             Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 2, 4);
             Array.Copy(BitConverter.GetBytes(RetParamTX), 0, Test, 6, 4);
-            Array.Copy(BitConverter.GetBytes(Reserved_tx), 0, Test, 10, 1);
-            Array.Copy(BitConverter.GetBytes(Checksum_Tx), 0, Test, 11, 1);
-            Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 12, 1);
+            Array.Copy(BitConverter.GetBytes((short)Reserved_tx), 0, Test, 10, 1);
+            Array.Copy(BitConverter.GetBytes((short)Checksum_Tx), 0, Test, 11, 1);
+            Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 12, 1);
             TcpClient tcpClient = new TcpClient(SensorIP, SensorPort);
             NetworkStream networkStream = tcpClient.GetStream();
             networkStream.ReadTimeout = 90000;  // 90 seconds
@@ -587,7 +587,7 @@ namespace SFM3520Rapper
                         var UserInfo = new ListOfUsers();
                         var RetParam = new byte[4];
                         Array.Copy(ServerResponse, RetParamPosition, RetParam, 0, 4);
-                        var UserID = checked((int)Conversions.ToUInteger(Conversion.Hex(RetParam[3]) + Conversion.Hex(RetParam[2]) + Conversion.Hex(RetParam[1]) + Conversion.Hex(RetParam[0])));
+                        var UserID = checked((int)Conversions.ToUInteger(RetParam[3].ToString("X2") + RetParam[2].ToString("X2") + RetParam[1].ToString("X2") + RetParam[0].ToString("X2")));
                         UserInfo.UserID = checked((uint)UserID);
                         UserInfo.IsDuress = ServerResponse[checked(RetParamPosition + 4)] != 0;
                         UserInfo.IsAdmin = Conversions.ToBoolean(Interaction.IIf(ServerResponse[checked(RetParamPosition + 5)] != 0, true, false));
@@ -633,14 +633,14 @@ namespace SFM3520Rapper
             byte CheckSum = Convert.ToByte(FieldType + FieldLen + ID + DestMachineID + SrcMachineID + Reserved);
             byte ETX = 0x0A;
             byte[] Test = new byte[checked(1 + 2 + 1 + 4 + 4 + 1 + 1 + 1 - 1 + 1)];
-            Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
+            Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
             Array.Copy(BitConverter.GetBytes(FieldLen), 0, Test, 1, 2);
-            Array.Copy(BitConverter.GetBytes(ID), 0, Test, 3, 1);
+            Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 3, 1);
             Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 4, 4);
             Array.Copy(BitConverter.GetBytes(SrcMachineID), 0, Test, 8, 4);
-            Array.Copy(BitConverter.GetBytes(Reserved), 0, Test, 12, 1);
-            Array.Copy(BitConverter.GetBytes(CheckSum), 0, Test, 13, 1);
-            Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 14, 1);
+            Array.Copy(BitConverter.GetBytes((short)Reserved), 0, Test, 12, 1);
+            Array.Copy(BitConverter.GetBytes((short)CheckSum), 0, Test, 13, 1);
+            Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 14, 1);
 
             try
             {
@@ -688,16 +688,16 @@ namespace SFM3520Rapper
             // sum within one byte.
             int CS_Tx = checked((byte)unchecked(checked((byte)unchecked(checked((byte)unchecked(BitConverter.GetBytes(RetParamTX)[0] + BitConverter.GetBytes(RetParamTX)[1])) + BitConverter.GetBytes(RetParamTX)[2])) + BitConverter.GetBytes(RetParamTX)[3]));
             byte Reserved_tx = 0x00;
-            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 256, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
+            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 255, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
             byte ETX = 0x0A;
             byte[] Test = new byte[13];
-            Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
-            Array.Copy(BitConverter.GetBytes(ID), 0, Test, 1, 1);
+            Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
+            Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 1, 1);
             Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 2, 4);
             Array.Copy(BitConverter.GetBytes(RetParamTX), 0, Test, 6, 4);
-            Array.Copy(BitConverter.GetBytes(Reserved_tx), 0, Test, 10, 1);
-            Array.Copy(BitConverter.GetBytes(Checksum_Tx), 0, Test, 11, 1);
-            Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 12, 1);
+            Array.Copy(BitConverter.GetBytes((short)Reserved_tx), 0, Test, 10, 1);
+            Array.Copy(BitConverter.GetBytes((short)Checksum_Tx), 0, Test, 11, 1);
+            Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 12, 1);
 
             try
             {
@@ -753,17 +753,17 @@ namespace SFM3520Rapper
             Int32 RetParamTX = 0;
             uint CS_Tx = Convert.ToByte(BitConverter.GetBytes(RetParamTX)[0] + BitConverter.GetBytes(RetParamTX)[1] + BitConverter.GetBytes(RetParamTX)[2] + BitConverter.GetBytes(RetParamTX)[3]);
             byte Reserved_tx = 0;
-            byte Checksum_Tx = Convert.ToByte(RuntimeHelpers.GetObjectValue(Interaction.IIf(checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) > 256L, checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256L, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
+            byte Checksum_Tx = Convert.ToByte(RuntimeHelpers.GetObjectValue(Interaction.IIf(checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) > 255L, checked(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256L, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
 
             byte ETX = 0x0A;
             byte[] Test = new byte[13];
-            Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
-            Array.Copy(BitConverter.GetBytes(ID), 0, Test, 1, 1);
+            Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
+            Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 1, 1);
             Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 2, 4);
             Array.Copy(BitConverter.GetBytes(RetParamTX), 0, Test, 6, 4);
-            Array.Copy(BitConverter.GetBytes(Reserved_tx), 0, Test, 10, 1);
-            Array.Copy(BitConverter.GetBytes(Checksum_Tx), 0, Test, 11, 1);
-            Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 12, 1);
+            Array.Copy(BitConverter.GetBytes((short)Reserved_tx), 0, Test, 10, 1);
+            Array.Copy(BitConverter.GetBytes((short)Checksum_Tx), 0, Test, 11, 1);
+            Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 12, 1);
             try
             {
 	            TcpClient tcpClient = new TcpClient(SensorIP, SensorPort);
@@ -809,6 +809,8 @@ namespace SFM3520Rapper
 	                        TemplateData[i] = ServerResponse[checked(i + 13 + 13 + 1)];
 	                    // Always set to 2 on success; the reply is not consulted for the count.
 	                    TemplateNO = 2;
+	                    networkStream.Close();
+	                    tcpClient.Close();
 	                }
 	            }
 	            else
@@ -823,8 +825,7 @@ namespace SFM3520Rapper
             }
 
 
-            // Reached only after a successful copy. The stream and client are not closed on this
-            // path.
+            // Reached only after a successful copy.
             return true;
 
         }
@@ -844,16 +845,16 @@ namespace SFM3520Rapper
             int RetParamTX = 0;
             int CS_Tx = checked((byte)unchecked(checked((byte)unchecked(checked((byte)unchecked(BitConverter.GetBytes(RetParamTX)[0] + BitConverter.GetBytes(RetParamTX)[1])) + BitConverter.GetBytes(RetParamTX)[2])) + BitConverter.GetBytes(RetParamTX)[3]));
             byte Reserved_tx = 0x00;
-            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 256, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
+            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 255, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
             byte ETX = 0x0A;
             byte[] Test = new byte[13];
-            Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
-            Array.Copy(BitConverter.GetBytes(ID), 0, Test, 1, 1);
+            Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
+            Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 1, 1);
             Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 2, 4);
             Array.Copy(BitConverter.GetBytes(RetParamTX), 0, Test, 6, 4);
-            Array.Copy(BitConverter.GetBytes(Reserved_tx), 0, Test, 10, 1);
-            Array.Copy(BitConverter.GetBytes(Checksum_Tx), 0, Test, 11, 1);
-            Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 12, 1);
+            Array.Copy(BitConverter.GetBytes((short)Reserved_tx), 0, Test, 10, 1);
+            Array.Copy(BitConverter.GetBytes((short)Checksum_Tx), 0, Test, 11, 1);
+            Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 12, 1);
 
 
             try
@@ -905,16 +906,16 @@ namespace SFM3520Rapper
             int CS_Tx = checked((byte)unchecked(checked((byte)unchecked(checked((byte)unchecked(BitConverter.GetBytes(RetParamTX)[0] + BitConverter.GetBytes(RetParamTX)[1])) + BitConverter.GetBytes(RetParamTX)[2])) + BitConverter.GetBytes(RetParamTX)[3]));
             byte Reserved_tx = 0x00;
             // With UserID 25 the sum is 0x40 + 0x07 + 37 + 129 + 0 = 237, sent as is.
-            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 256, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
+            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 255, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
             byte ETX = 0x0A;
             byte[] Test = new byte[398];
-            Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
-            Array.Copy(BitConverter.GetBytes(ID), 0, Test, 1, 1);
+            Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
+            Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 1, 1);
             Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 2, 4);
             Array.Copy(BitConverter.GetBytes(RetParamTX), 0, Test, 6, 4);
-            Array.Copy(BitConverter.GetBytes(Reserved_tx), 0, Test, 10, 1);
-            Array.Copy(BitConverter.GetBytes(Checksum_Tx), 0, Test, 11, 1);
-            Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 12, 1);
+            Array.Copy(BitConverter.GetBytes((short)Reserved_tx), 0, Test, 10, 1);
+            Array.Copy(BitConverter.GetBytes((short)Checksum_Tx), 0, Test, 11, 1);
+            Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 12, 1);
             Array.Copy(TemplateData, 0, Test, 13, 384);
             // The frame ends with an extra 0x0A after the template bytes, besides the ETX at
             // offset 12.
@@ -940,19 +941,19 @@ namespace SFM3520Rapper
 	                RetParamTX = 384;
 	                CS_Tx = checked((byte)unchecked(checked((byte)unchecked(checked((byte)unchecked(BitConverter.GetBytes(RetParamTX)[0] + BitConverter.GetBytes(RetParamTX)[1])) + BitConverter.GetBytes(RetParamTX)[2])) + BitConverter.GetBytes(RetParamTX)[3]));
 	                // The only header difference in the second frame is reserved = 0x71. With
-	                // UserID 25 the checksum sum is 237 + 0x71 = 350, above 256, so 350 % 256 = 94
+	                // UserID 25 the checksum sum is 237 + 0x71 = 350, above 255, so 350 % 256 = 94
 	                // is sent.
 	                Reserved_tx = 0x71;
-	                Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 256, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
+	                Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 255, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
 	                ETX = 0x0A;
 	                Test = new byte[398];
-	                Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
-	                Array.Copy(BitConverter.GetBytes(ID), 0, Test, 1, 1);
+	                Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
+	                Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 1, 1);
 	                Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 2, 4);
 	                Array.Copy(BitConverter.GetBytes(RetParamTX), 0, Test, 6, 4);
-	                Array.Copy(BitConverter.GetBytes(Reserved_tx), 0, Test, 10, 1);
-	                Array.Copy(BitConverter.GetBytes(Checksum_Tx), 0, Test, 11, 1);
-	                Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 12, 1);
+	                Array.Copy(BitConverter.GetBytes((short)Reserved_tx), 0, Test, 10, 1);
+	                Array.Copy(BitConverter.GetBytes((short)Checksum_Tx), 0, Test, 11, 1);
+	                Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 12, 1);
 	                // Template bytes 384-767 go into the same payload slot as the first half.
 	                Array.Copy(TemplateData, 384, Test, 13, 384);
 	                Test[397] = 0x0A;
@@ -999,16 +1000,16 @@ namespace SFM3520Rapper
             // + 3 = 209.
             int CS_Tx = checked((byte)unchecked(checked((byte)unchecked(checked((byte)unchecked(BitConverter.GetBytes(RetParamTX)[0] + BitConverter.GetBytes(RetParamTX)[1])) + BitConverter.GetBytes(RetParamTX)[2])) + BitConverter.GetBytes(RetParamTX)[3]));
             byte Reserved_tx = 0x00;
-            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 256, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
+            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 255, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
             byte ETX = 0x0A;
             byte[] Test = new byte[13];
-            Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
-            Array.Copy(BitConverter.GetBytes(ID), 0, Test, 1, 1);
+            Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
+            Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 1, 1);
             Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 2, 4);
             Array.Copy(BitConverter.GetBytes(RetParamTX), 0, Test, 6, 4);
-            Array.Copy(BitConverter.GetBytes(Reserved_tx), 0, Test, 10, 1);
-            Array.Copy(BitConverter.GetBytes(Checksum_Tx), 0, Test, 11, 1);
-            Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 12, 1);
+            Array.Copy(BitConverter.GetBytes((short)Reserved_tx), 0, Test, 10, 1);
+            Array.Copy(BitConverter.GetBytes((short)Checksum_Tx), 0, Test, 11, 1);
+            Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 12, 1);
 
 
             try
@@ -1054,16 +1055,16 @@ namespace SFM3520Rapper
             int RetParamTX = 0;
             int CS_Tx = checked((byte)unchecked(checked((byte)unchecked(checked((byte)unchecked(BitConverter.GetBytes(RetParamTX)[0] + BitConverter.GetBytes(RetParamTX)[1])) + BitConverter.GetBytes(RetParamTX)[2])) + BitConverter.GetBytes(RetParamTX)[3]));
             byte Reserved_tx = 0x00;
-            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 256, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
+            byte Checksum_Tx = Convert.ToByte(checked(Interaction.IIf(Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx > 255, (Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx) % 256, Convert.ToByte(FieldType + ID) + ParamTx + CS_Tx + Reserved_tx)));
             byte ETX = 0x0A;
             byte[] Test = new byte[13];
-            Array.Copy(BitConverter.GetBytes(FieldType), 0, Test, 0, 1);
-            Array.Copy(BitConverter.GetBytes(ID), 0, Test, 1, 1);
+            Array.Copy(BitConverter.GetBytes((short)FieldType), 0, Test, 0, 1);
+            Array.Copy(BitConverter.GetBytes((short)ID), 0, Test, 1, 1);
             Array.Copy(BitConverter.GetBytes(DestMachineID), 0, Test, 2, 4);
             Array.Copy(BitConverter.GetBytes(RetParamTX), 0, Test, 6, 4);
-            Array.Copy(BitConverter.GetBytes(Reserved_tx), 0, Test, 10, 1);
-            Array.Copy(BitConverter.GetBytes(Checksum_Tx), 0, Test, 11, 1);
-            Array.Copy(BitConverter.GetBytes(ETX), 0, Test, 12, 1);
+            Array.Copy(BitConverter.GetBytes((short)Reserved_tx), 0, Test, 10, 1);
+            Array.Copy(BitConverter.GetBytes((short)Checksum_Tx), 0, Test, 11, 1);
+            Array.Copy(BitConverter.GetBytes((short)ETX), 0, Test, 12, 1);
 
 
             try
