@@ -1783,8 +1783,7 @@ namespace ZKTrapper
 
         /// <summary>
         /// Worker for GetUserInfos. It lists every user with card, finger and face counts, but no
-        /// template data. It uses the shared SDK object instead of a new one per call, and it never
-        /// sets the comm password.
+        /// template data. It uses the shared SDK object instead of a new one per call.
         /// </summary>
         private bool GetUserInfos(int DevID, string ip, int port, int key)
         {
@@ -1807,6 +1806,7 @@ namespace ZKTrapper
                 int faceIndex = 50;
                 int errorCode = 0;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -1841,6 +1841,7 @@ namespace ZKTrapper
                     user.UserName = name;
                     user.Privilage = (ushort)privilege;
                     user.Enabled = enabled;
+                    user.pin = password;
 
                     // Finger slots 0–9 are probed, and each slot that holds a template adds one to
                     // the count.
@@ -1931,6 +1932,7 @@ namespace ZKTrapper
                 int faceIndex = 50;
                 int errorCode = 0;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -1962,6 +1964,7 @@ namespace ZKTrapper
                     user.UserName = name;
                     user.Privilage = (ushort)privilege;
                     user.Enabled = enabled;
+                    user.pin = password;
 
                     for (int fingerIndex = 0; fingerIndex < 10; fingerIndex++)
                     {
@@ -2072,6 +2075,7 @@ namespace ZKTrapper
                 // are made directly on the caller's UserInfo objects.
                 List<UserInfo> users = userInfos_g;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -2099,6 +2103,7 @@ namespace ZKTrapper
                                 cardNumber = user.Cards[0].ToString();
                             password = user.pin;
                             privilege = user.Privilage;
+                            user.CardCount = user.FingerCount = user.FaceCount = 0;
 
                             // The card must be set before SSR_SetUserInfo, because that call
                             // attaches the pending card number to the user it writes.
@@ -2160,6 +2165,7 @@ namespace ZKTrapper
                             cardNumber = user.Cards[0].ToString();
                         password = user.pin;
                         privilege = user.Privilage;
+                        user.CardCount = user.FingerCount = user.FaceCount = 0;
 
                         if (cardNumber != "" && cardNumber != "0")
                         {
@@ -2277,6 +2283,7 @@ namespace ZKTrapper
                 int faceIndex = 50;
                 int errorCode = 0;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -2311,6 +2318,7 @@ namespace ZKTrapper
                     user.UserName = name;
                     user.Privilage = (ushort)privilege;
                     user.Enabled = enabled;
+                    user.pin = password;
                     user.Fingers = new List<FingerInfo>();
 
                     for (int fingerIndex = 0; fingerIndex < 10; fingerIndex++)
@@ -2395,6 +2403,7 @@ namespace ZKTrapper
                 ResultMessage_g = "";
                 exception_g = new Exception();
                 int errorCode = 0;
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
@@ -2486,6 +2495,7 @@ namespace ZKTrapper
                 string password = "";
                 int privilege = 0;
 
+                sharedDevice.SetCommPassword(Convert.ToInt32(key));
                 if (!sharedDevice.Connect_Net(ip, port))
                 {
                     sharedDevice.RefreshData(DevID);
