@@ -134,6 +134,7 @@ namespace DAL
                     }
                 }
                 Data.Infos.ZKTFace.FaceCount = Data.ZKTFace.Count;
+                Data.Infos.FP7000Finger = ReadFP7000Fingers(UserID);
                 return true;
             }
             catch (Exception)

@@ -96,3 +96,17 @@ CREATE TABLE IF NOT EXISTS tblDeviceOperations
     IsSet INTEGER NOT NULL,
     PRIMARY KEY (DevID, Operation)
 );
+
+-- Z84 part: the logs read from the devices (DAL.DataTransfer).
+CREATE TABLE IF NOT EXISTS tblLogs
+(
+    LogID INTEGER PRIMARY KEY AUTOINCREMENT,
+    DeviceID INTEGER NOT NULL,
+    UserID INTEGER NOT NULL,
+    LogDateTime TEXT NOT NULL,
+    EventID INTEGER NOT NULL DEFAULT 0,
+    DeviceTNA INTEGER NOT NULL DEFAULT 0,
+    DeviceType INTEGER NOT NULL DEFAULT 0,
+    CardNO TEXT,
+    DevIP TEXT
+);

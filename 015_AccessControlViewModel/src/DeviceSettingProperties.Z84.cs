@@ -1,0 +1,16 @@
+namespace AccessControlViewModel
+{
+    public partial class DeviceSettingProperties
+    {
+        public byte DevAddress;
+        public bool DevDHCP;
+        public bool DevUseServer;
+        public bool DevSynctime;
+        public string DevGateWay;
+        public string DevSubNet;
+        public string DevServerIP;
+        public string DevBoardVer;
+        public int DevLang;
+        public int DevMaxConn;
+    }
+}
