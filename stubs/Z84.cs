@@ -2,7 +2,8 @@
 // class Common.Z84. Each terminal (IP, port and device address) keeps its clock, logs and settings in memory for
 // the run. A terminal answers when something accepts a TCP connection at its IP and port (the sensor simulator,
 // stubs/SFM3520Simulator); the open connection is the handle. In short mode a terminal passes its link through to
-// its sensor and answers none of its own commands but leaving short mode and a reset.
+// its sensor and answers none of its own commands but leaving short mode and a reset. Before each command the
+// terminal takes what was typed at its keypad (the simulator's console: punches, card limits, black list) over the link.
 // Every FP_ call returns 0 on success: -1 no answer at the address, -2 unknown handle, -3 terminal in short mode,
 // -4 bad argument.
 using System;
@@ -43,9 +44,33 @@ namespace Common
             /// <summary>A user identified at the terminal: a new log entry at the terminal's clock.</summary>
             public void Punch(uint UserID, byte TNA, string Card = "")
             {
+                Punch(UserID, TNA, Card, DateTime.Now);
+            }
+
+            void Punch(uint UserID, byte TNA, string Card, DateTime When)
+            {
                 lock (terminals)
                 {
-                    Logs.Add(new LogRecord { UserID = UserID, Time = DateTime.Now + ClockOffset, TNA = TNA, Card = Card });
+                    Logs.Add(new LogRecord { UserID = UserID, Time = When + ClockOffset, TNA = TNA, Card = Card });
+                }
+            }
+
+            /// <summary>One line typed at the keypad at a time: "punch user [tna]", "cardlimit from to" or "blacklist card".</summary>
+            public void Keypad(DateTime When, string Line)
+            {
+                string[] w = Line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
+                if (w.Length >= 2 && w[0] == "punch" && uint.TryParse(w[1], out uint user))
+                {
+                    Punch(user, w.Length > 2 && byte.TryParse(w[2], out byte tna) ? tna : (byte)0, "", When);
+                }
+                else if (w.Length == 3 && w[0] == "cardlimit")
+                {
+                    CardLimitsFrom.Add(w[1]);
+                    CardLimitsTo.Add(w[2]);
+                }
+                else if (w.Length == 2 && w[0] == "blacklist")
+                {
+                    BlackList.Add(w[1]);
                 }
             }
         }
@@ -118,11 +143,34 @@ namespace Common
                 }
                 int colon = l.Endpoint.LastIndexOf(':');
                 Terminal t = Find(l.Endpoint.Substring(0, colon), int.Parse(l.Endpoint.Substring(colon + 1)), DeviceID);
+                TakeKeypad(l.Link, DeviceID, t);
                 if (t.ShortMode && !InShortMode)
                 {
                     return -3;
                 }
                 return Command(t);
+            }
+        }
+
+        /// <summary>Asks the other end of the link for the lines typed at this terminal's keypad; none where it cannot tell.</summary>
+        static void TakeKeypad(TcpClient Link, byte DeviceID, Terminal t)
+        {
+            try
+            {
+                NetworkStream stream = Link.GetStream();
+                stream.ReadTimeout = 1000;
+                stream.Write(new byte[] { 0x50, DeviceID }, 0, 2);
+                byte[] length = new byte[2];
+                stream.ReadExactly(length, 0, 2);
+                byte[] text = new byte[BitConverter.ToUInt16(length, 0)];
+                stream.ReadExactly(text, 0, text.Length);
+                foreach (string line in System.Text.Encoding.UTF8.GetString(text).Split('\n', StringSplitOptions.RemoveEmptyEntries))
+                {
+                    t.Keypad(DateTime.Parse(line.Substring(0, 19), System.Globalization.CultureInfo.InvariantCulture), line.Substring(20));
+                }
+            }
+            catch (Exception)
+            {
             }
         }
 

@@ -3,6 +3,9 @@
 // (0x40) frames from an in-memory sensor: users with their templates (384 bytes each, with a duress flag), an
 // admin level, and the system parameters. Each connection is served on its own thread, and each whole reply is
 // sent with one write. User IDs are kept as the 4 bytes the host sends.
+// Its console is the keypad of the FP7000 terminals at that address: a line "<address> punch <user> [tna]",
+// "<address> cardlimit <from> <to>" or "<address> blacklist <card>" is kept, with the time it was typed, until the
+// terminal library stand-in (stubs/Z84.cs) asks for that address's lines (a 0x50 frame: 0x50, address).
 // Usage: dotnet run --project stubs/SFM3520Simulator -- 5005
 using System;
 using System.Collections.Generic;
@@ -27,6 +30,7 @@ namespace SFM3520Simulator
         }
 
         readonly SortedDictionary<uint, User> users = new SortedDictionary<uint, User>();
+        readonly Dictionary<byte, List<string>> keypad = new Dictionary<byte, List<string>>();
         readonly TcpListener listener;
 
         public int Port { get; }
@@ -45,8 +49,30 @@ namespace SFM3520Simulator
         public static void Main(string[] args)
         {
             Sensor sensor = new Sensor(args.Length > 0 ? int.Parse(args[0]) : 5005);
-            Console.WriteLine("SFM3520 sensor simulator on 127.0.0.1:" + sensor.Port + "; Ctrl+C stops it.");
+            Console.WriteLine("SFM3520 sensor simulator on 127.0.0.1:" + sensor.Port + "; type \"<address> punch <user> [tna]\" for a terminal, Ctrl+C stops it.");
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                string[] words = line.Trim().Split(' ', 2);
+                if (words.Length == 2 && byte.TryParse(words[0], out byte address))
+                {
+                    sensor.Keypad(address, words[1]);
+                }
+            }
             Thread.Sleep(Timeout.Infinite);
+        }
+
+        /// <summary>Keeps a line typed at the keypad of the terminal at that address, with the time it was typed.</summary>
+        void Keypad(byte address, string line)
+        {
+            lock (keypad)
+            {
+                if (!keypad.ContainsKey(address))
+                {
+                    keypad[address] = new List<string>();
+                }
+                keypad[address].Add(DateTime.Now.ToString("s") + " " + line);
+            }
         }
 
         void Accept()
@@ -98,6 +124,23 @@ namespace SFM3520Simulator
                                 }
                             }
                             reply = Answer13(frame, data);
+                        }
+                        else if (first[0] == 0x50)
+                        {
+                            // The lines typed for one terminal address: u16 length, then the lines as UTF-8.
+                            byte[] address = new byte[1];
+                            if (!ReadAll(stream, address, 0, 1))
+                            {
+                                return;
+                            }
+                            string text;
+                            lock (keypad)
+                            {
+                                text = keypad.TryGetValue(address[0], out List<string> lines) ? string.Join("\n", lines) : "";
+                                keypad.Remove(address[0]);
+                            }
+                            byte[] bytes = System.Text.Encoding.UTF8.GetBytes(text);
+                            reply = BitConverter.GetBytes((ushort)bytes.Length).Concat(bytes).ToArray();
                         }
                         else
                         {
