@@ -357,6 +357,46 @@ namespace AccessControl.Tests
             Assert.Equal(527, code);
         }
 
+        [Fact]
+        public void ImportGivesEachUserTheCodeOfTheStepThatFailed()
+        {
+            SensorUsers(Port, (84051, 2), (84052, 2), (84053, 2));
+            List<CommonUserProperties> users = new List<CommonUserProperties>
+            {
+                new CommonUserProperties { UserID = 84052, Checked = true },
+                new CommonUserProperties { UserID = 84053, Checked = true }
+            };
+            ushort code = 0;
+            Assert.True(z84.GetUsersFromDeviceAndSaveInDB(IP, Port, 1, 99, "", ref users, ref code));
+            users.Insert(0, new CommonUserProperties { UserID = 84051, Checked = true });
+            users[1].OverWrite = false;
+            users[2].OverWrite = true;
+            // The database refuses: a new row for 84051, the fingers of 84052, the row of 84053.
+            string[] triggers =
+            {
+                "CREATE TRIGGER z84_no_insert BEFORE INSERT ON tblUsers WHEN NEW.User_ID = 84051 BEGIN SELECT RAISE(ABORT, 'refused'); END",
+                "CREATE TRIGGER z84_no_finger_delete BEFORE DELETE ON tblUserFingers WHEN OLD.User_ID = 84052 BEGIN SELECT RAISE(ABORT, 'refused'); END",
+                "CREATE TRIGGER z84_no_user_delete BEFORE DELETE ON tblUsers WHEN OLD.User_ID = 84053 BEGIN SELECT RAISE(ABORT, 'refused'); END"
+            };
+            using (SqliteConnection con = DataBase.Open())
+            {
+                foreach (string t in triggers)
+                {
+                    DataBase.Command(con, t).ExecuteNonQuery();
+                }
+                try
+                {
+                    Assert.True(z84.GetUsersFromDeviceAndSaveInDB(IP, Port, 1, 99, "", ref users, ref code));
+                    Assert.Equal(1000, code);
+                    Assert.Equal(new ushort[] { 81, 501, 45 }, users.Select(u => u.ResultCode));
+                }
+                finally
+                {
+                    DataBase.Command(con, "DROP TRIGGER z84_no_insert; DROP TRIGGER z84_no_finger_delete; DROP TRIGGER z84_no_user_delete").ExecuteNonQuery();
+                }
+            }
+        }
+
         [Theory]
         [InlineData("FP-BGRE", Enums.DeviceType.Fingerprint, Z84Common.DeviceReadersType.BarcodeOnly)]
         [InlineData("FP-BF2GRE", Enums.DeviceType.FingerprintPlus, Z84Common.DeviceReadersType.Barcode_FingerPrint)]
