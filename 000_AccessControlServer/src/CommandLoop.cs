@@ -300,6 +300,12 @@ namespace AccessControlServer
             {
                 return TimeSpan.Parse(text, CultureInfo.InvariantCulture);
             }
+            if (t == typeof(System.Net.Sockets.TcpClient))
+            {
+                // host:port opens a connection there (for the methods that talk over a caller's connection)
+                int colon = text.LastIndexOf(':');
+                return new System.Net.Sockets.TcpClient(text.Substring(0, colon), int.Parse(text.Substring(colon + 1), CultureInfo.InvariantCulture));
+            }
             if (t == typeof(byte[]) && text.StartsWith("["))
             {
                 return Array.ConvertAll(JsonSerializer.Deserialize<int[]>(text), b => (byte)b);

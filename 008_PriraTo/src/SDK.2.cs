@@ -950,6 +950,7 @@ namespace PriraTo
         #region  API Search
         public bool SearchUDP(Byte SearchTimeout, ref List<SearchDeviceResult> Result, ref GP_Return ResultCode, out Exception exception)
         {
+            UdpClient client = null;
             try
             {
                 UDPresult = new List<FoundedUDPDevice>();
@@ -959,7 +960,7 @@ namespace PriraTo
 
                 TimeSpan tsTimeout = TimeSpan.FromSeconds(10);
 
-                UdpClient client = new UdpClient();
+                client = new UdpClient();
 
                 Byte[] companyCode = Encoding.ASCII.GetBytes("Discover Target GTC");
 
@@ -982,15 +983,18 @@ namespace PriraTo
                         break;
                     }
                     Console.WriteLine("Got " + server.Address + " bytes from ");
+                    rRes.Add(new SearchDeviceResult { IP = server.Address.ToString(), Port = server.Port });
                 }
 
                 client.Close();
+                Result = rRes;
+                ResultCode = GP_Return.GP_SUCCESS;
                 return true;
 
             }
             catch (Exception ex)
             {
-                Client.Close();
+                client?.Close();
                 exception = ex;
                 return false;
             }

@@ -711,11 +711,12 @@ namespace PriraTo
                 num[1] = BitConverter.ToInt32(file, 4);
                 num[2] = BitConverter.ToInt32(file, 8);
                 flesize = file.Length;
-                // The file is rejected only when both checks fail: the first header value is not
-                // the product of the other two, and the file length is not that first value plus
+                Packet2 = file;
+                // The file is rejected when either check fails: the first header value is not
+                // the product of the other two, or the file length is not that first value plus
                 // 12. For example, a header of 153600, 320, 480 with a length of 153612 passes
                 // both.
-                if (!((num[0] == (num[1] * num[2]))) && !((flesize == num[0] + 12)))
+                if (!((num[0] == (num[1] * num[2]))) || !((flesize == num[0] + 12)))
                 {
                     ResultCode = GP_Return.GP_ERR_InvalidFile;
                     return false;
@@ -774,16 +775,17 @@ namespace PriraTo
                             // 528-byte chunks.
                             Array.Copy(Packet2, cout, Packet3, 12, flesize - cout);
                             SetAllPacket(Packet3, flesize - cout);
-                            cout = flesize;
                             pcout = flesize - cout + 12;
+                            cout = flesize;
                         }
-                        Packet = new byte[128];
+                        Packet = new byte[600];
                         SetCommand(20);// Command to set image.
                         SetConditionBits(2);
                         SetErrFlag(0);
                         SetFrameNumber(0);
                         SetDestinationID(DevID);
                         SetExtraData(0);
+                        SetData(Packet3, pcout); // The prefix and the chunk are the frame's data.
                         // Overrides the SetErrFlag(0) a few lines above, so each chunk request
                         // goes out with flag 6.
                         SetErrFlag(6);
@@ -806,9 +808,10 @@ namespace PriraTo
                         {
                             // if response was not containing two info above so it is a failed command and result code would be error number
                             ResultCode = (GP_Return)GetError();
+                            return false;
                         }
-                        return true;
                     }
+                    ResultCode = GP_Return.GP_SUCCESS;
                        
                 
 
@@ -1473,11 +1476,11 @@ namespace PriraTo
                         settings.ServerIP = Packet[26].ToString() + "." + Packet[25].ToString() + "." + Packet[24].ToString() + "." + Packet[23].ToString();
                         // Ports and delays are 4-byte Int32 values in machine byte order.
                         settings.ServerPort = BitConverter.ToInt32(Packet, 27);
-                        // Gateway and device IP are read in forward order, unlike the server IP
-                        // and the mask.
-                        settings.Gateway = Packet[31].ToString() + "." + Packet[32].ToString() + "." + Packet[33].ToString() + "." + Packet[34].ToString();
+                        // Gateway and device IP are read in reverse order, like the server IP and
+                        // the mask.
+                        settings.Gateway = Packet[34].ToString() + "." + Packet[33].ToString() + "." + Packet[32].ToString() + "." + Packet[31].ToString();
 
-                        settings.DeviceIP = Packet[35].ToString() + "." + Packet[36].ToString() + "." + Packet[37].ToString() + "." + Packet[38].ToString();
+                        settings.DeviceIP = Packet[38].ToString() + "." + Packet[37].ToString() + "." + Packet[36].ToString() + "." + Packet[35].ToString();
                         settings.DevicePort = BitConverter.ToInt32(Packet, 39);
                         settings.Mask = Packet[46].ToString() + "." + Packet[45].ToString() + "." + Packet[44].ToString() + "." + Packet[43].ToString();
                         settings.Password = BitConverter.ToInt32(Packet, 47);

@@ -92,8 +92,8 @@ namespace PriraTo
                         // host byte order with BitConverter. They match the way SetSettings writes
                         // them with GetBytes.
                         settings.ServerPort = BitConverter.ToInt32(this.Packet, 0x1b);
-                        settings.Gateway = this.Packet[0x1f] + "." + this.Packet[0x20] + "." + this.Packet[0x21] + "." + this.Packet[0x22];
-                        settings.DeviceIP = this.Packet[0x23] + "." + this.Packet[0x24] + "." + this.Packet[0x25] + "." + this.Packet[0x26];
+                        settings.Gateway = this.Packet[0x22] + "." + this.Packet[0x21] + "." + this.Packet[0x20] + "." + this.Packet[0x1f];
+                        settings.DeviceIP = this.Packet[0x26] + "." + this.Packet[0x25] + "." + this.Packet[0x24] + "." + this.Packet[0x23];
                         settings.DevicePort = BitConverter.ToInt32(this.Packet, 0x27);
                         // The mask is stored last octet first at 0x2b to 0x2e, the same as the
                         // server address.

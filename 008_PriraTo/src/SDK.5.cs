@@ -211,6 +211,7 @@ namespace PriraTo
                         }
                     }
 
+                    ResultCode = (GP_Return)GetError();
                     // Pages may arrive out of time order, so the list is sorted by time only after
                     // the last page.
                     Records.Sort((@record, record2) => @record.dateTime.CompareTo(record2.dateTime));
@@ -352,6 +353,7 @@ namespace PriraTo
                         }
                     }
 
+                    ResultCode = (GP_Return)GetError();
                     Records.Sort((@record, record2) => @record.dateTime.CompareTo(record2.dateTime));
                     return true;
                 }
@@ -490,6 +492,7 @@ namespace PriraTo
                         }
                     }
 
+                    ResultCode = (GP_Return)GetError();
                     Records.Sort((@record, record2) => @record.dateTime.CompareTo(record2.dateTime));
                     return true;
                 }

@@ -369,8 +369,7 @@ namespace PriraTo
                 netWorkStream.WriteTimeout = WriteTimeout;
                 if (netWorkStream.CanWrite && netWorkStream.CanRead)
                 {
-                    // This step alone leads with 0x03 instead of 0x01.
-                    byte[] iXXExtraData = new byte[4] { 0x03, (byte)fingerModuleSetting.FreeScanDelay, 0x91, 0xFF };
+                    byte[] iXXExtraData = new byte[4] { 0x01, (byte)fingerModuleSetting.FreeScanDelay, 0x91, 0xFF };
                     this.Packet = new byte[128];
                     SetCommand(46);
                     SetConditionBits(2);
@@ -900,7 +899,7 @@ namespace PriraTo
                 netWorkStream.WriteTimeout = WriteTimeout;
                 if (netWorkStream.CanWrite && netWorkStream.CanRead)
                 {
-                    byte[] iXXExtraData = new byte[4] { 0x03, (byte)fingerModuleSetting.FreeScanDelay, 0x91, 0xFF };
+                    byte[] iXXExtraData = new byte[4] { 0x01, (byte)fingerModuleSetting.FreeScanDelay, 0x91, 0xFF };
                     this.Packet = new byte[128];
                     SetCommand(46);
                     SetConditionBits(2);

@@ -117,7 +117,7 @@ namespace PriraTo
                 networkStream.ReadTimeout = 20000;
                 networkStream.WriteTimeout = 20000;
                 // The first frame carries only the user record. Templates go out only if the
-                // device replies ExtraData.
+                // device replies PacketAcknowledge.
                 if (networkStream.CanWrite & networkStream.CanRead)
                 {
                     // The bytes sent are the payload length plus the 17 framing bytes.
@@ -128,9 +128,9 @@ namespace PriraTo
                     Packet = new byte[Client.ReceiveBufferSize];
                     networkStream.Read(Packet, 0, Convert.ToInt32(Client.ReceiveBufferSize));
 
-                    // Success on the first frame means the device needs no templates, so none are
+                    // CommandExecuteSuccessfully on the first frame means the device needs no templates, so none are
                     // sent.
-                    if (IsValid() && GetError() == (byte)GP_Return.GP_SUCCESS)
+                    if (IsValid() && GetError() == (byte)GP_Return.GP_CommandExecuteSuccessfully)
                     {
                         Client.Close();
                         networkStream.Close();
@@ -139,7 +139,7 @@ namespace PriraTo
                     }
                     else
                     {
-                        if (IsValid() && GetError() == (byte)GP_Return.GP_ERR_ExtraData)
+                        if (IsValid() && GetError() == (byte)GP_Return.GP_PacketAcknowledge)
                             //whit ExtraData
                         {
                             // One frame is sent per template slot, in the order template,
@@ -170,9 +170,9 @@ namespace PriraTo
                                 // SetDatawithChkSum, which covers the 386 filled bytes plus two
                                 // zero bytes.
                                 SetDatawithChkSum(template[i].Template, 388);
-                                // MorePackage in the error field marks this as a follow-on
+                                // CommandExecuteSuccessfully in the error field marks this as a follow-on
                                 // template frame.
-                                SetErrFlag((byte)GP_Return.GP_ERR_MorePackage);
+                                SetErrFlag((byte)GP_Return.GP_CommandExecuteSuccessfully);
                                 Make_Packet();
 
                                 networkStream.Write(Packet, 0, GetDataLength() + 17);
@@ -180,10 +180,10 @@ namespace PriraTo
                                 Packet = new byte[Client.ReceiveBufferSize];
                                 networkStream.Read(Packet, 0, Convert.ToInt32(Client.ReceiveBufferSize));
 
-                                // Either ExtraData or MorePackage in the reply means the device
+                                // Either PacketAcknowledge or CommandExecuteSuccessfully in the reply means the device
                                 // accepted this frame and the loop continues. Any other code
                                 // aborts the enrollment and is returned.
-                                if (!(IsValid() && GetError() == (byte)GP_Return.GP_ERR_ExtraData | GetError() == (byte)GP_Return.GP_ERR_MorePackage))
+                                if (!(IsValid() && GetError() == (byte)GP_Return.GP_PacketAcknowledge | GetError() == (byte)GP_Return.GP_CommandExecuteSuccessfully))
                                 {
                                     Client.Close();
                                     networkStream.Close();
@@ -341,7 +341,7 @@ namespace PriraTo
                     Packet = new byte[Client.ReceiveBufferSize];
                     networkStream.Read(Packet, 0, Convert.ToInt32(Client.ReceiveBufferSize));
 
-                    if (IsValid() && GetError() == (byte)GP_Return.GP_SUCCESS)
+                    if (IsValid() && GetError() == (byte)GP_Return.GP_CommandExecuteSuccessfully)
                     {
                         Client.Close();
                         networkStream.Close();
@@ -350,7 +350,7 @@ namespace PriraTo
                     }
                     else
                     {
-                        if (IsValid() && GetError() == (byte)GP_Return.GP_ERR_ExtraData)
+                        if (IsValid() && GetError() == (byte)GP_Return.GP_PacketAcknowledge)
                         //whit ExtraData
                         {
                             for (int i = 0; i < datalenght; i++)
@@ -372,7 +372,7 @@ namespace PriraTo
                                 SetDestinationID(DevID);
                                 SetExtraData(datalenght);
                                 SetDatawithChkSum(template[i].Template, 388);
-                                SetErrFlag((byte)GP_Return.GP_ERR_MorePackage);
+                                SetErrFlag((byte)GP_Return.GP_CommandExecuteSuccessfully);
                                 Make_Packet();
 
                                 networkStream.Write(Packet, 0, GetDataLength() + 17);
@@ -380,9 +380,9 @@ namespace PriraTo
                                 Packet = new byte[Client.ReceiveBufferSize];
                                 networkStream.Read(Packet, 0, Convert.ToInt32(Client.ReceiveBufferSize));
 
-                                // ExtraData or MorePackage means continue. Any other code stops
+                                // PacketAcknowledge or CommandExecuteSuccessfully means continue. Any other code stops
                                 // the loop and is returned with false.
-                                if (!(IsValid() && GetError() == (byte)GP_Return.GP_ERR_ExtraData | GetError() == (byte)GP_Return.GP_ERR_MorePackage))
+                                if (!(IsValid() && GetError() == (byte)GP_Return.GP_PacketAcknowledge | GetError() == (byte)GP_Return.GP_CommandExecuteSuccessfully))
                                 {
                                     Client.Close();
                                     networkStream.Close();
@@ -529,14 +529,14 @@ namespace PriraTo
                     Packet = new byte[Client.ReceiveBufferSize];
                     networkStream.Read(Packet, 0, Convert.ToInt32(Client.ReceiveBufferSize));
 
-                    if (IsValid() && GetError() == (byte)GP_Return.GP_SUCCESS)
+                    if (IsValid() && GetError() == (byte)GP_Return.GP_CommandExecuteSuccessfully)
                     {
                         ResultCode = GP_Return.GP_SUCCESS;
                         return true;
                     }
                     else
                     {
-                        if (IsValid() && GetError() == (byte)GP_Return.GP_ERR_ExtraData)
+                        if (IsValid() && GetError() == (byte)GP_Return.GP_PacketAcknowledge)
                         //whit ExtraData
                         {
                             for (int i = 0; i < datalenght; i++)
@@ -558,7 +558,7 @@ namespace PriraTo
                                 SetDestinationID(DevID);
                                 SetExtraData(datalenght);
                                 SetDatawithChkSum(template[i].Template, 388);
-                                SetErrFlag((byte)GP_Return.GP_ERR_MorePackage);
+                                SetErrFlag((byte)GP_Return.GP_CommandExecuteSuccessfully);
                                 Make_Packet();
 
                                 networkStream.Write(Packet, 0, GetDataLength() + 17);
@@ -566,9 +566,9 @@ namespace PriraTo
                                 Packet = new byte[Client.ReceiveBufferSize];
                                 networkStream.Read(Packet, 0, Convert.ToInt32(Client.ReceiveBufferSize));
 
-                                // ExtraData or MorePackage means continue. Any other code is
+                                // PacketAcknowledge or CommandExecuteSuccessfully means continue. Any other code is
                                 // returned with false, and the connection is left open.
-                                if (!(IsValid() && GetError() == (byte)GP_Return.GP_ERR_ExtraData | GetError() == (byte)GP_Return.GP_ERR_MorePackage))
+                                if (!(IsValid() && GetError() == (byte)GP_Return.GP_PacketAcknowledge | GetError() == (byte)GP_Return.GP_CommandExecuteSuccessfully))
                                 {
                                     ResultCode = (GP_Return)GetError();
                                     return false;
@@ -781,10 +781,10 @@ namespace PriraTo
             }
             catch(Exception ex)
             {
-                // In this path ResultCode becomes Unknown, but the method still returns true.
+                // In this path ResultCode becomes Unknown and the method returns false.
                 exception = ex;
                 ResultCode = GP_Return.GP_ERR_Unknown;
-                return true;
+                return false;
             }
             finally
             {
@@ -855,10 +855,10 @@ namespace PriraTo
                         // Fields are read relative to offset 15. For example, start + 12 = 27 is
                         // CardID and start + 17 = 32 is byte 32.
                         int start = 15;
-                        // A FingerPrintCountInvalid reply still carries a full user record. That
+                        // A PacketFinish reply still carries a full user record. That
                         // record is taken with no templates fetched, and the person's Fingers list
                         // is left unchanged.
-                        if (IsValid() && GetError() == (byte)GP_Return.GP_ERR_FingerPrintCountInvalid)
+                        if (IsValid() && GetError() == (byte)GP_Return.GP_PacketFinish)
                         {
                             // The high nibble of byte 32 supplies bits 32..35 of the person
                             // number. For example, 0x35 gives AdminLevel 5 and adds 0x3<<32.
@@ -875,7 +875,7 @@ namespace PriraTo
                             // the loop for this person.
                             continue;
                         }
-                        else if (IsValid() && GetError() == (byte)GP_Return.GP_SUCCESS)
+                        else if (IsValid() && GetError() == (byte)GP_Return.GP_CommandExecuteSuccessfully)
                         {
                             item.PersonNumber = BitConverter.ToUInt32(Packet, start)|((long)(Packet[start+17]&0xf0) << (32-0x4)); 
                             item.Password = BitConverter.ToInt32(Packet, start + 4);
@@ -911,9 +911,9 @@ namespace PriraTo
                                 Thread.Sleep(50);
                                 Packet = new byte[Client.ReceiveBufferSize];
                                 networkStream.Read(Packet, 0, Convert.ToInt32(Client.ReceiveBufferSize));
-                                // If a reply is not Success, that half of the finger stays null
+                                // If a reply is not CommandExecuteSuccessfully, that half of the finger stays null
                                 // but the finger is still added.
-                                if (IsValid() && GetError() == (byte)GP_Return.GP_SUCCESS)
+                                if (IsValid() && GetError() == (byte)GP_Return.GP_CommandExecuteSuccessfully)
                                 {
                                     finger.template = new byte[384];
                                     // The template is 384 bytes starting at offset 15, and its
@@ -937,7 +937,7 @@ namespace PriraTo
                                 Thread.Sleep(50);
                                 Packet = new byte[Client.ReceiveBufferSize];
                                 networkStream.Read(Packet, 0, Convert.ToInt32(Client.ReceiveBufferSize));
-                                if (IsValid() && GetError() == (byte)GP_Return.GP_SUCCESS)
+                                if (IsValid() && GetError() == (byte)GP_Return.GP_CommandExecuteSuccessfully)
                                 {
                                     finger.templateConfirm = new byte[384];
                                     Array.Copy(Packet, 15, finger.templateConfirm, 0, 384);

@@ -61,8 +61,6 @@ namespace PriraTo
             GP_ERR_Unknown = 200,
 
             GP_ERR_FingerPrintCountInvalid = 201,
-            GP_ERR_ExtraData = GP_PacketAcknowledge,
-            GP_ERR_MorePackage = GP_CommandExecuteSuccessfully,
         }
 
         public enum KindMessage
