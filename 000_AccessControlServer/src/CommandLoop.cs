@@ -2,8 +2,10 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Linq.Expressions;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using System.Runtime.InteropServices;
 using System.Text;
 using System.Text.Json;
 using System.Text.Json.Serialization;
@@ -163,6 +165,7 @@ namespace AccessControlServer
                 }
                 object target = method.IsStatic ? null : Instance(type);
                 object result;
+                Dictionary<int, object> native = Prepare(method, values);
                 try
                 {
                     result = method.Invoke(target, values);
@@ -172,7 +175,11 @@ namespace AccessControlServer
                     Exception inner = ex.InnerException ?? ex;
                     return "error: " + inner.GetType().Name + ": " + inner.Message;
                 }
-                return Output(method, result, values);
+                finally
+                {
+                    Release(values, native);
+                }
+                return Output(method, result, values, native);
             }
             return "error: no form of " + type.Name + "." + methodName + " takes these arguments (" + lastError + ")";
         }
@@ -201,6 +208,11 @@ namespace AccessControlServer
                 ParameterInfo p = parameters[i];
                 Type t = p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType;
                 bool given = i < args.Count && args[i] != "_";
+                if (!given && typeof(Delegate).IsAssignableFrom(t))
+                {
+                    values[i] = new List<object[]>();
+                    continue;
+                }
                 if (!given)
                 {
                     if (p.IsOut || p.ParameterType.IsByRef)
@@ -223,7 +235,9 @@ namespace AccessControlServer
                 }
                 try
                 {
-                    values[i] = Convert(args[i], t);
+                    long size;
+                    values[i] = p.ParameterType != typeof(IntPtr) ? Convert(args[i], t)
+                        : long.TryParse(args[i], out size) ? new byte[size] : Convert(args[i], typeof(byte[]));
                 }
                 catch (Exception ex)
                 {
@@ -231,6 +245,55 @@ namespace AccessControlServer
                 }
             }
             return null;
+        }
+
+        /// <summary>
+        /// Native arguments: an IntPtr given as a size or as bytes (JSON or base64) becomes a buffer of the loop's
+        /// (printed back after the call); a callback left off becomes a recorder of its calls (printed too).
+        /// </summary>
+        static Dictionary<int, object> Prepare(MethodInfo method, object[] values)
+        {
+            Dictionary<int, object> native = new Dictionary<int, object>();
+            ParameterInfo[] parameters = method.GetParameters();
+            for (int i = 0; i < values.Length; i++)
+            {
+                byte[] bytes = values[i] as byte[];
+                List<object[]> calls = values[i] as List<object[]>;
+                if (parameters[i].ParameterType == typeof(IntPtr) && bytes != null)
+                {
+                    values[i] = IntPtr.Zero;
+                    if (bytes.Length > 0)
+                    {
+                        values[i] = Marshal.AllocHGlobal(bytes.Length);
+                        Marshal.Copy(bytes, 0, (IntPtr)values[i], bytes.Length);
+                        native[i] = bytes;
+                    }
+                }
+                else if (calls != null && typeof(Delegate).IsAssignableFrom(parameters[i].ParameterType))
+                {
+                    MethodInfo invoke = parameters[i].ParameterType.GetMethod("Invoke");
+                    ParameterExpression[] ps = invoke.GetParameters().Select(q => Expression.Parameter(q.ParameterType, q.Name)).ToArray();
+                    Expression record = Expression.Call(Expression.Constant(calls), typeof(List<object[]>).GetMethod("Add"),
+                        Expression.NewArrayInit(typeof(object), ps.Select(q => Expression.Convert(q, typeof(object)))));
+                    values[i] = Expression.Lambda(parameters[i].ParameterType, record, ps).Compile();
+                    native[i] = calls;
+                }
+            }
+            return native;
+        }
+
+        static void Release(object[] values, Dictionary<int, object> native)
+        {
+            foreach (KeyValuePair<int, object> n in native)
+            {
+                byte[] bytes = n.Value as byte[];
+                if (bytes != null)
+                {
+                    Marshal.Copy((IntPtr)values[n.Key], bytes, 0, bytes.Length);
+                    Marshal.FreeHGlobal((IntPtr)values[n.Key]);
+                    values[n.Key] = bytes;
+                }
+            }
         }
 
         static object Default(Type t)
@@ -314,7 +377,7 @@ namespace AccessControlServer
             }
         }
 
-        static string Output(MethodInfo method, object result, object[] values)
+        static string Output(MethodInfo method, object result, object[] values, Dictionary<int, object> native)
         {
             List<string> parts = new List<string>();
             if (method.ReturnType != typeof(void))
@@ -324,9 +387,9 @@ namespace AccessControlServer
             ParameterInfo[] parameters = method.GetParameters();
             for (int i = 0; i < parameters.Length; i++)
             {
-                if (parameters[i].ParameterType.IsByRef)
+                if (parameters[i].ParameterType.IsByRef || native.ContainsKey(i))
                 {
-                    parts.Add(JsonSerializer.Serialize(parameters[i].Name) + ": " + ToJson(values[i]));
+                    parts.Add(JsonSerializer.Serialize(parameters[i].Name) + ": " + ToJson(native.ContainsKey(i) ? native[i] : values[i]));
                 }
             }
             return parts.Count == 0 ? "ok" : "{ " + string.Join(", ", parts) + " }";
