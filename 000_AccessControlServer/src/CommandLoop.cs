@@ -208,9 +208,9 @@ namespace AccessControlServer
                 ParameterInfo p = parameters[i];
                 Type t = p.ParameterType.IsByRef ? p.ParameterType.GetElementType() : p.ParameterType;
                 bool given = i < args.Count && args[i] != "_";
-                if (!given && typeof(Delegate).IsAssignableFrom(t))
+                if (!given && (typeof(Delegate).IsAssignableFrom(t) || p.ParameterType == typeof(IntPtr)))
                 {
-                    values[i] = new List<object[]>();
+                    values[i] = t == typeof(IntPtr) ? IntPtr.Zero : new List<object[]>();
                     continue;
                 }
                 if (!given)
