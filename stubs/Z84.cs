@@ -56,7 +56,7 @@ namespace Common
             }
 
             /// <summary>One line typed at the keypad at a time: "punch user [tna]", "cardlimit from to" or "blacklist card".</summary>
-            public void Keypad(DateTime When, string Line)
+            internal void Keypad(DateTime When, string Line)
             {
                 string[] w = Line.Split(' ', StringSplitOptions.RemoveEmptyEntries);
                 if (w.Length >= 2 && w[0] == "punch" && uint.TryParse(w[1], out uint user))
