@@ -72,6 +72,19 @@ typedef struct { I enroll, device, manipulation; time_t when; } SuperLog;
 typedef struct { I enroll, granted, method, doorMode, funNumber, sensor; time_t when; } GeneralLog;
 typedef struct { I enroll; time_t when; I size; uint8_t* data; } PhotoLog;
 
+/* a log on the terminal and the SDK-side buffer that a Read/StartRead call loads and Get calls drain;
+   mark: how many records the last read reached (StartRead loads only those after it) */
+typedef struct
+{
+    uint8_t* items;
+    int count, mark;
+    uint8_t* buf;
+    int bufCount, bufPos;
+} LogSet;
+
+enum { SUPER = 0, GENERAL = 1 };
+static const size_t logSizes[] = { sizeof(SuperLog), sizeof(GeneralLog) };
+
 typedef struct
 {
     I enroll, privilege;
@@ -90,16 +103,9 @@ typedef struct
     I password;
     time_t clockBase, pcBase;
     User* users[MAX_USERS];
-    SuperLog* superLogs;
-    int superCount, superMark;
-    GeneralLog* generalLogs;
-    int generalCount, generalMark;
+    LogSet logs[2];
     PhotoLog* photoLogs;
     int photoCount;
-    SuperLog* superBuf;
-    int superBufCount, superBufPos;
-    GeneralLog* generalBuf;
-    int generalBufCount, generalBufPos;
     I* idBuf;
     int idBufCount, idBufPos;
     I info[INFO_COUNT];
@@ -359,14 +365,17 @@ static time_t device_now(Terminal* t)
     return t->clockBase + (time(NULL) - t->pcBase);
 }
 
+static void log_add(Terminal* t, int kind, const void* record)
+{
+    LogSet* s = &t->logs[kind];
+    s->items = realloc(s->items, (size_t)(s->count + 1) * logSizes[kind]);
+    memcpy(s->items + (size_t)s->count++ * logSizes[kind], record, logSizes[kind]);
+}
+
 static void super_log(Terminal* t, I m, I enroll, I manipulation)
 {
-    t->superLogs = grow(t->superLogs, t->superCount, sizeof(SuperLog));
-    SuperLog* l = &t->superLogs[t->superCount++];
-    l->enroll = enroll;
-    l->device = m;
-    l->manipulation = manipulation;
-    l->when = device_now(t);
+    SuperLog l = { enroll, m, manipulation, device_now(t) };
+    log_add(t, SUPER, &l);
 }
 
 static int find_user(Terminal* t, I enroll)
@@ -462,15 +471,20 @@ static int delete_users(Terminal* t)
     return n;
 }
 
+static void clear_buffer(LogSet* s)
+{
+    free(s->buf);
+    s->buf = NULL;
+    s->bufCount = s->bufPos = 0;
+}
+
 static void clear_buffers(Terminal* t)
 {
-    free(t->superBuf);
-    free(t->generalBuf);
+    clear_buffer(&t->logs[SUPER]);
+    clear_buffer(&t->logs[GENERAL]);
     free(t->idBuf);
-    t->superBuf = NULL;
-    t->generalBuf = NULL;
     t->idBuf = NULL;
-    t->superBufCount = t->superBufPos = t->generalBufCount = t->generalBufPos = t->idBufCount = t->idBufPos = 0;
+    t->idBufCount = t->idBufPos = 0;
 }
 
 /* ---------- connection and general ---------- */
@@ -631,13 +645,15 @@ EXPORT B _ClearKeeperData(I m)
     {
         free(t->photoLogs[i].data);
     }
-    free(t->superLogs);
-    free(t->generalLogs);
+    for (int k = SUPER; k <= GENERAL; k++)
+    {
+        free(t->logs[k].items);
+        t->logs[k].items = NULL;
+        t->logs[k].count = t->logs[k].mark = 0;
+    }
     free(t->photoLogs);
-    t->superLogs = NULL;
-    t->generalLogs = NULL;
     t->photoLogs = NULL;
-    t->superCount = t->superMark = t->generalCount = t->generalMark = t->photoCount = 0;
+    t->photoCount = 0;
     wset(&t->company, NULL);
     wset(&t->notify, NULL);
     for (int k = 0; k < FUNCKEYS; k++)
@@ -1057,103 +1073,112 @@ EXPORT B _GetUserEID(I m, I enroll, const W** out)
 
 /* ---------- logs ---------- */
 
-static B load_super(I m, int fromMark)
+static B log_load(I m, int kind, int fromMark)
 {
     Terminal* t = online(m);
     if (!t)
     {
         return 0;
     }
-    int from = fromMark ? t->superMark : 0;
-    free(t->superBuf);
-    t->superBufCount = t->superCount - from;
-    t->superBufPos = 0;
-    t->superBuf = malloc((size_t)(t->superBufCount + 1) * sizeof(SuperLog));
-    memcpy(t->superBuf, t->superLogs + from, (size_t)t->superBufCount * sizeof(SuperLog));
-    t->superMark = t->superCount;
-    return t->superBufCount ? ok() : fail(ERR_NO_DATA);
+    LogSet* s = &t->logs[kind];
+    int from = fromMark ? s->mark : 0;
+    free(s->buf);
+    s->bufCount = s->count - from;
+    s->bufPos = 0;
+    s->buf = malloc((size_t)(s->bufCount + 1) * logSizes[kind]);
+    memcpy(s->buf, s->items + (size_t)from * logSizes[kind], (size_t)s->bufCount * logSizes[kind]);
+    s->mark = s->count;
+    return s->bufCount ? ok() : fail(ERR_NO_DATA);
+}
+
+/* the next buffered record, or NULL with the error set */
+static const void* log_next(I m, int kind)
+{
+    Terminal* t = online(m);
+    if (!t)
+    {
+        return NULL;
+    }
+    LogSet* s = &t->logs[kind];
+    if (s->bufPos >= s->bufCount)
+    {
+        fail(ERR_NO_DATA);
+        return NULL;
+    }
+    ok();
+    return s->buf + (size_t)s->bufPos++ * logSizes[kind];
+}
+
+static B log_drop_buffer(I m, int kind)
+{
+    Terminal* t = online(m);
+    if (!t)
+    {
+        return 0;
+    }
+    clear_buffer(&t->logs[kind]);
+    return ok();
+}
+
+static B log_empty(I m, int kind)
+{
+    Terminal* t = online(m);
+    if (!t)
+    {
+        return 0;
+    }
+    t->logs[kind].count = t->logs[kind].mark = 0;
+    if (kind == GENERAL)
+    {
+        super_log(t, m, 0, 16);
+    }
+    return ok();
 }
 
 EXPORT B _ReadSuperLogData(I m)
 {
-    return load_super(m, 0);
+    return log_load(m, SUPER, 0);
 }
 
 EXPORT B _StartReadSuperLogData(I m)
 {
-    return load_super(m, 1);
+    return log_load(m, SUPER, 1);
 }
 
 EXPORT B _GetSuperLogData(I m, I* enroll, I* device, I* manipulation, I* y, I* mo, I* d, I* h, I* mi, I* s, I* lumiScore)
 {
     I* outs[] = { enroll, device, manipulation, y, mo, d, h, mi, s, lumiScore };
     zero_outs(outs, 10);
-    Terminal* t = online(m);
-    if (!t)
+    const SuperLog* l = log_next(m, SUPER);
+    if (!l)
     {
         return 0;
     }
-    if (t->superBufPos >= t->superBufCount)
-    {
-        return fail(ERR_NO_DATA);
-    }
-    SuperLog* l = &t->superBuf[t->superBufPos++];
     *enroll = l->enroll;
     *device = l->device;
     *manipulation = l->manipulation;
     split_time(l->when, y, mo, d, h, mi, s, NULL);
-    return ok();
+    return 1;
 }
 
 EXPORT B _DeleteReadSuperLogData(I m)
 {
-    Terminal* t = online(m);
-    if (!t)
-    {
-        return 0;
-    }
-    free(t->superBuf);
-    t->superBuf = NULL;
-    t->superBufCount = t->superBufPos = 0;
-    return ok();
+    return log_drop_buffer(m, SUPER);
 }
 
 EXPORT B _EmptySuperLogData(I m)
 {
-    Terminal* t = online(m);
-    if (!t)
-    {
-        return 0;
-    }
-    t->superCount = t->superMark = 0;
-    return ok();
-}
-
-static B load_general(I m, int fromMark)
-{
-    Terminal* t = online(m);
-    if (!t)
-    {
-        return 0;
-    }
-    int from = fromMark ? t->generalMark : 0;
-    free(t->generalBuf);
-    t->generalBufCount = t->generalCount - from;
-    t->generalBufPos = 0;
-    t->generalBuf = malloc((size_t)(t->generalBufCount + 1) * sizeof(GeneralLog));
-    memcpy(t->generalBuf, t->generalLogs + from, (size_t)t->generalBufCount * sizeof(GeneralLog));
-    t->generalMark = t->generalCount;
-    return t->generalBufCount ? ok() : fail(ERR_NO_DATA);
+    return log_empty(m, SUPER);
 }
 
 EXPORT B _ReadGeneralLogData(I m)
 {
-    return load_general(m, 0);
+    return log_load(m, GENERAL, 0);
 }
 
 EXPORT B _StartReadGeneralLogData(I m)
 {
-    return load_general(m, 1);
+    return log_load(m, GENERAL, 1);
 }
 
 EXPORT B _GetGeneralLogData(I m, I* enroll, I* granted, I* method, I* doorMode, I* funNumber, I* sensor,
@@ -1161,16 +1186,11 @@ EXPORT B _GetGeneralLogData(I m, I* enroll, I* granted, I* method, I* doorMode, 
 {
     I* outs[] = { enroll, granted, method, doorMode, funNumber, sensor, y, mo, d, h, mi, s, lumiScore };
     zero_outs(outs, 13);
-    Terminal* t = online(m);
-    if (!t)
+    const GeneralLog* l = log_next(m, GENERAL);
+    if (!l)
     {
         return 0;
     }
-    if (t->generalBufPos >= t->generalBufCount)
-    {
-        return fail(ERR_NO_DATA);
-    }
-    GeneralLog* l = &t->generalBuf[t->generalBufPos++];
     *enroll = l->enroll;
     *granted = l->granted;
     *method = l->method;
@@ -1178,32 +1198,17 @@ EXPORT B _GetGeneralLogData(I m, I* enroll, I* granted, I* method, I* doorMode, 
     *funNumber = l->funNumber;
     *sensor = l->sensor;
     split_time(l->when, y, mo, d, h, mi, s, NULL);
-    return ok();
+    return 1;
 }
 
 EXPORT B _DeleteReadGeneralLogData(I m)
 {
-    Terminal* t = online(m);
-    if (!t)
-    {
-        return 0;
-    }
-    free(t->generalBuf);
-    t->generalBuf = NULL;
-    t->generalBufCount = t->generalBufPos = 0;
-    return ok();
+    return log_drop_buffer(m, GENERAL);
 }
 
 EXPORT B _EmptyGeneralLogData(I m)
 {
-    Terminal* t = online(m);
-    if (!t)
-    {
-        return 0;
-    }
-    t->generalCount = t->generalMark = 0;
-    super_log(t, m, 0, 16);
-    return ok();
+    return log_empty(m, GENERAL);
 }
 
 /* ---------- device information, door, time, firmware ---------- */
@@ -1274,11 +1279,11 @@ EXPORT B _GetDeviceStatus(I m, I status, uint32_t* val)
     }
     else if (status == 5)
     {
-        v = (uint32_t)t->superCount;
+        v = (uint32_t)t->logs[SUPER].count;
     }
     else if (status == 6)
     {
-        v = (uint32_t)t->generalCount;
+        v = (uint32_t)t->logs[GENERAL].count;
     }
     else if (status == 7)
     {
@@ -1418,13 +1423,12 @@ EXPORT B _SetDoorStatus(I m, I status, I delay)
     t->doorStatus = status;
     t->doorDelay = status == 2 ? delay : 0;
     t->doorSince = now_ms();
-    t->generalLogs = grow(t->generalLogs, t->generalCount, sizeof(GeneralLog));
-    GeneralLog* l = &t->generalLogs[t->generalCount++];
-    memset(l, 0, sizeof *l);
-    l->granted = 1;
-    l->doorMode = status;
-    l->funNumber = funNumbers[status];
-    l->when = device_now(t);
+    GeneralLog l = { 0 };
+    l.granted = 1;
+    l.doorMode = status;
+    l.funNumber = funNumbers[status];
+    l.when = device_now(t);
+    log_add(t, GENERAL, &l);
     super_log(t, m, 0, 11);
     return ok();
 }
