@@ -2175,6 +2175,11 @@ EXPORT B _GeneralOperationXML(I m, W** reqResp)
         end++;
     }
     W* root = wdupn(s + (start < n ? start : n), start < n ? end - start : 0);
+    if (!root[0])
+    {
+        free(root);
+        return fail(ERR_NO_DATA);
+    }
     char* name = wutf8(root);
     W* resp = NULL;
     WBuf r = { 0 };
