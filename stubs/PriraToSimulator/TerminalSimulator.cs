@@ -68,6 +68,8 @@ namespace PriraToSimulator
             public List<byte[]> Pages;
             public Person Enrolling;
             public int Expected;
+            public int Received;
+            public byte Refusal;
             public Person Reading;
             public int ChunkKey = -1;
             public int ChunkOffset;
@@ -488,6 +490,8 @@ namespace PriraToSimulator
                 }
                 s.Enrolling = p;
                 s.Expected = extra;
+                s.Received = 0;
+                s.Refusal = 0;
                 return Reply(f, Ack, 0, null);
             }
             if (s.Enrolling == null || data.Length != 388)
@@ -495,24 +499,29 @@ namespace PriraToSimulator
                 return Reply(f, Fail, 0, null);
             }
             byte[] template = data.Take(384).ToArray();
-            if (template.Sum(b => (int)b) != BitConverter.ToInt32(data, 384))
+            s.Received++;
+            if (s.Refusal == 0 && template.Sum(b => (int)b) != BitConverter.ToInt32(data, 384))
             {
-                return Reply(f, PacketError, 0, null);
+                s.Refusal = PacketError;
             }
             // Condition 0x02 asks the terminal to refuse a finger that another person already has.
-            if (f[1] == 0x02 && Persons.Any(p => p.Number != s.Enrolling.Number && p.Templates.Any(t => t.SequenceEqual(template))))
+            if (s.Refusal == 0 && f[1] == 0x02 && Persons.Any(p => p.Number != s.Enrolling.Number && p.Templates.Any(t => t.SequenceEqual(template))))
             {
-                s.Enrolling = null;
-                return Reply(f, FingerRepeated, 0, null);
+                s.Refusal = FingerRepeated;
             }
             s.Enrolling.Templates.Add(template);
-            if (s.Enrolling.Templates.Count < s.Expected)
+            if (s.Received < s.Expected)
             {
-                return Reply(f, Ack, 0, null);
+                return Reply(f, s.Refusal != 0 ? s.Refusal : Ack, 0, null);
             }
-            Store(s.Enrolling);
+            // The refusal is repeated for the rest of the person's templates and the person is not stored.
+            byte answer = s.Refusal != 0 ? s.Refusal : Done;
+            if (s.Refusal == 0)
+            {
+                Store(s.Enrolling);
+            }
             s.Enrolling = null;
-            return Reply(f, Done, 0, null);
+            return Reply(f, answer, 0, null);
         }
 
         void Store(Person p)
