@@ -22,12 +22,6 @@ namespace AccessControlCommon
             return (Flags & Flag) == Flag;
         }
 
-        /// <summary>The sum of a template's (or hash's) bytes.</summary>
-        public static int GetFingerCheckSum(byte[] Data)
-        {
-            return Data == null ? 0 : Data.Sum(x => (int)x);
-        }
-
         public static string ReverseString(string Text)
         {
             char[] chars = Text.ToCharArray();

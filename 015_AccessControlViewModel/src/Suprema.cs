@@ -9,7 +9,6 @@ namespace AccessControlViewModel
     {
         public short AccessRelay_Obvidor;
         public ulong FingerID_Obvidor;
-        public byte[] PasswordFaceST;
         public ushort[] FingerCheckSum;
     }
 
@@ -88,16 +87,7 @@ namespace AccessControlViewModel
 
     public partial class DeviceSettingProperties
     {
-        public string DevBoardVer;
-        public bool DevDHCP;
-        public string DevGateWay;
-        public int DevLang;
-        public int DevMaxConn;
-        public string DevServerIP;
         public uint DevServerPort;
-        public string DevSubNet;
-        public int DevSynctime;
-        public bool DevUseServer;
     }
 
     /// <summary>Device-table fields to update; only those whose _Flag is set are written.</summary>

@@ -137,6 +137,7 @@ namespace DAL
                     AddSupremaBiometrics(con, Data, BioMetricFlag);
                 }
                 Data.Infos.ZKTFace.FaceCount = Data.ZKTFace.Count;
+                Data.Infos.FP7000Finger = ReadFP7000Fingers(UserID);
                 return true;
             }
             catch (Exception)
