@@ -44,7 +44,11 @@ namespace ZalneNo.CommonEnums
             ISO14443B = 0x21,
             FELICA = 0x22,
             Label15693 = 0x30,
-            CPUCard = 0x50
+            CPUCard = 0x50,
+            MifareCard = 0x60,
+            HIDCard = 0x61,
+            NormalCard = 0x62,
+            EEMarineCard = 0x63
         }
         /// <summary>
         /// The values are seconds, as the names show. For example, MT_2m = 120 and MT_30m = 1800.
