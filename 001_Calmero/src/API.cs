@@ -335,7 +335,7 @@ namespace Calmero
                                     // FingerDuressIndex2 of the user's fingerDuress, each stored
                                     // as 1 or 0. The finger loop picks the entry whose position
                                     // matches the finger counter. For example, finger 2 reads the
-                                    // FingerDuressIndex0 flag.
+                                    // FingerDuressIndex0 flag; fingers past the fifth read 0.
                                     fingerDuressListsdk.Add((SomeUsefullFunctions.IsflagFavorable(
                                             deviceUserInfo.user.fingerDuress, (int)BiometricEnums.EnrollmentDataFlags.unknown1) == true ? 1 : 0));
 
@@ -371,7 +371,7 @@ namespace Calmero
                                     // store the raw index and the full 27668-byte buffer.
                                     if (!Insert.InsertUserFingersIntoDB(Item.UserID,
                                                 deviceUserInfo.fingers[FingerCounterIndicator].Index + 1, fingerTemplate1,
-                                                checkSum, fingerDuressListsdk[FingerCounterIndicator], (0), 0, 0,
+                                                checkSum, (FingerCounterIndicator < fingerDuressListsdk.Count ? fingerDuressListsdk[FingerCounterIndicator] : 0), (0), 0, 0,
                                                 0, Enums.UserBioMetricFlag.Figner, 0, 0))
                                     {
                                         Item.ResultCode = (ushort)(Enums.ServerResultCode.Could_not_Insert_Finger_Template);
@@ -489,7 +489,7 @@ namespace Calmero
                                     // still read from offset 384.
                                     if (!Insert.InsertUserFingersIntoDB(Item.UserID,
                                         (int)deviceUserInfo.fingers[FingerCounterIndicator].Index, fingerTemplate,
-                                        checkSum, fingerDuressListsdk[FingerCounterIndicator], (0), 0, 0, 0,
+                                        checkSum, (FingerCounterIndicator < fingerDuressListsdk.Count ? fingerDuressListsdk[FingerCounterIndicator] : 0), (0), 0, 0, 0,
                                         Enums.UserBioMetricFlag.Figner, 0, 0))
                                     {
                                         Item.ResultCode = (ushort)(Enums.ServerResultCode.Could_not_Insert_Finger_Template);
@@ -506,7 +506,7 @@ namespace Calmero
                                 // The cards are rebuilt straight from the device data, so they
                                 // carry the device's card type rather than the per-card type
                                 // mapping used in ValidateUserInfoToCommon.
-                                foreach (ZalneNo.ViewModel.CardModel item in deviceUserInfo.cards)
+                                foreach (ZalneNo.ViewModel.CardModel item in deviceUserInfo.cards ?? new List<ZalneNo.ViewModel.CardModel>())
                                 {
                                     UserBiometricData.Card card = new UserBiometricData.Card()
                                     {
@@ -672,7 +672,7 @@ namespace Calmero
                                 // line above set that ID from the operator's item.
                                 if (!Insert.InsertUserFingersIntoDB(user.UserID,
                                    (int)deviceUserInfo.fingers[FingerCounterIndicator].Index, fingerTemplate,
-                                   checkSum, fingerDuressListsdk[FingerCounterIndicator], 0, 0, 0, 0,
+                                   checkSum, (FingerCounterIndicator < fingerDuressListsdk.Count ? fingerDuressListsdk[FingerCounterIndicator] : 0), 0, 0, 0, 0,
                                    Enums.UserBioMetricFlag.Figner, 0, 0))
                                 {
                                     Item.ResultCode = (ushort)(Enums.ServerResultCode.Could_not_Insert_Finger_Template);

@@ -501,8 +501,6 @@ namespace Talrilia
         {
             try
             {
-                // FaceCount is not copied here, unlike the other counters that the getter reads.
-                // Whatever Settings initializes it to is what gets sent.
                 deviceSettings = new Settings()
                 {
                     id = settings.ID,
@@ -519,7 +517,7 @@ namespace Talrilia
 
                 };
 
-                deviceSettings.FingerCount = settings.FingerCount;
+                deviceSettings.FaceCount = settings.FaceCount;
                 deviceSettings.ManagerMaxCount = GetDeviceManagerMaxCount(settings.ManagerMaxCount);
                 deviceSettings.language = GetDeviceLanguage(settings.Language);
                 deviceSettings.AutoPowerOff = settings.AutoPowerOff;
@@ -1897,8 +1895,7 @@ namespace Talrilia
                                         byte[] template = new byte[27668];
                                         Array.Copy(userInfoFromDevices.faces[i4].template, 0, template, 0, userInfoFromDevices.faces[i4].template.Length);
                                         // Faces go through the finger insert under the FACE index
-                                        // and the TalriliaFingerStand flag, not TalriliaFaceStand.
-                                        // Reads that filter by flag have to include this.
+                                        // and the TalriliaFaceStand flag.
                                         if (!sqlInsert.InsertUserFingersIntoDB(
                                             validatedUser.UserID,
                                             (int)Enums.TalriliaFingerTemplateIndex.FACE,
@@ -1909,7 +1906,7 @@ namespace Talrilia
                                             0,
                                             0,
                                             0,
-                                            Enums.UserBioMetricFlag.TalriliaFingerStand,
+                                            Enums.UserBioMetricFlag.TalriliaFaceStand,
                                             0,
                                             0))
                                         {
@@ -2012,7 +2009,7 @@ namespace Talrilia
                                             0,
                                             0,
                                             0,
-                                            Enums.UserBioMetricFlag.TalriliaFingerStand,
+                                            Enums.UserBioMetricFlag.TalriliaFaceStand,
                                             0,
                                             0))
                                         {
@@ -2174,7 +2171,7 @@ namespace Talrilia
                                         0,
                                         0,
                                         0,
-                                        Enums.UserBioMetricFlag.TalriliaFingerStand,
+                                        Enums.UserBioMetricFlag.TalriliaFaceStand,
                                         0,
                                         0))
                                     {
@@ -2468,7 +2465,7 @@ namespace Talrilia
                                             0,
                                             0,
                                             0,
-                                            Enums.UserBioMetricFlag.TalriliaFingerStand,
+                                            Enums.UserBioMetricFlag.TalriliaFaceStand,
                                             0,
                                             0))
                                         {
@@ -2563,7 +2560,7 @@ namespace Talrilia
                                             0,
                                             0,
                                             0,
-                                            Enums.UserBioMetricFlag.TalriliaFingerStand,
+                                            Enums.UserBioMetricFlag.TalriliaFaceStand,
                                             0,
                                             0))
                                         {
@@ -2717,7 +2714,7 @@ namespace Talrilia
                                         0,
                                         0,
                                         0,
-                                        Enums.UserBioMetricFlag.TalriliaFingerStand,
+                                        Enums.UserBioMetricFlag.TalriliaFaceStand,
                                         0,
                                         0))
                                     {
@@ -3424,9 +3421,7 @@ namespace Talrilia
                     return false;
                 }
 
-                // Uses the non-short-circuit '|', so a null faces list still evaluates faces.Count
-                // and throws. The exception is logged and the method returns false.
-                if (user.faces == null | user.faces.Count == 0)
+                if (user.faces == null || user.faces.Count == 0)
                 {
                     ResultCode = 645;
                     return false;
@@ -3497,7 +3492,7 @@ namespace Talrilia
 
         /// <summary>
         /// Starts the SDK's real-time log listener on serverPort and subscribes the static handler.
-        /// Calling it again adds another subscription, and each log would then be handled twice.
+        /// Calling it again keeps one subscription, so each log is handled once.
         /// </summary>
         public static bool InitContext(int serverPort)
         {
@@ -3505,6 +3500,7 @@ namespace Talrilia
             {
                 TalriliaWrapper talriliaWrapper = new TalriliaWrapper();
                 talriliaWrapper.InitRealTimeLog(serverPort);
+                TalriliaSDK.Common.OnLogRecived -= new TalriliaSDK.Common.dgEventRaiser(OnLogRecived);
                 TalriliaSDK.Common.OnLogRecived += new TalriliaSDK.Common.dgEventRaiser(OnLogRecived);
                 return true;
             }
@@ -3660,9 +3656,8 @@ namespace Talrilia
                 int row = 1;
                 foreach (var item in lst)
                 {
-                    // Each event type must exist in the Talrilia brand event list. If one is
-                    // missing, eventData is null and the next access throws, which aborts the
-                    // whole read.
+                    // An event type missing from the Talrilia brand event list gets an empty
+                    // description.
                     AccessControlViewModel.BrandEventData eventData = brandEventDatas.Find(x => x.Id == Convert.ToInt32(item.eventType));
                     string strShamsiDate = "";
                     AccessControlCommon.DateAndTimeFunctions.ConvertMiladiToShamsi(item.dt, ref strShamsiDate, true);
@@ -3675,7 +3670,7 @@ namespace Talrilia
                         LogTime = item.dt.ToString("HH:mm:ss"),
                         DevID = Convert.ToUInt32(item.DeviceID),
                         EventType = Convert.ToInt32(item.eventType),
-                        EventDescription = eventData.Name.ToString(),
+                        EventDescription = eventData == null ? "" : eventData.Name.ToString(),
                         TNA = Convert.ToInt32(item.preCard),
                         TNAname = Convert.ToInt32(item.preCard) == 255 | item.preCard == TalriliaSDK.Enums.Trf_Precard.NoAction ? "" : item.preCard.ToString(),
                         CardNo = "",
