@@ -36,11 +36,5 @@ namespace AccessControlEnums
         public enum TalriliaTrf_AntiPassback { None = 0, In = 1, Out = 2 }
 
         public enum TalriliaTrf_EventType { Unknown = 0, Finger = 1, Card = 2, Password = 3, Face = 4, Denied = 5 }
-
-        /// <summary>The operation recorded after a daylight-saving clock set: Mehr (autumn) or Farvardin (spring).</summary>
-        public enum TalriliaDeviceSetOperationCode { Set_Timee = 1, Set_Time = 2 }
-
-        /// <summary>The template index a face is stored under, after the finger indexes 0 to 9.</summary>
-        public enum TalriliaFingerTemplateIndex { FACE = 10 }
     }
 }
