@@ -21,7 +21,7 @@ namespace AccessControlViewModel
         public DateTime LastLogTime { get; set; }
         public bool IsActiveMehr { get; set; }
         public bool IsActiveFarvardin { get; set; }
-        /// <summary>The device's activation check (no column: false until the activation is checked).</summary>
+        /// <summary>The device's activation (column IsActivationOK, default off; nothing in the program sets it).</summary>
         public bool IsActivationOK { get; set; }
         public bool SyncTimeWithServer { get; set; }
         public string Place { get; set; }

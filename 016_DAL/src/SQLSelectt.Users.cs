@@ -84,7 +84,8 @@ namespace DAL
 
         /// <summary>
         /// Reads a user's cards and the templates whose type has a bit of BioMetricFlag (a sum of Enums.UserBioMetricFlag).
-        /// ZKT templates (DEVICE_ZKT_TYPE_9_2) go to ZKTFingers, or to ZKTFace for the face kind (50).
+        /// ZKT templates (DEVICE_ZKT_TYPE_9_2) go to ZKTFingers, or to ZKTFace for the face kind (50); Talrilia fingers
+        /// (TalriliaFingerStand) to TalriliaFingers and Infos.TalriliaFinger, Talrilia faces (TalriliaFaceStand) to TalriliaFace.
         /// </summary>
         public bool GetBioMetricDataOfOneUserFromDB(ulong UserID, long BioMetricFlag, ref UserBiometricData Data)
         {
@@ -130,10 +131,20 @@ namespace DAL
                                     Data.ZKTFingers.Add(new UserBiometricData.Finger { Index = index, Template = template });
                                 }
                             }
+                            else if (type == (long)AccessControlEnums.Enums.UserBioMetricFlag.TalriliaFingerStand)
+                            {
+                                Data.TalriliaFingers.Add(new UserBiometricData.Finger { Index = index, Template = template });
+                            }
+                            else if (type == (long)AccessControlEnums.Enums.UserBioMetricFlag.TalriliaFaceStand)
+                            {
+                                Data.TalriliaFace.Add(new UserBiometricData.FaceTalrilia { FaceTemplates = template });
+                            }
                         }
                     }
                 }
                 Data.Infos.ZKTFace.FaceCount = Data.ZKTFace.Count;
+                Data.Infos.TalriliaFinger = Data.TalriliaFingers;
+                Data.Infos.TalriliaFace.FaceCount = Data.TalriliaFace.Count;
                 return true;
             }
             catch (Exception)

@@ -15,6 +15,7 @@ CREATE TABLE IF NOT EXISTS tblDevices
     LastLogTime TEXT,
     IsActiveMehr INTEGER NOT NULL DEFAULT 0,
     IsActiveFarvardin INTEGER NOT NULL DEFAULT 0,
+    IsActivationOK INTEGER NOT NULL DEFAULT 0,
     SyncTimeWithServer INTEGER NOT NULL DEFAULT 0,
     Place TEXT
 );

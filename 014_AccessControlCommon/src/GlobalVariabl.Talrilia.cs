@@ -1,0 +1,8 @@
+namespace AccessControlCommon
+{
+    public static partial class GlobalVariabl
+    {
+        /// <summary>Set while a Talrilia terminal job runs (CLTalriliaSDK).</summary>
+        public static bool IsTalriliaDevicesBusy;
+    }
+}
