@@ -11,7 +11,7 @@ namespace DAL
         /// Inserts a user's tblUsers row; the department is its part (tblParts), made when new.
         /// </summary>
         public bool InsertIntoTblUsersCommonData(ulong UserID, ulong Unused, string FP7000card, string department, string name,
-            byte adminLevel, int securityLevel, double accessGroupMask, int authMode, int bypassCard, int disabled, ulong CardcustomID,
+            byte adminLevel, int securityLevel, double accessGroupMask, long authMode, int bypassCard, int disabled, ulong CardcustomID,
             long startDateTime, long expireDateTime, string password, byte[] PasswordFaceST, int headerVersion, object reserved,
             int authLimitCount, byte[] DuressMask, int statusMask, int timedAntiPassback, int CardversionOrVersion,
             object CommandCardFlag_BLN, object CardFlag_BLN, object OPmode_BLN, object Dualmode_BLN, string Reserved2, byte[] Reserved1,
