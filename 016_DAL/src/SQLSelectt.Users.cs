@@ -145,6 +145,7 @@ namespace DAL
                 Data.Infos.ZKTFace.FaceCount = Data.ZKTFace.Count;
                 Data.Infos.TalriliaFinger = Data.TalriliaFingers;
                 Data.Infos.TalriliaFace.FaceCount = Data.TalriliaFace.Count;
+                Data.Infos.FP7000Finger = ReadFP7000Fingers(UserID);
                 return true;
             }
             catch (Exception)
