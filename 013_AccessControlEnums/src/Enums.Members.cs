@@ -538,15 +538,17 @@ namespace AccessControlEnums
             Successfull
         }
 
+        /// <summary>The operation recorded after a daylight-saving clock set: Mehr (autumn, as 006 records 2) or Farvardin (spring, 1).</summary>
         public enum TalriliaDeviceSetOperationCode
         {
-            Set_Time,
-            Set_Timee
+            Set_Time = 2,
+            Set_Timee = 1
         }
 
+        /// <summary>The template index a face is stored under, after the finger indexes 0 to 9.</summary>
         public enum TalriliaFingerTemplateIndex
         {
-            FACE
+            FACE = 10
         }
 
         public enum UserAuthority
@@ -664,70 +666,6 @@ namespace AccessControlEnums
         }
 
         public enum AppLanguages
-        {
-        }
-
-        public enum TalriliaManagerMaxCount
-        {
-        }
-
-        public enum TalriliaLanguage
-        {
-        }
-
-        public enum TalriliaRelayTimeOut
-        {
-        }
-
-        public enum TalriliaSerialBaudRate
-        {
-        }
-
-        public enum TalriliaSerialParity
-        {
-        }
-
-        public enum TalriliaVerificationMode
-        {
-        }
-
-        public enum TalriliaDateSeperator
-        {
-        }
-
-        public enum TalriliaDoorControllingMode
-        {
-        }
-
-        public enum TalriliaDoorSensorType
-        {
-        }
-
-        public enum TalriliaAntiPassBack
-        {
-        }
-
-        public enum TalriliaDaylightOffset
-        {
-        }
-
-        public enum TalriliaPhotoSettings
-        {
-        }
-
-        public enum TalriliaDoorStatus
-        {
-        }
-
-        public enum TalriliaTrf_Precard
-        {
-        }
-
-        public enum TalriliaTrf_AntiPassback
-        {
-        }
-
-        public enum TalriliaTrf_EventType
         {
         }
 
