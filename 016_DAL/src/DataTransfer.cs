@@ -5,32 +5,27 @@ using Microsoft.Data.Sqlite;
 
 namespace DAL
 {
-    /// <summary>
-    /// Hands the logs read from the devices on to the logs table.
-    /// </summary>
+    /// <summary>Hands logs read from the terminals to the program: they land in tblLogs.</summary>
     public partial class DataTransfer
     {
-        /// <summary>
-        /// Stores each log of the device DevID in tblLogs, all in one transaction.
-        /// </summary>
-        public bool TransferLogsToTlbLogsAndTargetSoftwares(uint DevID, ref List<DeviceLog> Logs)
+        public bool TransferLogsToTlbLogsAndTargetSoftwares(uint DeviceID, ref List<DeviceLog> Logs)
         {
             try
             {
                 using (SqliteConnection con = DataBase.Open())
-                using (SqliteTransaction tr = con.BeginTransaction())
+                using (SqliteTransaction transaction = con.BeginTransaction())
                 {
                     foreach (DeviceLog log in Logs)
                     {
-                        using (SqliteCommand cmd = DataBase.Command(con, "INSERT INTO tblLogs (DeviceID, UserID, LogDateTime, EventID, DeviceTNA, DeviceType, CardNO, DevIP) "
-                            + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", (long)DevID, (long)log.UserID, log.DateTime.ToString("yyyy-MM-dd HH:mm:ss"),
-                            log.EventID, log.DeviceTNA, log.DeviceType, log.CardNO ?? "", log.DevIP ?? ""))
+                        using (SqliteCommand cmd = DataBase.Command(con, "INSERT INTO tblLogs (DeviceID, UserID, LogDateTime, EventID, DeviceTNA, DevIP, CardNO, DeviceType, RelayActivity, UserLevel) "
+                            + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9)", (long)DeviceID, (long)log.UserID, log.DateTime.ToString("yyyy-MM-dd HH:mm:ss"),
+                            log.EventID, log.DeviceTNA, log.DevIP, log.CardNO, log.DeviceType, log.RelayActivity, log.UserLevel))
                         {
-                            cmd.Transaction = tr;
+                            cmd.Transaction = transaction;
                             cmd.ExecuteNonQuery();
                         }
                     }
-                    tr.Commit();
+                    transaction.Commit();
                 }
                 return true;
             }
