@@ -100,23 +100,26 @@ CREATE TABLE IF NOT EXISTS tblDeviceOperations
 );
 
 -- Z84 part: the logs read from the devices (DAL.DataTransfer).
+-- Suprema (BioStar 1): the logs read from the terminals, a device's status, FaceStation faces.
 CREATE TABLE IF NOT EXISTS tblLogs
 (
     LogID INTEGER PRIMARY KEY AUTOINCREMENT,
     DeviceID INTEGER NOT NULL,
-    UserID INTEGER NOT NULL,
+    UserID INTEGER NOT NULL DEFAULT 0,
     LogDateTime TEXT NOT NULL,
     EventID INTEGER NOT NULL DEFAULT 0,
     DeviceTNA INTEGER NOT NULL DEFAULT 0,
-    DeviceType INTEGER NOT NULL DEFAULT 0,
+    DevIP TEXT,
     CardNO TEXT,
-    DevIP TEXT
+    DeviceType INTEGER NOT NULL DEFAULT 0,
+    RelayActivity INTEGER NOT NULL DEFAULT -1,
+    UserLevel INTEGER NOT NULL DEFAULT -1
 );
 
--- Suprema (BioStar 1): a device's status, FaceStation faces.
 CREATE TABLE IF NOT EXISTS tblDeviceStatus
 (
     DevID INTEGER PRIMARY KEY,
+    LastReadLogCount INTEGER NOT NULL DEFAULT 0,
     OperationResult INTEGER NOT NULL DEFAULT 0,
     CommunicationStatus INTEGER NOT NULL DEFAULT 0,
     CardIDBitOrder INTEGER NOT NULL DEFAULT 0,
