@@ -186,7 +186,7 @@ namespace AccessControl.Tests
             Assert.Equal("{ \"return\": true }", Server.Run("ReadLogs ReadLogsA 5102"));
             Assert.Equal(2L, DbValue("SELECT COUNT(*) FROM tblLogs WHERE DeviceID = 5102"));
             Assert.Equal(0L, DbValue("SELECT COUNT(*) FROM tblLogs WHERE DeviceID = 5102 AND EventID IN (211, 212)"));
-            Assert.Equal(255L, DbValue("SELECT TNA FROM tblLogs WHERE DeviceID = 5102 AND EventID = 56"));
+            Assert.Equal(255L, DbValue("SELECT DeviceTNA FROM tblLogs WHERE DeviceID = 5102 AND EventID = 56"));
             Assert.Equal(new DateTime(2026, 6, 2, 9, 0, 0), GlobalVariabl.DeviceList.Find(x => x.Id == 5102).LastLogTime);
             Assert.Equal("2026-06-02 09:00:00", DbValue("SELECT LastLogTime FROM tblDevices WHERE Id = 5102"));
 

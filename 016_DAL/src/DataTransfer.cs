@@ -17,7 +17,7 @@ namespace DAL
                 {
                     foreach (DeviceLog log in Logs)
                     {
-                        using (SqliteCommand cmd = DataBase.Command(con, "INSERT INTO tblLogs (DeviceID, UserID, LogDateTime, EventID, TNA, DevIP, CardNO, DeviceType, RelayActivity, UserLevel) "
+                        using (SqliteCommand cmd = DataBase.Command(con, "INSERT INTO tblLogs (DeviceID, UserID, LogDateTime, EventID, DeviceTNA, DevIP, CardNO, DeviceType, RelayActivity, UserLevel) "
                             + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7, @p8, @p9)", (long)DeviceID, (long)log.UserID, log.DateTime.ToString("yyyy-MM-dd HH:mm:ss"),
                             log.EventID, log.DeviceTNA, log.DevIP, log.CardNO, log.DeviceType, log.RelayActivity, log.UserLevel))
                         {

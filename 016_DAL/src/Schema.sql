@@ -15,6 +15,7 @@ CREATE TABLE IF NOT EXISTS tblDevices
     LastLogTime TEXT,
     IsActiveMehr INTEGER NOT NULL DEFAULT 0,
     IsActiveFarvardin INTEGER NOT NULL DEFAULT 0,
+    IsActivationOK INTEGER NOT NULL DEFAULT 0,
     SyncTimeWithServer INTEGER NOT NULL DEFAULT 0,
     Place TEXT
 );
@@ -98,6 +99,7 @@ CREATE TABLE IF NOT EXISTS tblDeviceOperations
     PRIMARY KEY (DevID, Operation)
 );
 
+-- Z84 part: the logs read from the devices (DAL.DataTransfer).
 -- Suprema (BioStar 1): the logs read from the terminals, a device's status, FaceStation faces.
 CREATE TABLE IF NOT EXISTS tblLogs
 (
@@ -106,7 +108,7 @@ CREATE TABLE IF NOT EXISTS tblLogs
     UserID INTEGER NOT NULL DEFAULT 0,
     LogDateTime TEXT NOT NULL,
     EventID INTEGER NOT NULL DEFAULT 0,
-    TNA INTEGER NOT NULL DEFAULT 0,
+    DeviceTNA INTEGER NOT NULL DEFAULT 0,
     DevIP TEXT,
     CardNO TEXT,
     DeviceType INTEGER NOT NULL DEFAULT 0,

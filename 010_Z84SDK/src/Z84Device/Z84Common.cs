@@ -669,7 +669,7 @@ namespace Z84Device
                 DeviceTemp.DevGateWay = "0.0.0.0";
                 DeviceTemp.DevSubNet = "0.0.0.0";
                 DeviceTemp.DevServerIP = "0.0.0.0";
-                DeviceTemp.DevSynctime = false;
+                DeviceTemp.DevSynctime = 0;
                 DeviceTemp.DevMAC = "نا خوانا";
                 DeviceTemp.DevFWver = DeviceVersion;
                 DeviceTemp.DevName = tempReadersType.ToString();

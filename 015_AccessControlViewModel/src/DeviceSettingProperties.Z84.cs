@@ -1,0 +1,7 @@
+namespace AccessControlViewModel
+{
+    public partial class DeviceSettingProperties
+    {
+        public byte DevAddress;
+    }
+}
