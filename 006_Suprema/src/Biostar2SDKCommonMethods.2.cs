@@ -15,14 +15,6 @@ namespace Suprema
 {
     public partial class Biostar2SDKCommonMethods
     {
-        BS2ErrorCode BS2ErrorCode;
-        BS2SimpleDeviceInfo BS2SimpleDeviceInfo;
-        BS2Configs BS2Configs;
-        List<Biostation2TNAkeyInfo> AllTNA;
-        Biostation2TNAkeyInfo TNA;
-        Biostation2Operator Operator;
-        BS2FaceConfig BS2FaceConfig;
-
         /// <summary>
         /// This reads device info, the full config, time, and optional face config into
         /// AllSettings, and syncs the template and card type into the database. It may also write

@@ -1,4 +1,5 @@
-using AccessControlEnums.Enums;
+using AccessControlEnums;
+using static AccessControlEnums.Enums;
 using AccessControlViewModel;
 using Suprema;
 using System;
@@ -13,16 +14,6 @@ namespace Suprema
 {
     public partial class Biostar2SDKCommonMethods
     {
-        /// <summary>
-        /// These fields hold state for the most recent call only. The method writes to them with no
-        /// locking, so two calls at the same time on one instance would overwrite each other's
-        /// working values.
-        /// </summary>
-        private BS2ErrorCode BS2ErrorCode;
-        private BS2SimpleDeviceInfo BS2SimpleDeviceInfo;
-        private BS2Configs BS2Configs;
-        private AccessControlViewModel.Biostation2TNAkeyInfo TNA;
-        private BS2FaceConfig BS2FaceConfig;
         /// <summary>
         /// Pushes every settings group in AllSettings to one device, one group at a time. Each
         /// group is read from the device first, changed, then written back, so fields not set here

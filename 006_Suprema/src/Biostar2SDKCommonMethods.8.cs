@@ -362,9 +362,9 @@ namespace Suprema
                         var customID = Marshal.StringToHGlobalAnsi(user.password);
 
                         IntPtr pinData = Marshal.AllocHGlobal(32);
-                        var result = (BS2ErrorCode)API.BS2_MakePinCode(GlobalVariabl.Suprema2Context, customID, pinData);
+                        var pinResult = (BS2ErrorCode)API.BS2_MakePinCode(GlobalVariabl.Suprema2Context, customID, pinData);
 
-                        if (result == BS2ErrorCode.BS_SDK_SUCCESS)
+                        if (pinResult == BS2ErrorCode.BS_SDK_SUCCESS)
                             Marshal.Copy(pinData, supUser.pin, 0, 32);
 
                         Marshal.FreeHGlobal(customID);
