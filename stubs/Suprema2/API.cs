@@ -900,7 +900,7 @@ namespace Suprema
             return BS2ErrorCode.BS_SDK_SUCCESS;
         }
 
-        /// <summary>Writes schedules: a daily one needs its numDays days, each day at most 5 periods that end after they start.</summary>
+        /// <summary>Writes schedules: a daily one needs its numDays days, each day at most 5 periods, each empty (00:00-00:00) or ending after it starts.</summary>
         public static BS2ErrorCode CSP_BS2_SetAccessSchedule(IntPtr context, uint deviceId, CSP_BS2Schedule[] schedules, uint numSchedule)
         {
             Suprema2Terminal t;
@@ -921,7 +921,8 @@ namespace Suprema
                     CSP_BS2DaySchedule[] days = s.isDaily == 1 ? s.scheduleUnion.daily.schedule : s.scheduleUnion.weekly.schedule;
                     int numDays = s.isDaily == 1 ? s.scheduleUnion.daily.numDays : 7;
                     if (s.id == 0 || days == null || days.Length < numDays || days.Take(numDays).Any(d => d.numPeriods > 5
-                        || (d.numPeriods > 0 && (d.periods == null || d.periods.Take(d.numPeriods).Any(p => p.endTime.minutes <= p.startTime.minutes || p.endTime.minutes > 1440)))))
+                        || (d.numPeriods > 0 && (d.periods == null || d.periods.Take(d.numPeriods).Any(p => (p.startTime.minutes != 0 || p.endTime.minutes != 0)
+                        && (p.endTime.minutes <= p.startTime.minutes || p.endTime.minutes > 1440))))))
                     {
                         return BS2ErrorCode.BS_SDK_ERROR_INVALID_PARAM;
                     }
