@@ -59,6 +59,7 @@ namespace AccessControlServer
             EventLog.LogFilePath = CurrentSettings.LogFilePath;
             DAL.DataBase.Initialize(CurrentSettings.DataBasePath, Path.Combine(AppContext.BaseDirectory, "Schema.sql"));
             GlobalVariabl.DeviceList = DAL.SQLSelectt.GetAllDevicesFromTblDevices();
+            Suprema2Host.Start();
         }
 
         /// <summary>
@@ -66,6 +67,7 @@ namespace AccessControlServer
         /// </summary>
         public static void Stop()
         {
+            Suprema2Host.Stop();
         }
     }
 }

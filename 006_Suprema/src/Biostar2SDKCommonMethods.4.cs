@@ -1,9 +1,6 @@
 namespace Suprema
 {
     using AccessControlCommon;
-    using AccessControlCommon.MessageParser;
-    using AccessControlCommon.Rports;
-    using AccessControlCommon.Setting;
     using AccessControlEnums;
     using AccessControlViewModel;
     using System;

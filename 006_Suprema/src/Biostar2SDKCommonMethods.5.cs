@@ -8,7 +8,6 @@ using System.Text;
 using AccessControlCommon;
 using System.Data;
 using System.Threading;
-using AccessControlCommon.Utilities;
 
 namespace Suprema
 {

@@ -188,7 +188,7 @@ namespace Suprema
                             case CardType.NoCard:
                                 break;
                             case CardType.HIDIClassCSN:
-                                foreach (var item in BioMetricData_.Cards.FindAll(I => I.CardType == (int)CardType.HIDIClassCSN).OrderBy(I => I.CardDBOrder).ToList())
+                                foreach (var item in BioMetricData_.Cards.FindAll(I => I.CardType == CardType.HIDIClassCSN).OrderBy(I => I.CardDBOrder).ToList())
                                 {
                                     user.cards.Add(item);
                                     if (user.cards.Count == 8)
@@ -196,7 +196,7 @@ namespace Suprema
                                 }
                                 break;
                             case CardType.ISO14443ACSN:
-                                foreach (var item in BioMetricData_.Cards.FindAll(I => I.CardType == (int)CardType.ISO14443ACSN).OrderBy(I => I.CardDBOrder).ToList())
+                                foreach (var item in BioMetricData_.Cards.FindAll(I => I.CardType == CardType.ISO14443ACSN).OrderBy(I => I.CardDBOrder).ToList())
                                 {
                                     user.cards.Add(item);
                                     if (user.cards.Count == 8)
@@ -206,7 +206,7 @@ namespace Suprema
                             case CardType.HIDIClass_Corporate1000:
                                 break;
                             case CardType.EMCard:
-                                foreach (var item in BioMetricData_.Cards.FindAll(I => I.CardType == (int)CardType.EMCard).OrderBy(I => I.CardDBOrder).ToList())
+                                foreach (var item in BioMetricData_.Cards.FindAll(I => I.CardType == CardType.EMCard).OrderBy(I => I.CardDBOrder).ToList())
                                 {
                                     user.cards.Add(item);
                                     if (user.cards.Count == 8)
@@ -214,7 +214,7 @@ namespace Suprema
                                 }
                                 break;
                             case CardType.MifareCard:
-                                foreach (var item in BioMetricData_.Cards.FindAll(I => I.CardType == (int)CardType.MifareCard).OrderBy(I => I.CardDBOrder).ToList())
+                                foreach (var item in BioMetricData_.Cards.FindAll(I => I.CardType == CardType.MifareCard).OrderBy(I => I.CardDBOrder).ToList())
                                 {
                                     user.cards.Add(item);
                                     if (user.cards.Count == 8)

@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using AccessControlCommon;
 using AccessControlEnums;
-using AccessControlEnums.Events;
 using AccessControlViewModel;
 using System.Diagnostics;
 using System.Data;
@@ -147,9 +146,9 @@ namespace Suprema
                         user.UserID = Convert.ToUInt64(userRow["User_ID"]);
 
                         UserBiometricData userBiometricData = new UserBiometricData();
-                        int templateTypeFlag = 65;
+                        int templateTypeFlag = (int)Enums.UserBioMetricFlag.FaceSuprema;
 
-                        // This first fetch uses a fixed flag and only supplies the face count and
+                        // This first fetch uses the BioStar 2 face flag and only supplies the face count and
                         // the cards. The face templates themselves are fetched again later using
                         // the device's own template type.
                         if (!sqlSelect.GetBioMetricDataOfOneUserFromDB(user.UserID, templateTypeFlag, ref userBiometricData))

@@ -35,6 +35,7 @@ namespace AccessControlCommon
         {
             public string Message = "";
             public double Progress;
+            public bool Stop;
         }
     }
 }

@@ -135,6 +135,7 @@ namespace DAL
                         }
                     }
                     AddSupremaBiometrics(con, Data, BioMetricFlag);
+                    ReadSuprema2Faces(con, UserID, BioMetricFlag, Data);
                 }
                 Data.Infos.ZKTFace.FaceCount = Data.ZKTFace.Count;
                 return true;

@@ -46,6 +46,7 @@ namespace DAL
                     }
                     devices.Add(device);
                 }
+                FillDeviceEventLists(con, devices);
             }
             return devices;
         }

@@ -143,3 +143,27 @@ CREATE TABLE IF NOT EXISTS tblUserFace_Template
     Compressed INTEGER NOT NULL DEFAULT 0,
     UpdatedIndex INTEGER NOT NULL DEFAULT 0
 );
+
+-- BioStar 2 (Suprema2): the event codes a device reports live (Device_DB.EventList).
+CREATE TABLE IF NOT EXISTS tblDeviceEvents
+(
+    DeviceID INTEGER NOT NULL,
+    EventID INTEGER NOT NULL,
+    PRIMARY KEY (DeviceID, EventID)
+);
+
+-- One face template of a user: TemplateType FaceSuprema (one row a face) or FaceSupremaF2 (one row a template of a face).
+CREATE TABLE IF NOT EXISTS tblUserFaces
+(
+    User_ID INTEGER NOT NULL,
+    FaceIndex INTEGER NOT NULL,
+    TemplateIndex INTEGER NOT NULL DEFAULT 0,
+    TemplateType INTEGER NOT NULL,
+    Flag INTEGER NOT NULL DEFAULT 0,
+    NumOfTemplates INTEGER NOT NULL DEFAULT 1,
+    IsIR INTEGER NOT NULL DEFAULT 0,
+    ImageData BLOB,
+    IRImageData BLOB,
+    Template BLOB,
+    PRIMARY KEY (User_ID, TemplateType, FaceIndex, TemplateIndex)
+);

@@ -144,13 +144,3 @@ namespace Suprema
         }
     }
 }
-
-namespace Suprema.UFMatcher
-{
-    /// <summary>The template matcher's result codes (the namespace is only imported by the callers).</summary>
-    public enum UFM_STATUS
-    {
-        OK = 0,
-        ERROR = -1
-    }
-}
