@@ -179,10 +179,12 @@ namespace Suprema
                                     // Two calls running at once would therefore share that file. A
                                     // failure here is swallowed, and the log is still kept without
                                     // its image.
-                                    FileStream fs = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "\\ImageLog.jpg", FileMode.Create, FileAccess.Write);
-                                    WriteFile(fs.Handle, imgFile, (int)Size, out dwWritten, IntPtr.Zero);
+                                    FileStream fs = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImageLog.jpg"), FileMode.Create, FileAccess.Write);
+                                    byte[] imageBytes = new byte[Size];
+                                    Marshal.Copy(imgFile, imageBytes, 0, (int)Size);
+                                    fs.Write(imageBytes, 0, imageBytes.Length);
                                     fs.Close();
-                                    log.image = file.ConvertImageFileToBytes(AppDomain.CurrentDomain.BaseDirectory + "\\ImageLog.jpg");
+                                    log.image = file.ConvertImageFileToBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImageLog.jpg"));
                                 }
                                 catch (Exception)
                                 {
@@ -350,10 +352,12 @@ namespace Suprema
                                 {
                                     SomeUsefullFunctions file = new SomeUsefullFunctions();
                                     int dwWritten = 0;
-                                    FileStream fs = new FileStream(AppDomain.CurrentDomain.BaseDirectory + "\\ImageLog.jpg", FileMode.Create, FileAccess.Write);
-                                    WriteFile(fs.Handle, imgFile, (int)Size, out dwWritten, IntPtr.Zero);
+                                    FileStream fs = new FileStream(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImageLog.jpg"), FileMode.Create, FileAccess.Write);
+                                    byte[] imageBytes = new byte[Size];
+                                    Marshal.Copy(imgFile, imageBytes, 0, (int)Size);
+                                    fs.Write(imageBytes, 0, imageBytes.Length);
                                     fs.Close();
-                                    log.image = file.ConvertImageFileToBytes(AppDomain.CurrentDomain.BaseDirectory + "\\ImageLog.jpg");
+                                    log.image = file.ConvertImageFileToBytes(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "ImageLog.jpg"));
                                 }
                                 catch (Exception)
                                 {

@@ -606,9 +606,16 @@ namespace Suprema
             {
                 ushort ResultCode = 0;
                 uint param = 0;
-                // The result of GetDevTime is not checked. If reading fails, param stays 0, the
-                // difference is large and the method returns true.
-                GetDevTime(DevID, ref param, ref ResultCode);
+                // GetDevTime reads on an open connection, so the device of the device list is
+                // connected around it. The result is not checked: if the device is not in the list
+                // or reading fails, param stays 0, the difference is large and the method returns true.
+                Device_DB device = GlobalVariabl.DeviceList.Find(x => x.Id == DevID);
+                uint Timeout = 500;
+                if (device != null && Connect(DevID, device.Ip, device.Port, (uint)device.CollectMode, ref Timeout, ref BS2ErrorCode))
+                {
+                    GetDevTime(DevID, ref param, ref ResultCode);
+                    Disconnect(DevID, (uint)device.CollectMode, ref BS2ErrorCode);
+                }
                 DateAndTimeFunctions timer = new DateAndTimeFunctions();
                 Int32 currentDateTimeSP = Convert.ToInt32(timer.ConvertLocalDateTimeToSupremaTime());
                 // currentDateTimeSP is int and param is uint, so the subtraction is done in long
@@ -844,7 +851,7 @@ namespace Suprema
                     return false;
                 }
                 // Every conversion writes to the same fixed file under UserImage.
-                string imagePath = AppDomain.CurrentDomain.BaseDirectory + "\\UserImage\\" + "GetFromFaceTemplate.jpg";
+                string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserImage", "GetFromFaceTemplate.jpg");
                 SaveFaceImage(imagePath, face.ImageData, face.ImageLen);
                 return true;
 
@@ -888,7 +895,7 @@ namespace Suprema
                     return false;
                 }
                 // This writes to the same fixed file as the F2 overload.
-                string imagePath = AppDomain.CurrentDomain.BaseDirectory + "\\UserImage\\" + "GetFromFaceTemplate.jpg";
+                string imagePath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserImage", "GetFromFaceTemplate.jpg");
                 SaveFaceImage(imagePath, face.ImageData, face.ImageLen);
                 return true;
                 
@@ -949,7 +956,7 @@ namespace Suprema
                 {
                     // The first line of deviceConfig.dat in the same directory sets the device
                     // type for every record in this export.
-                    StreamReader reader = new StreamReader(DirectoryPath + "\\deviceConfig.dat");
+                    StreamReader reader = new StreamReader(Path.Combine(DirectoryPath, "deviceConfig.dat"));
                     string DevType = reader.ReadLine();
                     reader.Close();
                     IntPtr Next = pLogs;

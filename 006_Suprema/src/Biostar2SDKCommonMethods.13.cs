@@ -627,7 +627,7 @@ namespace Suprema
                                         // Record parsing fails when the ID text isn't numeric.
                                         // That user is then skipped before its SDK objects are
                                         // released.
-                                        enroledUser.UserID = Convert.ToUInt64(Encoding.ASCII.GetString(userObject[i].user.userID));
+                                        enroledUser.UserID = Convert.ToUInt64(Encoding.ASCII.GetString(userObject[i].user.userID).TrimEnd('\0'));
                                         enroledUser.FaceCount = userObject[i].user.numFaces;
                                         enroledUser.FingerCount = userObject[i].user.numFingers;
                                         enroledUser.CardCount = userObject[i].user.numCards;
@@ -665,10 +665,11 @@ namespace Suprema
                             }
                             else
                             {
-                                // On failure, neither boundary nor curpKey moves, so the same
-                                // chunk is retried. A chunk that keeps failing never ends the
-                                // loop.
-                                continue;
+                                // A chunk that fails ends the listing: the user ID list is
+                                // released and the failure reported.
+                                API.BS2_ReleaseObject(pKey);
+                                ResultCode = Enums.ServerResultCode.SDKCallFailedWhileDeviceAccessed;
+                                return false;
                             }
                         }
                         API.BS2_ReleaseObject(pKey);

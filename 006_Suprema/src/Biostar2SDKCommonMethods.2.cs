@@ -395,6 +395,8 @@ namespace Suprema
                             ResultCode = (ushort)ResultCodesEnums.BIOSTAR2SDK_SET_ALLSETTINGS_TO_DEVICE_FAILED;
                             return (false);
                         }
+                        // The corrective write disconnects when it ends, so the device is connected again for the reads below.
+                        Connect(device.Id, device.Ip, device.Port, (uint)device.CollectMode, ref timeout, ref BS2ErrorCode);
                     }
                 }
 

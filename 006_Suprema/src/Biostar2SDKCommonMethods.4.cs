@@ -312,8 +312,8 @@ namespace Suprema
                 // The non-short-circuit | evaluates both comparisons; either mismatch makes the
                 // device settings get rewritten with the model's byte order and Wiegand format.
                 // BioEntryW2 and BioEntryW are never rewritten here. The write goes through
-                // SetDeviceAllSettingsv2 while this connection is still open, and its failure is
-                // reported as 423.
+                // SetDeviceAllSettingsv2, which disconnects when it ends, and its failure is
+                // reported as 423; the device is then connected again.
                 if ((!(AllSettings.ByteOrder == DBcarBytHex)
                     | !(AllSettings.useWiegandFormat == DBuseWFmt))
                     && !(AllSettings.type == AccessControlEnums.Enums.DeviceType.BioEntryW2))
@@ -327,6 +327,8 @@ namespace Suprema
                             ResultCode = 423;
                             return false;
                         }
+                        // The corrective write disconnects when it ends, so the device is connected again for the reads below.
+                        Connect(device.Id, device.Ip, device.Port, (uint)device.CollectMode, ref sdkContext, ref BS2ErrorCode);
                     }
                 }
 

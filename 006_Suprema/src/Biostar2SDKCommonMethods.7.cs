@@ -322,7 +322,7 @@ namespace Suprema
                     Array.Clear(userBlob.photo.data, 0, BS2Environment.BS2_USER_PHOTO_SIZE);
                     // The photo is looked up as UserImage\<UserID>.jpg under the application
                     // folder.
-                    string path = AppDomain.CurrentDomain.BaseDirectory + @"\UserImage\" + user.UserID + ".jpg";
+                    string path = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserImage", user.UserID + ".jpg");
                     if (File.Exists(path))
                     {
                         // The re-encoded image only serves the JPEG format check. The bytes

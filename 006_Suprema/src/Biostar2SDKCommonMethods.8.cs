@@ -324,7 +324,7 @@ namespace Suprema
                     supUser.photo.data = new byte[16384];
                     Array.Clear(supUser.photo.data, 0, 16384);
 
-                    string photoPath = AppDomain.CurrentDomain.BaseDirectory + "\\UserImage\\" + user.UserID + ".jpg";
+                    string photoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserImage", user.UserID + ".jpg");
 
                     // The recompressed image is used only for the JPEG format check. The bytes
                     // actually sent are the original file, and only when it is between 1 and 16384

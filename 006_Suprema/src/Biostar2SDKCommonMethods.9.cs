@@ -500,7 +500,7 @@ namespace Suprema
 
                                     // Check if user ID exists in device but not in database then copy the user data to move to new device
                                     // first we will check if user ID exist in database in this device, then check if this user id does not exists in device which we want to move, then ok we copy
-                                    if (UserList.FindAll(item => item.UserID == UserID) != null && UserList.FindAll(item => item.UserID != UserID).Count > 0)
+                                    if (UserList.FindAll(item => item.UserID == UserID).Count > 0)
                                     {
                                         userBlobsFinal.Add(userBlobs[j]);
                                     }

@@ -220,14 +220,13 @@ namespace Suprema
                     try
                     {
                         // FromIPrange123 must already end with the dot, for example "192.168.1.",
-                        // because the last octet is simply appended. One address that does not
-                        // answer the ping ends the whole scan with false and discards the devices
-                        // already found.
+                        // because the last octet is simply appended. An address that does not
+                        // answer the ping is skipped, and the scan goes on with the next one.
                         if (!SomUseFullFunctions.Ping(FromIPrange123 + FromIPrange.ToString(), 10))
                         {
 
                             ResultCode = (ushort)AccessControlModuleErrorCodes.NO_ANSWER_SERVER_NOT_CONNECT_YOUR_CLIENT;
-                            return false;
+                            continue;
                         }
                         IntPtr ptrIP = Marshal.StringToHGlobalAnsi(FromIPrange123 + FromIPrange.ToString());
                         BS2ErrorCode = (BS2ErrorCode)API.BS2_ConnectDeviceViaIP(GlobalVariabl.Suprema2Context, ptrIP, (ushort)Port, out NewConnectionID);
