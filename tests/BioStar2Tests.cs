@@ -1,0 +1,206 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Text;
+using AccessControlCommon;
+using AccessControlEnums;
+using AccessControlViewModel;
+using DAL;
+using Microsoft.Data.Sqlite;
+using Suprema;
+using Xunit;
+
+namespace AccessControl.Tests
+{
+    /// <summary>
+    /// The BioStar 2 jobs (006 Biostar2SDKCommonMethods) on the Suprema.API stand-in: each test has its own terminal
+    /// (ID 62xxx, 127.0.0.1, port 30000 + ID % 10000) and its device row.
+    /// </summary>
+    public class BioStar2Tests
+    {
+        readonly Biostar2SDKCommonMethods bs2 = new Biostar2SDKCommonMethods();
+
+        // A terminal of SDK type sdkType (the device row's Type is sdkType + 20) with its device row.
+        static Suprema2Terminal Terminal(uint id, ushort sdkType = 3, string ip = "127.0.0.1", Action<Suprema2Terminal> setup = null,
+            Enums.UserBioMetricFlag templateType = Enums.UserBioMetricFlag.SupremaTemplate, Enums.CardType cardType = Enums.CardType.HIDIClassCSN)
+        {
+            Server.Start();
+            Suprema2Terminal t = new Suprema2Terminal { Id = id, Ip = ip, Port = Port(id), Type = sdkType };
+            if (setup != null)
+            {
+                setup(t);
+            }
+            Suprema2Terminals.Add(t);
+            using (SqliteConnection con = DataBase.Open())
+            {
+                DataBase.Command(con, "INSERT OR REPLACE INTO tblDevices (Id, Ip, Port, Type, TemplateType, CardType, CollectMode) VALUES (@p0, @p1, @p2, @p3, @p4, @p5, 0)",
+                    (long)id, ip, (int)Port(id), sdkType + 20, templateType, cardType).ExecuteNonQuery();
+            }
+            GlobalVariabl.DeviceList = SQLSelectt.GetAllDevicesFromTblDevices();
+            return t;
+        }
+
+        static ushort Port(uint id)
+        {
+            return (ushort)(30000 + id % 10000);
+        }
+
+        static Device_DB Row(uint id)
+        {
+            return GlobalVariabl.DeviceList.Find(d => d.Id == id);
+        }
+
+        // A finger template (two 384-byte halves) that stands for finger n.
+        static byte[] Finger(int n)
+        {
+            byte[] t = new byte[768];
+            new Random(n).NextBytes(t);
+            return t;
+        }
+
+        // A user of the database with a PIN, a card (0: none) and Suprema finger templates.
+        static void DbUser(ulong userId, string name, string pin, ulong card, params int[] fingers)
+        {
+            using (SqliteConnection con = DataBase.Open())
+            {
+                DataBase.Command(con, "INSERT OR REPLACE INTO tblUsers (User_ID, Name, password_string) VALUES (@p0, @p1, @p2)",
+                    (long)userId, name, new EncryptionLayer.Encryption().AES_Encrypt(pin)).ExecuteNonQuery();
+                if (card > 0)
+                {
+                    DataBase.Command(con, "INSERT OR REPLACE INTO tblUser_Cards (User_ID, CardID, CardType, Periority) VALUES (@p0, @p1, @p2, 1)",
+                        (long)userId, (long)card, Enums.CardType.HIDIClassCSN).ExecuteNonQuery();
+                }
+                for (int i = 0; i < fingers.Length; i++)
+                {
+                    DataBase.Command(con, "INSERT INTO tblUserFingers (User_ID, FingerIndex, Template, TemplateType, Kind) VALUES (@p0, @p1, @p2, @p3, 0)",
+                        (long)userId, i, Finger(fingers[i]), Enums.UserBioMetricFlag.SUPREMA).ExecuteNonQuery();
+                }
+            }
+        }
+
+        // A user enrolled at the terminal itself, through the SDK as a terminal keeps it.
+        static void TerminalUser(Suprema2Terminal t, string userId, string name, uint accessGroup = 0)
+        {
+            IntPtr context = API.BS2_AllocateContext();
+            API.BS2_Initialize(context);
+            uint id;
+            IntPtr ip = System.Runtime.InteropServices.Marshal.StringToHGlobalAnsi(t.Ip);
+            API.BS2_ConnectDeviceViaIP(context, ip, t.Port, out id);
+            System.Runtime.InteropServices.Marshal.FreeHGlobal(ip);
+            BS2UserBlob blob = Util.AllocateStructure<BS2UserBlob>();
+            Array.Copy(Encoding.ASCII.GetBytes(userId), blob.user.userID, userId.Length);
+            Array.Copy(Encoding.UTF8.GetBytes(name), blob.name, Encoding.UTF8.GetByteCount(name));
+            blob.accessGroupId[0] = accessGroup;
+            Assert.Equal(1, API.BS2_EnrolUser(context, t.Id, new[] { blob }, 1, 1));
+            API.BS2_ReleaseContext(context);
+        }
+
+        static int LogRows(uint id)
+        {
+            using (SqliteConnection con = DataBase.Open())
+            {
+                return Convert.ToInt32(DataBase.Command(con, "SELECT COUNT(*) FROM tblLogs WHERE DeviceID = @p0", (long)id).ExecuteScalar());
+            }
+        }
+
+        [Fact]
+        public void SearchUDP_lists_the_terminals_on_the_network_with_their_versions()
+        {
+            Terminal(62001);
+            Terminal(62002, 13, setup: t => t.Model = "FS2-D");
+            List<DeviceSettingProperties> found = new List<DeviceSettingProperties>();
+            ushort result = 0;
+            Assert.True(bs2.SearchUDP(ref found, ref result));
+            DeviceSettingProperties fs2 = found.Find(d => d.DevID == 62002);
+            Assert.Equal(Enums.DeviceType.FaceStation_2, fs2.DevType);
+            Assert.Equal("FS2-D", fs2.DevProductVer);
+            Assert.Equal("2.8.1", fs2.DevFWver);
+            Assert.Contains(found, d => d.DevID == 62001);
+        }
+
+        [Fact]
+        public void SearchDeviceTCP_scans_an_address_range_and_skips_addresses_without_a_terminal()
+        {
+            Terminal(62011, ip: "127.0.0.12");
+            Terminal(62012, ip: "127.0.0.13", setup: t => t.Port = Port(62011));
+            List<DeviceSettingProperties> found = new List<DeviceSettingProperties>();
+            byte count = 0;
+            ushort result = 0;
+            Assert.True(bs2.SearchDeviceTCP("127.0.0.", 11, 13, Port(62011), ref count, ref found, ref result));
+            Assert.Equal(new uint[] { 62011, 62012 }, found.Select(d => d.DevID));
+            Assert.Equal("255.255.255.0", found[0].DevSubNet);
+            Assert.Equal((ushort)AccessControlModuleErrorCodes.NO_ERROR, result);
+        }
+
+        [Fact]
+        public void GetSuprema2SimpleDeviceInfo_reads_the_terminal_and_fails_to_connect_where_none_answers()
+        {
+            Terminal(62021, 4);
+            Suprema2BasicDeviceInfo info = new Suprema2BasicDeviceInfo();
+            ushort result = 0;
+            Assert.True(bs2.GetSuprema2SimpleDeviceInfo(62021, "127.0.0.1", Port(62021), 0, ref info, ref result));
+            Assert.Equal("127.0.0.1", info.ipv4Address);
+            Assert.Equal(4, info.type);
+            Assert.Equal(1, info.fingerSupported);
+            Assert.False(bs2.GetSuprema2SimpleDeviceInfo(62029, "127.0.0.1", Port(62029), 0, ref info, ref result));
+            Assert.Equal(392, result);
+        }
+
+        [Fact]
+        public void SetDevTime_then_GetDevTime_give_back_the_time_set()
+        {
+            Terminal(62031);
+            ushort result = 0;
+            DateTime set = new DateTime(2024, 6, 1, 12, 0, 0);
+            Assert.True(bs2.SetDevTime(62031, "127.0.0.1", Port(62031), 0, set, ref result));
+            DateTime read = DateTime.MinValue;
+            Assert.True(bs2.GetDevTime(62031, "127.0.0.1", Port(62031), 0, ref read, ref result));
+            Assert.InRange((read - set).TotalSeconds, 0, 2);
+        }
+
+        [Fact]
+        public void SetDatetimeSettings_writes_the_time_zone_and_the_clock_shows_local_time_of_the_device()
+        {
+            Suprema2Terminal t = Terminal(62032);
+            ushort result = 0;
+            DateTime local = new DateTime(2025, 3, 20, 8, 30, 0);
+            Suprema2DeviceAllSettings settings = new Suprema2DeviceAllSettings { timezone = 12600, syncTime = 5, DateTime = local };
+            Assert.True(bs2.SetDatetimeSettings(62032, "127.0.0.1", Port(62032), 0, settings, ref result));
+            // the terminal keeps UTC: the server's local time less the server's offset
+            Assert.InRange((long)t.Now - (long)(local - new DateTime(1970, 1, 1)).TotalSeconds + GlobalVariabl.ServerSettings.ServerTimeZone, 0, 2);
+            Suprema2DeviceAllSettings read = new Suprema2DeviceAllSettings();
+            Assert.True(bs2.GetDatetimeSettings(62032, "127.0.0.1", Port(62032), 0, ref read, ref result));
+            Assert.Equal(12600, read.timezone);
+            Assert.Equal(1, read.syncTime);
+            // the device shows its UTC plus its own zone
+            Assert.InRange((read.DateTime - local).TotalSeconds - 12600 + GlobalVariabl.ServerSettings.ServerTimeZone, 0, 2);
+        }
+
+        [Fact]
+        public void IsSetTimerequired_is_true_for_a_clock_five_minutes_off_and_false_for_a_clock_in_time()
+        {
+            Terminal(62041);
+            Assert.True(bs2.SetDevTime(62041, "127.0.0.1", Port(62041), 0, DateTime.Now.AddMinutes(-6)));
+            Assert.True(bs2.IsSetTimerequired(62041));
+            Assert.True(bs2.SetDevTime(62041, "127.0.0.1", Port(62041), 0, DateTime.Now));
+            Assert.False(bs2.IsSetTimerequired(62041));
+        }
+
+        [Fact]
+        public void CheckAddvencedDateTimeSettingsForSuprema2_leaves_the_clock_alone_away_from_the_switch_days()
+        {
+            Terminal(62042);
+            Device_DB row = Row(62042);
+            row.IsActiveMehr = true;
+            row.IsActiveFarvardin = true;
+            Assert.True(bs2.SetDevTime(62042, "127.0.0.1", Port(62042), 0, DateTime.Now.AddHours(-2)));
+            System.Globalization.PersianCalendar calendar = new System.Globalization.PersianCalendar();
+            bool switchDay = (calendar.GetMonth(DateTime.Now) == 6 && calendar.GetDayOfMonth(DateTime.Now) >= 30)
+                || (calendar.GetMonth(DateTime.Now) == 7 && calendar.GetDayOfMonth(DateTime.Now) == 1)
+                || (calendar.GetMonth(DateTime.Now) == 1 && calendar.GetDayOfMonth(DateTime.Now) == 2);
+            bs2.CheckAddvencedDateTimeSettingsForSuprema2(row);
+            Assert.Equal(!switchDay, bs2.IsSetTimerequired(62042));
+        }
+    }
+}
