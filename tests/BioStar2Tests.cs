@@ -202,5 +202,156 @@ namespace AccessControl.Tests
             bs2.CheckAddvencedDateTimeSettingsForSuprema2(row);
             Assert.Equal(!switchDay, bs2.IsSetTimerequired(62042));
         }
+    
+
+        static Suprema2DeviceAllSettings ReadAll(Biostar2SDKCommonMethods bs2, uint id, bool f2 = false)
+        {
+            Suprema2DeviceAllSettings all = new Suprema2DeviceAllSettings { ID = id, type = Row(id).Type };
+            ushort result = 0;
+            Assert.True(f2 ? bs2.GetDeviceAllSettingsF2(Row(id), ref all, ref result) : bs2.GetDeviceAllSettingsV2(Row(id), ref all, ref result), "result " + result);
+            return all;
+        }
+
+        static bool Flagged(uint id, int operation)
+        {
+            using (SqliteConnection con = DataBase.Open())
+            {
+                return Convert.ToInt32(DataBase.Command(con, "SELECT COUNT(*) FROM tblDeviceOperations WHERE DevID = @p0 AND Operation = @p1 AND IsSet = 1", (long)id, operation).ExecuteScalar()) == 1;
+            }
+        }
+
+        [Fact]
+        public void GetDeviceAllSettingsV2_reads_the_terminal_and_records_its_template_format_and_card_type()
+        {
+            Terminal(62051);
+            Suprema2DeviceAllSettings all = ReadAll(bs2, 62051);
+            Assert.Equal("BS2-OMPW", all.Name);
+            Assert.Equal("00-17-FC-00-00-01", all.MAC);
+            Assert.Equal(16, all.TNA.Count);
+            Assert.Equal(50, all.volume);
+            Assert.Empty(all.AG);
+            Assert.True(Flagged(62051, 2));
+            Assert.NotEqual(Enums.CardType.HIDIClassCSN, SQLSelectt.GetAllDevicesFromTblDevices().Find(d => d.Id == 62051).CardType);
+        }
+
+        [Fact]
+        public void SetDeviceAllSettingsv2_writes_the_sections_and_a_new_template_format_clears_the_users()
+        {
+            Suprema2Terminal t = Terminal(62052);
+            TerminalUser(t, "7001", "Reza");
+            TerminalUser(t, "7002", "Mina");
+            Suprema2DeviceAllSettings all = ReadAll(bs2, 62052);
+            all.volume = 80;
+            all.TNA[2].KeyLabel = "Mission";
+            ushort result = 0;
+            Assert.True(bs2.SetDeviceAllSettingsv2(62052, "127.0.0.1", Port(62052), 0, all, ref result));
+            Assert.Equal(2, t.UserCount);
+            all.templateFormat = 1;
+            Assert.True(bs2.SetDeviceAllSettingsv2(62052, "127.0.0.1", Port(62052), 0, all, ref result));
+            Assert.Equal(0, t.UserCount);
+            Assert.True(Flagged(62052, 0x10));
+            Suprema2DeviceAllSettings read = ReadAll(bs2, 62052);
+            Assert.Equal(80, read.volume);
+            Assert.Equal("Mission", read.TNA[2].KeyLabel);
+            Assert.Equal(1, read.templateFormat);
+        }
+
+        [Fact]
+        public void GetDeviceAllSettingsV2_puts_back_the_card_format_of_the_model_and_still_reads_the_access_control()
+        {
+            Suprema2Terminal t = Terminal(62053);
+            Suprema2DeviceAllSettings all = ReadAll(bs2, 62053);
+            all.ByteOrder = 1;
+            ushort result = 0;
+            Assert.True(bs2.SetDeviceAllSettingsv2(62053, "127.0.0.1", Port(62053), 0, all, ref result));
+            // the read writes the model's byte order back, then goes on reading on a connection of its own
+            Suprema2DeviceAllSettings corrected = ReadAll(bs2, 62053);
+            Assert.Equal(0, corrected.ByteOrder);
+            Assert.Equal(0, ReadAll(bs2, 62053).ByteOrder);
+        }
+
+        [Fact]
+        public void GetDeviceAllSettingsF2_and_SetDeviceAllSettingsF2_read_and_write_the_visual_face_sections()
+        {
+            Terminal(62054, 13, setup: t => { t.FaceEx = true; t.Model = "FS2-D"; }, templateType: Enums.UserBioMetricFlag.FaceSupremaF2);
+            Suprema2DeviceAllSettings all = ReadAll(bs2, 62054, true);
+            Assert.Equal(3800, all.thermalThresholdHigh);
+            all.thermalThresholdHigh = 3750;
+            all.F2authSchedule.FaceOnly = 1;
+            all.Face_enrollThreshold = 6;
+            ushort result = 0;
+            Assert.True(bs2.SetDeviceAllSettingsF2(Row(62054), all, ref result), "result " + result);
+            Suprema2DeviceAllSettings read = ReadAll(bs2, 62054, true);
+            Assert.Equal(3750, read.thermalThresholdHigh);
+            Assert.Equal(1u, read.F2authSchedule.FaceOnly);
+            Assert.Equal(6, read.Face_enrollThreshold);
+        }
+
+        [Fact]
+        public void GetAccessControlSettings_needs_an_open_connection()
+        {
+            Terminal(62055);
+            Suprema2DeviceAllSettings all = new Suprema2DeviceAllSettings { ID = 62055 };
+            ushort result = 0;
+            Assert.False(bs2.GetAccessControlSettings(ref all, ref result));
+            Assert.Equal(639, result);
+        }
+
+        [Fact]
+        public void SetASSettings_SetALSettings_SetAGSettings_replace_schedules_levels_and_groups()
+        {
+            Terminal(62056);
+            Suprema2DeviceAllSettings all = ReadAll(bs2, 62056);
+            all.AS.Add(new Suprema2AccessSchedule { ID = 3, Name = "Office", IsDaily = false, WeeklyDetail = new Suprema2WeeklyAccessSchedule
+            {
+                Monday = new Suprema2TimeSlot { From1 = "08:00", To1 = "16:30" },
+                Saturday = new Suprema2TimeSlot { From4 = "09:15", To4 = "12:00", From1 = "13:00", To1 = "14:00" }
+            } });
+            all.AS.Add(new Suprema2AccessSchedule { ID = 4, Name = "Visit", IsDaily = true, StartDate = new DateTime(2025, 1, 1),
+                DailyDetail = new List<Suprema2TimeSlot> { new Suprema2TimeSlot { From2 = "10:00", To2 = "11:00" } } });
+            all.AL.Add(new Suprema2AccessLevel { ID = 5, Name = "Staff", Schedules = new List<uint> { 3, 4 } });
+            all.AG.Add(new Suprema2AccessGroup { ID = 6, Name = "Staff group", AccessLevels = new List<uint> { 5 } });
+            ushort result = 0;
+            Assert.True(bs2.SetASSettings(62056, "127.0.0.1", Port(62056), 0, all, ref result));
+            Assert.True(bs2.SetALSettings(62056, "127.0.0.1", Port(62056), 0, all, ref result));
+            Assert.True(bs2.SetAGSettings(62056, "127.0.0.1", Port(62056), 0, all, ref result));
+            Assert.Equal(1000, result);
+            Suprema2DeviceAllSettings read = ReadAll(bs2, 62056);
+            Assert.Equal("Office", read.AS[0].Name);
+            Assert.Equal("08:00", read.AS[0].WeeklyDetail.Monday.From1);
+            Assert.Equal("16:30", read.AS[0].WeeklyDetail.Monday.To1);
+            Assert.Equal("09:15", read.AS[0].WeeklyDetail.Saturday.From4);
+            Assert.Equal("13:00", read.AS[0].WeeklyDetail.Saturday.From1);
+            Assert.Equal("11:00", read.AS[1].DailyDetail[0].To2);
+            Assert.Equal(new DateTime(2025, 1, 1), read.AS[1].StartDate);
+            Assert.Equal(new List<uint> { 3, 4 }, read.AL[0].Schedules);
+            Assert.Equal(new List<uint> { 5 }, read.AG[0].AccessLevels);
+            read.AL[0].Schedules.Add(77);
+            Assert.False(bs2.SetALSettings(62056, "127.0.0.1", Port(62056), 0, read, ref result));
+            Assert.Equal(640, result);
+        }
+
+        [Fact]
+        public void SetBackGround_uploads_the_image_and_sets_the_default_background()
+        {
+            Suprema2Terminal t = Terminal(62057);
+            string path = Path.Combine(Server.Folder, "background62057.png");
+            File.WriteAllBytes(path, new byte[] { 0x89, 0x50, 0x4E, 0x47, 1, 2, 3 });
+            ushort result = 0;
+            Assert.True(bs2.SetBackGround(62057, "127.0.0.1", Port(62057), 0, path, ref result));
+            Assert.Equal(File.ReadAllBytes(path), t.BackgroundImage);
+            Assert.Equal(1, ReadAll(bs2, 62057).bgTheme);
+            Assert.False(bs2.SetBackGround(62057, "127.0.0.1", Port(62057), 0, path + ".missing", ref result));
+            Assert.Equal((ushort)AccessControlModuleErrorCodes.ERROR_CODE_ALLOCATE_MEMORY, result);
+        }
+
+        [Fact]
+        public void SendMessageToDevice_shows_the_notice_and_blanks_it_after_the_time()
+        {
+            Suprema2Terminal t = Terminal(62058);
+            ushort result = 0;
+            Assert.True(bs2.SendMessageToDevice(62058, "127.0.0.1", Port(62058), 0, "Welcome", 0, ref result));
+            Assert.Equal("  ", t.Notice);
+        }
     }
 }
