@@ -353,5 +353,125 @@ namespace AccessControl.Tests
             Assert.True(bs2.SendMessageToDevice(62058, "127.0.0.1", Port(62058), 0, "Welcome", 0, ref result));
             Assert.Equal("  ", t.Notice);
         }
+    
+
+        static List<CommonUserProperties> Users(params ulong[] ids)
+        {
+            return ids.Select(id => new CommonUserProperties { UserID = id }).ToList();
+        }
+
+        // A face of a user in tblUserFaces: FaceSuprema (one row) or FaceSupremaF2 (a visual and an IR template).
+        static void DbFace(ulong userId, Enums.UserBioMetricFlag type, int face)
+        {
+            using (SqliteConnection con = DataBase.Open())
+            {
+                for (int k = 0; k < (type == Enums.UserBioMetricFlag.FaceSuprema ? 1 : 2); k++)
+                {
+                    DataBase.Command(con, "INSERT INTO tblUserFaces (User_ID, FaceIndex, TemplateIndex, TemplateType, NumOfTemplates, IsIR, ImageData, IRImageData, Template) "
+                        + "VALUES (@p0, 0, @p1, @p2, 1, @p3, @p4, @p5, @p6)", (long)userId, k, type, k, Finger(face).Take(500).ToArray(), Finger(face + 1).Take(300).ToArray(),
+                        Finger(face + 2 + k).Take(type == Enums.UserBioMetricFlag.FaceSuprema ? 700 : 552).ToArray()).ExecuteNonQuery();
+                }
+            }
+        }
+
+        [Fact]
+        public void EnrollMultiUserToFingerDevice_New_sends_the_users_with_fingers_card_and_PIN()
+        {
+            Suprema2Terminal t = Terminal(62061);
+            DbUser(62061001, "Ali", "1234", 990001, 1, 2);
+            DbUser(62061002, "Sara", "", 0, 3);
+            List<CommonUserProperties> users = Users(62061001, 62061002);
+            ushort result = 0;
+            Assert.True(bs2.EnrollMultiUserToFingerDevice_New(Row(62061), ref users, ref result));
+            Suprema2StoredUser ali = t.GetUser("62061001");
+            Assert.Equal("Ali", ali.NameText);
+            Assert.Equal(2, ali.Fingers.Count);
+            Assert.Equal(Finger(2), ali.Fingers[1].Skip(4).ToArray());
+            Assert.Single(ali.Cards);
+            Assert.NotEqual(new byte[32], ali.Pin);
+            Assert.Single(t.GetUser("62061002").Fingers);
+            Assert.Equal(new byte[32], t.GetUser("62061002").Pin);
+        }
+
+        [Fact]
+        public void EnrollMultiUserToFFaceDevice_New_sends_the_users_with_their_faces()
+        {
+            Suprema2Terminal t = Terminal(62062, 11, setup: x => { x.Face = true; x.Finger = false; }, templateType: Enums.UserBioMetricFlag.FaceSuprema);
+            DbUser(62062001, "Ali", "1234", 0);
+            DbFace(62062001, Enums.UserBioMetricFlag.FaceSuprema, 5);
+            DbUser(62062002, "Sara", "", 0);
+            List<CommonUserProperties> users = Users(62062001, 62062002);
+            ushort result = 0;
+            Assert.True(bs2.EnrollMultiUserToFFaceDevice_New(Row(62062), ref users, ref result), "result " + result);
+            Assert.Single(t.GetUser("62062001").Faces);
+            Assert.Equal(Finger(7).Take(700), t.GetUser("62062001").Faces[0].Skip(8 + 16384).Take(700));
+            Assert.Empty(t.GetUser("62062002").Faces);
+        }
+
+        [Fact]
+        public void EnrollMultiUserToF2FaceDevice_New_sends_the_users_with_visual_and_IR_templates()
+        {
+            Suprema2Terminal t = Terminal(62063, 13, setup: x => x.FaceEx = true, templateType: Enums.UserBioMetricFlag.FaceSupremaF2);
+            DbUser(62063001, "Ali", "1234", 0);
+            DbFace(62063001, Enums.UserBioMetricFlag.FaceSupremaF2, 8);
+            DbUser(62063002, "Sara", "", 0);
+            DbFace(62063002, Enums.UserBioMetricFlag.FaceSupremaF2, 9);
+            List<CommonUserProperties> users = Users(62063001, 62063002);
+            ushort result = 0;
+            Assert.True(bs2.EnrollMultiUserToF2FaceDevice_New(Row(62063), ref users, ref result), "result " + result);
+            Assert.Single(t.GetUser("62063001").FacesEx);
+            Assert.Single(t.GetUser("62063002").FacesEx);
+            Assert.Equal("Sara", t.GetUser("62063002").NameText);
+        }
+
+        [Fact]
+        public void EnrollMultiUserToFingerDevice_ATS_sends_card_users_and_marks_those_of_a_device_not_answering()
+        {
+            Suprema2Terminal t = Terminal(62064);
+            Terminal(62065);
+            Suprema2Terminals.Add(new Suprema2Terminal { Id = 62065, Ip = "127.0.0.1", Port = 1 });
+            List<UserDevice> list = new List<UserDevice>
+            {
+                new UserDevice { DeviceID = 62064, UserID = 64001, Name = "Ali", CardID = 0x1122334455, CardCustomID = 7, StartDate = DateTime.Now, ExpireDate = DateTime.Now.AddDays(30) },
+                new UserDevice { DeviceID = 62064, UserID = 64002, Name = "Sara", CardID = 0x66778899, CardCustomID = 0, StartDate = DateTime.Now, ExpireDate = DateTime.Now.AddDays(30) },
+                new UserDevice { DeviceID = 62065, UserID = 64003, Name = "Reza", CardID = 0x1234, StartDate = DateTime.Now, ExpireDate = DateTime.Now.AddDays(30) }
+            };
+            Enums.ServerResultCode result = 0;
+            Assert.True(bs2.EnrollMultiUserToFingerDevice_ATS(default(Enums.AppLanguages), ref list, ref result));
+            Assert.Equal(2, t.UserCount);
+            Assert.Equal(0x66778899u, BitConverter.ToUInt32(t.GetUser("64002").Cards[0].Skip(2).Reverse().ToArray(), 0));
+            Assert.Equal((Enums.ServerResultCode)1000, list[1].ResultCode);
+            Assert.Equal((Enums.ServerResultCode)392, list[2].ResultCode);
+        }
+
+        [Fact]
+        public void EnrollMultiUserToDevice_Atlas_adds_the_reserved_group_to_each_user_keeping_their_groups()
+        {
+            Suprema2Terminal t = Terminal(62066);
+            Suprema2DeviceAllSettings all = ReadAll(bs2, 62066);
+            all.AS.Add(new Suprema2AccessSchedule { ID = 3, Name = "Office", IsDaily = false, WeeklyDetail = new Suprema2WeeklyAccessSchedule { Monday = new Suprema2TimeSlot { From1 = "08:00", To1 = "16:00" } } });
+            all.AL.Add(new Suprema2AccessLevel { ID = 5, Name = "Staff", Schedules = new List<uint> { 3 } });
+            all.AG.Add(new Suprema2AccessGroup { ID = 6, Name = "Staff", AccessLevels = new List<uint> { 5 } });
+            ushort result = 0;
+            Assert.True(bs2.SetASSettings(62066, "127.0.0.1", Port(62066), 0, all, ref result) && bs2.SetALSettings(62066, "127.0.0.1", Port(62066), 0, all, ref result)
+                && bs2.SetAGSettings(62066, "127.0.0.1", Port(62066), 0, all, ref result));
+            TerminalUser(t, "66001", "Ali", 6);
+            TerminalUser(t, "66002", "Sara");
+            List<UserDevice> list = new List<UserDevice>
+            {
+                new UserDevice { DeviceID = 62066, UserID = 66001, StartDate = DateTime.Today.AddHours(8), ExpireDate = DateTime.Today.AddHours(17) },
+                new UserDevice { DeviceID = 62066, UserID = 66002, StartDate = DateTime.Today.AddHours(8), ExpireDate = DateTime.Today.AddHours(17) }
+            };
+            Assert.True(bs2.EnrollMultiUserToDevice_Atlas(ref list, ref result));
+            uint reserved = GlobalVariabl.DeviceSettingIdentifyForOther_SDK;
+            Assert.Equal(new uint[] { 6, reserved }, t.GetUser("66001").AccessGroups.Take(2));
+            Assert.Equal(reserved, t.GetUser("66002").AccessGroups[0]);
+            List<Suprema2UserAccessGroups> groups = new List<Suprema2UserAccessGroups>();
+            Assert.True(bs2.GetAllUserAG(62066, "127.0.0.1", Port(62066), 0, ref groups, ref result));
+            Assert.Equal(new List<uint> { 6, reserved }, groups.Find(g => g.ID == 66001).AccessGroups);
+            Suprema2DeviceAllSettings read = ReadAll(bs2, 62066);
+            Assert.Equal("08:00", read.AS.Find(x => x.ID == reserved).DailyDetail[0].From1);
+            Assert.Contains(read.AG, g => g.ID == 6);
+        }
     }
 }
