@@ -473,5 +473,169 @@ namespace AccessControl.Tests
             Assert.Equal("08:00", read.AS.Find(x => x.ID == reserved).DailyDetail[0].From1);
             Assert.Contains(read.AG, g => g.ID == 6);
         }
+    
+
+        [Fact]
+        public void EnrollUserFromFingerDeviceToDevice_copies_the_users_asked_for_with_their_fingers()
+        {
+            Suprema2Terminal from = Terminal(62071);
+            Suprema2Terminal to = Terminal(62072);
+            DbUser(62071001, "Ali", "1234", 0, 1, 2);
+            DbUser(62071002, "Sara", "", 0, 3);
+            List<CommonUserProperties> users = Users(62071001, 62071002);
+            ushort code = 0;
+            Assert.True(bs2.EnrollMultiUserToFingerDevice_New(Row(62071), ref users, ref code));
+            TerminalUser(from, "62071003", "Reza");
+            List<EnrolledUser> copy = new List<EnrolledUser> { new EnrolledUser { UserID = 62071001 }, new EnrolledUser { UserID = 62071002 } };
+            Enums.ServerResultCode result = 0;
+            Assert.True(bs2.EnrollUserFromFingerDeviceToDevice(Row(62071), Row(62072), ref copy, ref result));
+            Assert.Equal(new[] { "62071001", "62071002" }, to.UserIds);
+            Assert.Equal(from.GetUser("62071001").Fingers[1], to.GetUser("62071001").Fingers[1]);
+            Assert.Equal(Enums.ServerResultCode.SUCCESS, copy[0].ResultCode);
+        }
+
+        [Fact]
+        public void EnrollUserFromFaceDeviceToDevice_copies_the_users_of_the_source_device_with_their_faces()
+        {
+            Suprema2Terminal from = Terminal(62073, 11, setup: x => { x.Face = true; x.Finger = false; }, templateType: Enums.UserBioMetricFlag.FaceSuprema);
+            Suprema2Terminal to = Terminal(62074, 11, setup: x => { x.Face = true; x.Finger = false; }, templateType: Enums.UserBioMetricFlag.FaceSuprema);
+            DbUser(62073001, "Ali", "", 0);
+            DbFace(62073001, Enums.UserBioMetricFlag.FaceSuprema, 11);
+            DbUser(62073002, "Sara", "", 0);
+            List<CommonUserProperties> users = Users(62073001, 62073002);
+            ushort code = 0;
+            Assert.True(bs2.EnrollMultiUserToFFaceDevice_New(Row(62073), ref users, ref code));
+            List<EnrolledUser> copy = new List<EnrolledUser>
+            {
+                new EnrolledUser { DevID = 62073, EnrolledUserID = 62073001 }, new EnrolledUser { DevID = 62073, EnrolledUserID = 62073002 }
+            };
+            Enums.ServerResultCode result = 0;
+            Assert.True(bs2.EnrollUserFromFaceDeviceToDevice(Row(62073), Row(62074), ref copy, ref result));
+            Assert.Equal(2, to.UserCount);
+            Assert.Equal(from.GetUser("62073001").Faces[0], to.GetUser("62073001").Faces[0]);
+        }
+
+        [Fact]
+        public void EnrollUserFromFaceF2DeviceToDevice_copies_the_users_with_their_visual_faces()
+        {
+            Suprema2Terminal from = Terminal(62075, 13, setup: x => x.FaceEx = true, templateType: Enums.UserBioMetricFlag.FaceSupremaF2);
+            Suprema2Terminal to = Terminal(62076, 13, setup: x => x.FaceEx = true, templateType: Enums.UserBioMetricFlag.FaceSupremaF2);
+            DbUser(62075001, "Ali", "", 0);
+            DbFace(62075001, Enums.UserBioMetricFlag.FaceSupremaF2, 12);
+            DbUser(62075002, "Sara", "", 0);
+            DbFace(62075002, Enums.UserBioMetricFlag.FaceSupremaF2, 13);
+            List<CommonUserProperties> users = Users(62075001, 62075002);
+            ushort code = 0;
+            Assert.True(bs2.EnrollMultiUserToF2FaceDevice_New(Row(62075), ref users, ref code));
+            List<EnrolledUser> copy = new List<EnrolledUser>
+            {
+                new EnrolledUser { DevID = 62075, EnrolledUserID = 62075001 }, new EnrolledUser { DevID = 62075, EnrolledUserID = 62075002 }
+            };
+            Enums.ServerResultCode result = 0;
+            Assert.True(bs2.EnrollUserFromFaceF2DeviceToDevice(Row(62075), Row(62076), ref copy, ref result));
+            Assert.Equal(2, to.UserCount);
+            Assert.Equal(from.GetUser("62075002").FacesEx[0], to.GetUser("62075002").FacesEx[0]);
+        }
+
+        [Fact]
+        public void DeleteUserFromDevice_DeleteAllUsers_and_DeleteAllLogs_empty_the_terminal()
+        {
+            Suprema2Terminal t = Terminal(62081);
+            TerminalUser(t, "81001", "Ali");
+            TerminalUser(t, "81002", "Sara");
+            TerminalUser(t, "81003", "Reza");
+            ushort result = 0;
+            Assert.True(bs2.DeleteUserFromDevice(62081, "127.0.0.1", Port(62081), 0, new List<ulong> { 81001, 81002 }, ref result));
+            Assert.Equal(new[] { "81003" }, t.UserIds);
+            Assert.False(bs2.DeleteUserFromDevice(62081, "127.0.0.1", Port(62081), 0, new List<ulong> { 81001 }, ref result));
+            Assert.Equal((ushort)Enums.ServerResultCode.ERROR_DELETE_USER_FROM_DEVICE, result);
+            Assert.True(bs2.DeleteAllUsers(62081, "127.0.0.1", Port(62081), 0, ref result));
+            Assert.Equal(0, t.UserCount);
+            Assert.True(t.LogCount > 0);
+            Assert.True(bs2.DeleteAllLogs(62081, "127.0.0.1", Port(62081), 0, ref result));
+            Assert.Equal(0, t.LogCount);
+        }
+
+        [Fact]
+        public void RecoverLogsFromDevice_returns_the_logs_of_a_user_in_the_period_with_their_images()
+        {
+            Suprema2Terminal t = Terminal(62082);
+            t.RecordEvent(4096, "82001", 2, new byte[] { 0xFF, 0xD8, 1, 2 });
+            t.RecordEvent(4097, "82002");
+            t.RecordEvent(4098, "82001");
+            List<DeviceLog> logs = new List<DeviceLog>();
+            ushort result = 0;
+            Assert.True(bs2.RecoverLogsFromDevice(62082, "127.0.0.1", Port(62082), 0, 82001, Enums.DeviceType.BIOSTATION2,
+                DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), ref logs, ref result));
+            Assert.Equal(new[] { 4096, 4098 }, logs.Select(l => l.EventID));
+            Assert.Equal(new byte[] { 0xFF, 0xD8, 1, 2 }, logs[0].image);
+            Assert.Equal(2, logs[0].DeviceTNA);
+            Assert.Equal(255, logs[1].DeviceTNA);
+            Assert.Equal(82001ul, logs[1].UserID);
+        }
+
+        [Fact]
+        public void GetDeviceLog_puts_the_logs_in_the_logs_table_leaving_out_codes_15104_and_15360()
+        {
+            Suprema2Terminal t = Terminal(62083);
+            t.RecordEvent(4096, "83001");
+            t.RecordEvent(15104);
+            t.RecordEvent(4097, "83002");
+            ushort result = 0;
+            Assert.True(bs2.GetDeviceLog(62083, "127.0.0.1", Port(62083), 0, 0, Enums.DeviceType.BIOSTATION2, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), ref result));
+            Assert.Equal(2, LogRows(62083));
+        }
+
+        [Fact]
+        public void GetDeviceLogWithID_reads_the_device_of_the_table_and_fails_for_an_id_not_in_it()
+        {
+            Suprema2Terminal t = Terminal(62084);
+            t.RecordEvent(4096, "84001");
+            t.RecordEvent(4097, "84002");
+            ushort result = 0;
+            Assert.True(bs2.GetDeviceLogWithID(62084, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), ref result));
+            Assert.Equal(2, LogRows(62084));
+            Assert.False(bs2.GetDeviceLogWithID(62089, DateTime.Now.AddHours(-1), DateTime.Now.AddHours(1), ref result));
+            Assert.Equal(79, result);
+        }
+
+        [Fact]
+        public void A_live_event_of_a_connected_terminal_lands_in_the_logs_table_when_the_device_reports_its_code()
+        {
+            Suprema2Terminal t = Terminal(62085);
+            using (SqliteConnection con = DataBase.Open())
+            {
+                DataBase.Command(con, "INSERT INTO tblDeviceEvents (DeviceID, EventID) VALUES (62085, 4864)").ExecuteNonQuery();
+            }
+            GlobalVariabl.DeviceList = SQLSelectt.GetAllDevicesFromTblDevices();
+            uint devType = 0;
+            BS2ErrorCode code = 0;
+            Assert.True(Biostar2SDKCommonMethods.Connect(62085, "127.0.0.1", Port(62085), 0, ref devType, ref code));
+            t.RecordEvent(4864, "85001");
+            t.RecordEvent(4865, "85001");
+            Biostar2SDKCommonMethods.Disconnect(62085, 0, ref code);
+            t.RecordEvent(4864, "85002");
+            Assert.Equal(1, LogRows(62085));
+        }
+
+        [Fact]
+        public void GetLogsFromFlashMemory_reads_a_USB_export_and_keeps_the_record_type_asked_for()
+        {
+            Suprema2Terminal t = Terminal(62086, setup: x => x.Model = "BS2-OMPW");
+            t.RecordEvent(4096, "86001");
+            t.RecordEvent(4867, "86002", 1);
+            string dir = Path.Combine(Server.Folder, "usb62086");
+            t.ExportLogs(dir);
+            GlobalVariabl.Suprema2TNAeventsID.Add(4867);
+            List<DeviceLog> logs = new List<DeviceLog>();
+            Enums.ServerResultCode result = 0;
+            Assert.True(bs2.GetLogsFromFlashMemory(dir, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1), Enums.RecordType.All, ref logs, ref result));
+            Assert.Equal(2, logs.Count);
+            Assert.Equal(Enums.DeviceType.BS2, logs[0].DeviceType);
+            Assert.True(bs2.GetLogsFromFlashMemory(dir, DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1), Enums.RecordType.TNAEvent, ref logs, ref result));
+            Assert.Equal(86002ul, logs.Single().UserID);
+            Assert.False(bs2.GetLogsFromFlashMemory(dir + "-none", DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1), Enums.RecordType.All, ref logs, ref result));
+            Assert.Equal(Enums.ServerResultCode.ConnectionFailed, result);
+        }
     }
 }
