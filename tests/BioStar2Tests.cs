@@ -637,5 +637,123 @@ namespace AccessControl.Tests
             Assert.False(bs2.GetLogsFromFlashMemory(dir + "-none", DateTime.Now.AddDays(-1), DateTime.Now.AddDays(1), Enums.RecordType.All, ref logs, ref result));
             Assert.Equal(Enums.ServerResultCode.ConnectionFailed, result);
         }
+    
+
+        [Fact]
+        public void GetLiveFinger_scans_the_finger_twice_and_a_BioStation2_rejects_two_different_fingers()
+        {
+            Terminal(62091, 4, setup: x => x.PresentedFingers.AddRange(new[] { 7, 7, 7, 8 }));
+            byte[] template = null;
+            int sum = 0, sumConfirm = 0;
+            ushort result = 0;
+            Assert.True(bs2.GetLiveFinger(Row(62091), BS2FingerprintQualityEnum.QUALITY_STANDARD, ref template, ref sum, ref sumConfirm, ref result));
+            Assert.Equal(768, template.Length);
+            Assert.Equal(template.Take(384).Sum(b => (int)b), sum);
+            Assert.Equal(sum, sumConfirm);
+            Assert.False(bs2.GetLiveFinger(Row(62091), BS2FingerprintQualityEnum.QUALITY_STANDARD, ref template, ref sum, ref sumConfirm, ref result));
+            Assert.Equal(397, result);
+            Assert.False(bs2.GetLiveFinger(Row(62091), BS2FingerprintQualityEnum.QUALITY_STANDARD, ref template, ref sum, ref sumConfirm, ref result));
+            Assert.Equal(69, result);
+        }
+
+        [Fact]
+        public void ScanLiveCard_reads_the_card_number_and_its_custom_part()
+        {
+            Terminal(62092, setup: x => x.PresentedCards.Add(0x0000000500ABCDEF));
+            uint card = 0, custom = 0;
+            ushort result = 0;
+            Assert.True(bs2.ScanLiveCard(62092, "127.0.0.1", Port(62092), 0, ref card, ref custom, ref result));
+            Assert.Equal(0x00ABCDEFu, card);
+            Assert.Equal(5u, custom);
+            Assert.False(bs2.ScanLiveCard(62092, "127.0.0.1", Port(62092), 0, ref card, ref custom, ref result));
+            Assert.Equal(91, result);
+        }
+
+        [Fact]
+        public void ScanLiveFace_and_ScanLiveFaceF2_capture_the_face_before_the_camera()
+        {
+            Terminal(62093, 11, setup: x => { x.Face = true; x.PresentedFaces.Add(3); });
+            Terminal(62094, 13, setup: x => { x.FaceEx = true; x.PresentedFaces.Add(4); });
+            UserBiometricData.Face2 face = null;
+            UserBiometricData.FaceF2 faceF2 = null;
+            ushort result = 0;
+            Assert.True(bs2.ScanLiveFace(62093, "127.0.0.1", Port(62093), 0, ref face, ref result));
+            Assert.Equal(4096, face.ImageLen);
+            Assert.Equal(1, face.NumOfTemplates);
+            Assert.True(bs2.ScanLiveFaceF2(62094, "127.0.0.1", Port(62094), 0, ref faceF2, ref result));
+            Assert.Equal(new[] { false, true }, faceF2.templates.Select(x => x.IsIR));
+            Assert.Equal(4096, faceF2.IRImageLenght);
+            Assert.False(bs2.ScanLiveFaceF2(62093, "127.0.0.1", Port(62093), 0, ref faceF2, ref result));
+            Assert.Equal(84, result);
+        }
+
+        [Fact]
+        public void ResetDevice_reboots_and_FactoryDefault_clears_users_and_settings()
+        {
+            Suprema2Terminal t = Terminal(62095);
+            TerminalUser(t, "95001", "Ali");
+            ushort result = 0;
+            Assert.True(bs2.ResetDevice(62095, "127.0.0.1", Port(62095), 0, ref result));
+            Assert.Equal(1, t.Reboots);
+            Suprema2DeviceAllSettings all = ReadAll(bs2, 62095);
+            all.volume = 10;
+            Assert.True(bs2.SetDeviceAllSettingsv2(62095, "127.0.0.1", Port(62095), 0, all, ref result));
+            Assert.True(bs2.FactoryDefault(62095, "127.0.0.1", Port(62095), 0, Enums.ResetFactory.Factory, ref result));
+            Assert.Equal(0, t.UserCount);
+            Assert.Equal(50, ReadAll(bs2, 62095).volume);
+            Assert.False(bs2.FactoryDefault(62095, "127.0.0.1", Port(62095), 0, (Enums.ResetFactory)9, ref result));
+            Assert.Equal(548, result);
+        }
+
+        [Fact]
+        public void UpgradeFirmware_sends_a_file_named_for_the_model_and_refuses_another()
+        {
+            Suprema2Terminal t = Terminal(62096, setup: x => x.Model = "BS2-OMPW");
+            string wrong = Path.Combine(Server.Folder, "BLN2_2.9.0.bin");
+            string right = Path.Combine(Server.Folder, "BS2-OMPW_2.9.0.bin");
+            File.WriteAllBytes(wrong, new byte[] { 1, 2, 3 });
+            File.WriteAllBytes(right, new byte[] { 4, 5, 6, 7 });
+            ushort result = 0;
+            Assert.False(bs2.UpgradeFirmware(62096, "127.0.0.1", Port(62096), 0, wrong, ref result));
+            Assert.Equal(459, result);
+            Assert.True(bs2.UpgradeFirmware(62096, "127.0.0.1", Port(62096), 0, right, ref result));
+            Assert.Equal(new byte[] { 4, 5, 6, 7 }, t.Firmware);
+        }
+
+        [Fact]
+        public void ConvertFaceTemplateToImage_and_ConvertFaceTemplateF2ToImage_write_the_stored_face_image()
+        {
+            Server.Start();
+            DbUser(62097001, "Ali", "", 0);
+            DbFace(62097001, Enums.UserBioMetricFlag.FaceSuprema, 21);
+            DbUser(62097002, "Sara", "", 0);
+            DbFace(62097002, Enums.UserBioMetricFlag.FaceSupremaF2, 22);
+            string image = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserImage", "GetFromFaceTemplate.jpg");
+            Directory.CreateDirectory(Path.GetDirectoryName(image));
+            File.Delete(image);
+            ushort result = 0;
+            Assert.True(bs2.ConvertFaceTemplateToImage(62097001, 1, ref result));
+            Assert.Equal(Finger(21).Take(500), File.ReadAllBytes(image));
+            File.Delete(image);
+            Assert.True(bs2.ConvertFaceTemplateF2ToImage(62097002, 1, ref result));
+            Assert.Equal(Finger(22).Take(500), File.ReadAllBytes(image));
+            Assert.False(bs2.ConvertFaceTemplateToImage(62097001, 2, ref result));
+            Assert.Equal(526, result);
+            Assert.False(bs2.ConvertFaceTemplateF2ToImage(62097002, 3, ref result));
+            Assert.Equal(74, result);
+        }
+
+        [Fact]
+        public void GetAllUserBasicInfos_lists_the_users_of_the_terminal()
+        {
+            Suprema2Terminal t = Terminal(62098);
+            TerminalUser(t, "98001", "Ali");
+            TerminalUser(t, "98002", "Sara");
+            List<EnroledUser2> users = new List<EnroledUser2>();
+            Enums.ServerResultCode result = 0;
+            Assert.True(bs2.GetAllUserBasicInfos(62098, "127.0.0.1", Port(62098), 0, ref users, ref result));
+            Assert.Equal(new ulong[] { 98001, 98002 }, users.Select(u => u.UserID));
+            Assert.Equal(Enums.ServerResultCode.Successful, result);
+        }
     }
 }
