@@ -380,10 +380,17 @@ namespace AccessControl.Tests
             Suprema2Terminal t = Terminal(62061);
             DbUser(62061001, "Ali", "1234", 990001, 1, 2);
             DbUser(62061002, "Sara", "", 0, 3);
+            string photo = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserImage", "62061001.jpg");
+            Directory.CreateDirectory(Path.GetDirectoryName(photo));
+            using (System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(16, 16))
+            {
+                bitmap.Save(photo, System.Drawing.Imaging.ImageFormat.Jpeg);
+            }
             List<CommonUserProperties> users = Users(62061001, 62061002);
             ushort result = 0;
             Assert.True(bs2.EnrollMultiUserToFingerDevice_New(Row(62061), ref users, ref result));
             Suprema2StoredUser ali = t.GetUser("62061001");
+            Assert.Equal(File.ReadAllBytes(photo), ali.Photo);
             Assert.Equal("Ali", ali.NameText);
             Assert.Equal(2, ali.Fingers.Count);
             Assert.Equal(Finger(2), ali.Fingers[1].Skip(4).ToArray());
