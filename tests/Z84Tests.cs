@@ -286,7 +286,7 @@ namespace AccessControl.Tests
             DeviceSettingProperties d = Assert.Single(found);
             Assert.Equal(Enums.DeviceType.FingerprintPlus, d.DevType);
             Assert.Equal("FingerPrintOnly", d.DevName);
-            Assert.Equal(95, d.DevAddress);
+            Assert.Equal(95u, d.DevAddress);
             Assert.Equal("TCP", d.DevBoardVer);
             Assert.False(z84.SearchDevice(IP, 95, Silent, 1, ref found, ref code));
             Assert.Equal(246, code);

@@ -1,7 +1,0 @@
-namespace AccessControlViewModel
-{
-    public partial class DeviceSettingProperties
-    {
-        public byte DevAddress;
-    }
-}
