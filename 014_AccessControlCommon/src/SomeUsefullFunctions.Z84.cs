@@ -1,6 +1,6 @@
 namespace AccessControlCommon
 {
-    public static partial class SomeUsefullFunctions
+    public partial class SomeUsefullFunctions
     {
         /// <summary>
         /// The checksum of a template: the sum of its bytes.
