@@ -52,12 +52,26 @@ namespace AccessControlServer
             foreach (Type t in types)
             {
                 classes[t.FullName] = t;
-                if (types.Count(o => o.Name == t.Name) == 1)
+                if (types.Count(o => string.Equals(o.Name, t.Name, StringComparison.OrdinalIgnoreCase)) == 1)
                 {
                     classes[t.Name] = t;
                 }
             }
             return classes;
+        }
+
+        /// <summary>
+        /// A class by its name in Classes, or by its short name in its exact case where two names differ only in case (Api, API).
+        /// </summary>
+        static bool TryFindClass(string name, out Type type)
+        {
+            if (Classes.TryGetValue(name, out type))
+            {
+                return true;
+            }
+            List<Type> exact = Classes.Values.Distinct().Where(t => t.Name == name).ToList();
+            type = exact.Count == 1 ? exact[0] : null;
+            return type != null;
         }
 
         /// <summary>
@@ -77,7 +91,7 @@ namespace AccessControlServer
                     return words.Count > 1 ? HelpClass(words[1]) : Help();
                 }
                 Type type;
-                if (!Classes.TryGetValue(words[0], out type))
+                if (!TryFindClass(words[0], out type))
                 {
                     return "error: unknown class '" + words[0] + "' (type 'help' for the list)";
                 }
@@ -114,7 +128,7 @@ namespace AccessControlServer
         static string HelpClass(string name)
         {
             Type type;
-            if (!Classes.TryGetValue(name, out type))
+            if (!TryFindClass(name, out type))
             {
                 return "error: unknown class '" + name + "' (type 'help' for the list)";
             }

@@ -59,6 +59,14 @@ namespace AccessControlServer
             EventLog.LogFilePath = CurrentSettings.LogFilePath;
             DAL.DataBase.Initialize(CurrentSettings.DataBasePath, Path.Combine(AppContext.BaseDirectory, "Schema.sql"));
             GlobalVariabl.DeviceList = DAL.SQLSelectt.GetAllDevicesFromTblDevices();
+            GlobalVariabl.ServerSettings.TempPartition = CurrentSettings.TempPartition;
+            Talrilia.CLTalriliaSDK.InitContext(CurrentSettings.TalriliaServerPort);
+            Exception zalneNoError;
+            if (!Calmero.API.InitSDK(CurrentSettings.ZalneNoLocalIP, CurrentSettings.ZalneNoCommandPort, out zalneNoError))
+            {
+                ApplicationLog.CreateLogInEventViwer(AccessControlEnums.Enums.ApplicationLayer.MethodFrom_SDK_ZALNENO, "Start", zalneNoError,
+                    "The ZalneNo SDK did not start on " + CurrentSettings.ZalneNoLocalIP + ":" + CurrentSettings.ZalneNoCommandPort, EventLogEntryType.Warning);
+            }
         }
 
         /// <summary>
@@ -66,6 +74,7 @@ namespace AccessControlServer
         /// </summary>
         public static void Stop()
         {
+            Calmero.API.UnInitSDK();
         }
     }
 }

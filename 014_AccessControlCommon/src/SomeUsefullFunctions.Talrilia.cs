@@ -4,6 +4,12 @@ namespace AccessControlCommon
 {
     public partial class SomeUsefullFunctions
     {
+        /// <summary>True when every bit of Flag is set in Flags.</summary>
+        public static bool IsflagFavorable(int Flags, int Flag)
+        {
+            return (Flags & Flag) == Flag;
+        }
+
         /// <summary>
         /// Writes an image a terminal gave (JPEG bytes) to the file Path, making its folder; the callers' Windows
         /// separators ('\') are taken as this machine's.

@@ -111,3 +111,13 @@ CREATE TABLE IF NOT EXISTS tblLogs
     CardNO TEXT,
     DevIP TEXT
 );
+
+-- Talrilia (007): the result of the last automatic operation on a device (1 the Farvardin, 2 the Mehr clock set).
+CREATE TABLE IF NOT EXISTS tblDeviceOperationResults
+(
+    DevID INTEGER NOT NULL,
+    Operation INTEGER NOT NULL,
+    Succeeded INTEGER NOT NULL,
+    SetTime TEXT NOT NULL,
+    PRIMARY KEY (DevID, Operation)
+);
