@@ -6,8 +6,7 @@
 // default); another address or password gives a failed connection. A terminal is made on the first connection to
 // its address and takes that call's device id. It keeps its users (fingers, faces, card, password, image), logs,
 // clock, settings and function-key time zones; what one call writes the next one reads. It holds at most 3000
-// templates (fingers and faces) and keeps faces only on the FaceStation and FaceLite models (default BioStar;
-// SetSettings may change the model).
+// templates (fingers and faces). Its model is BioStar until SetSettings gives another.
 //
 // Push listener: InitRealTimeLog(serverPort) listens on 127.0.0.1:serverPort for what terminals send, one line
 // each, and answers "ok" or "error: ...":
@@ -306,7 +305,7 @@ namespace TalriliaSDK
                 settings.id = kept.id;
                 settings.serialNumber = kept.serialNumber;
                 settings.productCode = "TL-" + settings.Model;
-                settings.BackupNumber = kept.BackupNumber + 1;
+                settings.BackupNumber = kept.BackupNumber;
                 t.SysLogCount++;
                 return true;
             }
@@ -507,9 +506,8 @@ namespace TalriliaSDK
         }
 
         /// <summary>
-        /// Adds or replaces the users (all deleted first when deleteAllFirst). Fails with "MaxTemplateCountReaches" when
-        /// the terminal would hold more than 3000 templates; a user with faces on a model without a face reader is not
-        /// kept and gets "NotSupported".
+        /// Adds or replaces the users (all deleted first when deleteAllFirst), each one's result "Success". Fails with
+        /// "MaxTemplateCountReaches" when the terminal would hold more than 3000 templates.
         /// </summary>
         public bool EnrollUserData(uint devId, string ip, int port, int password, bool deleteAllFirst, ref List<UserInfo> users, ref string errorMessage, out Exception ex)
         {
@@ -531,14 +529,8 @@ namespace TalriliaSDK
                 {
                     t.Users.Clear();
                 }
-                bool faceReader = t.Settings.Model == Enums.Model.FaceStation || t.Settings.Model == Enums.Model.FaceLite;
                 foreach (UserInfo u in users)
                 {
-                    if (u.faces != null && u.faces.Count > 0 && !faceReader)
-                    {
-                        u.result = "NotSupported";
-                        continue;
-                    }
                     UserInfo stored = u.Copy(true);
                     stored.fingerCount = (byte)(stored.fingers == null ? 0 : stored.fingers.Count);
                     stored.faceCount = (byte)(stored.faces == null ? 0 : stored.faces.Count);
