@@ -50,7 +50,7 @@ namespace DAL
         /// Inserts one template of a user (Kind 0 = finger, 50 = face) into tblUserFingers.
         /// </summary>
         public bool InsertUserFingersIntoDB(ulong UserID, int FingerIndex, byte[] Template, int CheckSum, int Duress,
-            int Reserved1, int Reserved2, int Reserved3, int Reserved4, Enums.UserBioMetricFlag TemplateType, int FingerFlag, int Kind)
+            int Reserved1, int Reserved2, int Reserved3, int Reserved4, Enums.UserBioMetricFlag TemplateType, int FingerFlag = 0, int Kind = 0)
         {
             try
             {
