@@ -60,6 +60,14 @@ namespace AccessControlServer
             DAL.DataBase.Initialize(CurrentSettings.DataBasePath, Path.Combine(AppContext.BaseDirectory, "Schema.sql"));
             GlobalVariabl.DeviceList = DAL.SQLSelectt.GetAllDevicesFromTblDevices();
             Suprema2Host.Start();
+            GlobalVariabl.ServerSettings.TempPartition = CurrentSettings.TempPartition;
+            Talrilia.CLTalriliaSDK.InitContext(CurrentSettings.TalriliaServerPort);
+            Exception zalneNoError;
+            if (!Calmero.API.InitSDK(CurrentSettings.ZalneNoLocalIP, CurrentSettings.ZalneNoCommandPort, out zalneNoError))
+            {
+                ApplicationLog.CreateLogInEventViwer(AccessControlEnums.Enums.ApplicationLayer.MethodFrom_SDK_ZALNENO, "Start", zalneNoError,
+                    "The ZalneNo SDK did not start on " + CurrentSettings.ZalneNoLocalIP + ":" + CurrentSettings.ZalneNoCommandPort, EventLogEntryType.Warning);
+            }
         }
 
         /// <summary>
@@ -68,6 +76,7 @@ namespace AccessControlServer
         public static void Stop()
         {
             Suprema2Host.Stop();
+            Calmero.API.UnInitSDK();
         }
     }
 }
