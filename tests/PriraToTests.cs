@@ -458,7 +458,7 @@ namespace AccessControl.Tests
         }
 
         [Fact]
-        public void FramesCarryAnXorChecksumAndARepliesWithAWrongOneIsRefused()
+        public void FramesCarryAnXorChecksumAndAReplyWithAWrongOneIsRefused()
         {
             foreach (byte bcc in new byte[] { 0x09, 0x08 })
             {
