@@ -7,7 +7,7 @@ using System.Net;
 using System.Runtime.InteropServices;
 using AccessControlCommon;
 using AccessControlViewModel;
-using AccessControlEnums.Enums;
+using static AccessControlEnums.Enums;
 using DAL;
 using System.Data;
 namespace Suprema
@@ -956,7 +956,8 @@ namespace Suprema
                 //duressMask
                 byte[] temp = new byte[2];
                 Array.Clear(temp, 0, 2);
-                Array.Copy(temp, 0, BLNUserCommonStructor.DuressMask, 0, 2);
+                Array.Copy(BLNUserCommonStructor.DuressMask, 0, temp, 0, 2);
+                BLNUserHDR.isDuress = temp;
                 //expiryTime
                 try
                 {
@@ -1280,6 +1281,7 @@ namespace Suprema
                 if (NumOfUser == 0)
                 {
                     //not user on device
+                    GlobalVariabl.IsSuprema1DevicesBusy = false;
                     return true;
                 }
                 //allocate memory buffer
@@ -1298,7 +1300,7 @@ namespace Suprema
                     {
 
                         CommonUserProperties zz = new CommonUserProperties();
-                        users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt32() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
+                        users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt64() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
                         if (!ValidateBLNUserHDRToCommon(users[i], DevicetemplateType, CardType, ref zz))
                         {
                         }
@@ -1969,7 +1971,7 @@ namespace Suprema
                 for (int i = 0; i <= (NumOfUser - 1); i++)
                 {
                     EnrolledUser us = new EnrolledUser();
-                    users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt32() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
+                    users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt64() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
                     us.ID = (UInt64)users[i].userID;
                     us.Name = "";
                     us.FingerCount = Convert.ToByte(users[i].numOfFinger);
@@ -1999,7 +2001,7 @@ namespace Suprema
             try
             {
                 ushort error = 0;
-                if (!SourceDevice.Type.Equals(SourceDevice.Type))
+                if (!SourceDevice.Type.Equals(TargetDevice.Type))
                 {
                     ResultCode = ServerResultCode.DeviceNotFoundInList;
                     ApplicationLog.CreateLogInEventViwer(AccessControlEnums.Enums.ApplicationLayer.ServerCommunicationCenter, "EnrolUserFromDeviceToDevice", new Exception("Device not found in database."), "Device ID: " + SourceDevice.ToString(), System.Diagnostics.EventLogEntryType.Error);
@@ -2178,7 +2180,7 @@ namespace Suprema
                 for (int i = 0; i <= (NumOfUser - 1); i++)
                 {
                     EnroledUser2 us = new EnroledUser2();
-                    users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt32() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
+                    users[i] = (BEUserHdr)Marshal.PtrToStructure(new IntPtr(userInfo.ToInt64() + i * Marshal.SizeOf(typeof(BEUserHdr))), typeof(BEUserHdr));
                     us.UserID = (UInt64)users[i].userID;
                     us.DeviceID = DeviceID;
                     us.Name = "";

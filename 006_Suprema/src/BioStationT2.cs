@@ -1441,7 +1441,7 @@ namespace Suprema
                 BS2FingerprintConfig = new AccessControlViewModel.SupremaStructures.BS2FingerprintConfig()
                 {
                     fastMode = OldSettings.FingerPrintSettings_fastMode,
-                    matchTimeout = OldSettings.FingerPrintSettings_fastMode,
+                    matchTimeout = OldSettings.FingerPrintSettings_matchTimeout,
                     reserved5 = OldSettings.FingerPrintSettings_reserved5,
                     reserved2 = OldSettings.FingerPrintSettings_reserved2,
                     reserved3 = OldSettings.FingerPrintSettings_reserved3,
@@ -2096,9 +2096,8 @@ namespace Suprema
                 for (int i = 0; i <= (numofusers - 1); i++)
                 {
                     AccessControlViewModel.CommonUserProperties _user = new AccessControlViewModel.CommonUserProperties();
-                    // Each header is read at offset i times the structure size. The address math
-                    // goes through ToInt32, so it relies on addresses fitting in 32 bits.
-                    _users[i] = (AccessControlViewModel.SupremaStructures.BS2UserHdr)Marshal.PtrToStructure(new IntPtr((userInfo).ToInt32() + (i * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)))), typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr));
+                    // Each header is read at offset i times the structure size.
+                    _users[i] = (AccessControlViewModel.SupremaStructures.BS2UserHdr)Marshal.PtrToStructure(new IntPtr((userInfo).ToInt64() + (i * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)))), typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr));
                     ValidateUserHDRToCommon(_users[i],_device.TemplateType,_device.CardType, ref _user);
                     _UserList.Add(_user);
                 }
@@ -2232,11 +2231,11 @@ namespace Suprema
 
 
                 //Password Area
-                byte[] ByteArr = new byte[16];
-                // The first 16 bytes of the password field are read as ASCII with NULs removed.
+                byte[] ByteArr = new byte[32];
+                // The 32 bytes of the password field (one ASCII character a slot) are read as ASCII with NULs removed.
                 // The plain text is then stored AES-encrypted and also hashed with SHA-256 into a
                 // 32-byte value.
-                Buffer.BlockCopy(T2UserHDR.password, 0, ByteArr, 0, 16);
+                Buffer.BlockCopy(T2UserHDR.password, 0, ByteArr, 0, 32);
                 T2UserCommonStructor.password = Encoding.ASCII.GetString(ByteArr).Replace("\0", "");
                 // Encrypt The Custom2 Password
 
@@ -2286,13 +2285,12 @@ namespace Suprema
 
 
                 
-                // Names and departments are UTF-16. Only the first 48 bytes (24 characters) are
-                // decoded, and NULs are removed.
+                // Names and departments are UTF-16; NULs are removed.
                 byte[] name = new byte[T2UserHDR.name.Length * 2];
-                Buffer.BlockCopy(T2UserHDR.name, 0, name, 0, 48);   
+                Buffer.BlockCopy(T2UserHDR.name, 0, name, 0, name.Length);   
                 T2UserCommonStructor.name = Encoding.Unicode.GetString(name).Replace("\0", "");
                 byte[] department = new byte[T2UserHDR.department.Length * 2];
-                Buffer.BlockCopy(T2UserHDR.department, 0, department, 0, 48);
+                Buffer.BlockCopy(T2UserHDR.department, 0, department, 0, department.Length);
                 T2UserCommonStructor.department = Encoding.Unicode.GetString(department).Replace("\0", "");
 
                 DAL.SQLSelectt usersSelect = new DAL.SQLSelectt();
@@ -2307,6 +2305,7 @@ namespace Suprema
                 }
                 else
                 {
+                    T2UserCommonStructor.StatusInDataBaseDetail = new AccessControlViewModel.UserStatusDetail();
                     foreach (DataRow drUserFingerSuprema in dbUser.Rows)
                     {
                         T2UserCommonStructor.StatusInDataBase = 1;
@@ -2372,7 +2371,7 @@ namespace Suprema
                         AccessControlViewModel.UserBiometricData usrBiometric = new AccessControlViewModel.UserBiometricData();
                         // Fingerprint counts are compared with the database set for the device's
                         // template format. An unknown format always counts as different.
-                        if (!sqlSelect.GetBioMetricDataOfOneUserFromDB(T2UserHDR.ID, Convert.ToInt32(AccessControlEnums.Enums.UserBioMetricFlag.BS2__USERINFO__USERHEADER_ONLY), out usrBiometric))
+                        if (!sqlSelect.GetBioMetricDataOfOneUserFromDB(T2UserHDR.ID, Convert.ToInt32(AccessControlEnums.Enums.UserBioMetricFlag.BS2__USERINFO__USERHEADER_ONLY), ref usrBiometric))
                         {
                             return false;
                         }
@@ -2499,7 +2498,7 @@ namespace Suprema
                 AccessControlCommon.GlobalVariabl.IsSuprema1DevicesBusy = true;
                 DAL.SQLSelectt _SQLSelectt = new DAL.SQLSelectt();
                 bool idfound = false;
-                if (!_SQLSelectt.IsUserIDExists(UserID, out idfound))
+                if (!_SQLSelectt.IsUserIDExists(UserID, ref idfound))
                 {
                     ResultCode = 499;
                     AccessControlCommon.GlobalVariabl.IsSuprema1DevicesBusy = false;
@@ -2711,7 +2710,7 @@ namespace Suprema
 
                                 UInt64 UId = 0;
                                 DAL.SQLSelectt sqlSelect = new DAL.SQLSelectt();
-                                sqlSelect.FindUserIDFromCardNO(item.CardID, out UId);
+                                sqlSelect.FindUserIDFromCardNO(item.CardID, ref UId);
 
                                 // A card that is already on this user is skipped. Otherwise it is
                                 // merged in as an active card.
@@ -2732,9 +2731,9 @@ namespace Suprema
                                     Cards = new List<AccessControlViewModel.UserBiometricData.Card> { item },
                                     UserID = userCommon.UserID
                                 };
-                                AccessControlEnums.Enums.ServerResultCode serverResultCode;
+                                AccessControlEnums.Enums.ServerResultCode serverResultCode = 0;
                                 DAL.SQLInsertt sqlinsert = new DAL.SQLInsertt();
-                                if (!sqlinsert.MergeIntoTBlUser_Cards(commonCardList, out serverResultCode))
+                                if (!sqlinsert.MergeIntoTBlUser_Cards(commonCardList, ref serverResultCode))
                                 {
                                     ResultCode = (ushort)serverResultCode;
                                     AccessControlCommon.GlobalVariabl.IsSuprema1DevicesBusy = false;
@@ -3150,7 +3149,7 @@ namespace Suprema
                     // query returns both fingerprints and cards.
                     Int32 BioType = Convert.ToInt32(_device.TemplateType) + Convert.ToInt32(CardTyp);
 
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(usrHDR.UserID, BioType, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(usrHDR.UserID, BioType, ref EnrollmentUser))
                     {
                         User.ResultCode = 488;
                         AccessControlCommon.ApplicationLog.CreateLogInEventViwer(AccessControlEnums.Enums.ApplicationLayer.BIOSTATIONT2, "EnrollUserToDevice_New", new Exception("The method sqlSelect.GetBioMetricDataOfOneUserFromDB() returned with error."), "Device ID: " + DeviceID.ToString() + " - User ID: " + usrHDR.UserID.ToString() + " - Biometric Flag is: " + BioType.ToString(), EventLogEntryType.Error);
@@ -3436,7 +3435,7 @@ namespace Suprema
 
                     Int32 BioType = Convert.ToInt32(_device.TemplateType) + Convert.ToInt32(CardTyp);
 
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(usrHDR.UserID, BioType, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(usrHDR.UserID, BioType, ref EnrollmentUser))
                     {
                         // Ends the batch at the first user whose biometric data cannot be loaded.
                         // Users after it get no ResultCode.
@@ -3669,9 +3668,8 @@ namespace Suprema
 
                 List<AccessControlViewModel.SupremaStructures.BS2UserHdr> BS2Users = new List<AccessControlViewModel.SupremaStructures.BS2UserHdr>();
                 List<UInt64> FaildOnUserHeaderUserIDs = new List<ulong>();
-                // This copies the reference, not the list. Removing from RemovedUserList also
-                // shrinks UsersList, which later sizes the unmanaged header array.
-                List<AccessControlViewModel.CommonUserProperties> RemovedUserList = UsersList;
+                // A copy of the list: failed users are removed from it, not from the caller's list.
+                List<AccessControlViewModel.CommonUserProperties> RemovedUserList = new List<AccessControlViewModel.CommonUserProperties>(UsersList);
                 foreach (AccessControlViewModel.CommonUserProperties user in UsersList)
                 {
                     DataRow drUser = drs.Find((x) => Convert.ToUInt64(x["user_ID"]) == user.UserID);
@@ -3751,7 +3749,7 @@ namespace Suprema
                     AccessControlViewModel.UserBiometricData EnrollmentUser = new AccessControlViewModel.UserBiometricData();
                     // Flag 1 loads the header-only data, which gives the per-format finger counts
                     // used to size the template buffer.
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(user.UserID, 1, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(user.UserID, 1, ref EnrollmentUser))
                     {
                         user.ResultCode = 488;
                         FaildOnUserHeaderUserIDs.Add(user.UserID);
@@ -3821,7 +3819,7 @@ namespace Suprema
                 {
                     AccessControlViewModel.UserBiometricData EnrollmentUser = new AccessControlViewModel.UserBiometricData();
                     Int32 BioType = Convert.ToInt32(_device.TemplateType) + Convert.ToInt32(CardTyp);
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(user.UserID, BioType, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(user.UserID, BioType, ref EnrollmentUser))
                     {
                         user.ResultCode = 488;
                         FaildOnUserHeaderUserIDs.Add(user.UserID);
@@ -3937,17 +3935,16 @@ namespace Suprema
 
 
 
-                // One header slot per remaining user. fAmArr must hold at least UsersList.Count
-                // headers in the same order.
-                IntPtr Enrollment = Marshal.AllocHGlobal(UsersList.Count * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
+                // One header slot per remaining user, in the order of fAmArr.
+                IntPtr Enrollment = Marshal.AllocHGlobal(RemovedUserList.Count * Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
                 IntPtr TempEnrolment = Enrollment;
-                for (int i = 0; i < UsersList.Count; i++)
+                for (int i = 0; i < RemovedUserList.Count; i++)
                 {
                     Marshal.StructureToPtr(fAmArr[i], TempEnrolment, true);
-                    TempEnrolment = new IntPtr((Int32)TempEnrolment + Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
+                    TempEnrolment = new IntPtr((Int64)TempEnrolment + Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
                 }
                 int tmpReturnCode = 0;
-                tmpReturnCode = BSSDK.BS_EnrollMultipleUserBioStation2(Handler, UsersList.Count, Enrollment, Templates);
+                tmpReturnCode = BSSDK.BS_EnrollMultipleUserBioStation2(Handler, RemovedUserList.Count, Enrollment, Templates);
                 Marshal.FreeHGlobal(Enrollment);
                 // The connection is closed right after the single bulk call, whatever its result.
                 ConnectionManager.CloseConnection(DeviceID, Handler);
@@ -4090,7 +4087,7 @@ namespace Suprema
                 for (int index = 0; index <= UsersList.Count - 1; index++)
                 {
                     AccessControlViewModel.UserBiometricData EnrollmentUser = new AccessControlViewModel.UserBiometricData();
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(UsersList[index].UserID, 1, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(UsersList[index].UserID, 1, ref EnrollmentUser))
                     {
                         return false;
                     }
@@ -4153,7 +4150,7 @@ namespace Suprema
 
                     Int32 BioType = Convert.ToInt32(_device.TemplateType) + Convert.ToInt32(CardTyp);
 
-                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(UsersList[i].UserID, BioType, out EnrollmentUser))
+                    if (!sqlr.GetBioMetricDataOfOneUserFromDB(UsersList[i].UserID, BioType, ref EnrollmentUser))
                     {
                         // A user whose data cannot be loaded keeps a default header slot but adds
                         // no templates.
@@ -4252,7 +4249,7 @@ namespace Suprema
                 for (int i = 0; i < UsersList.Count; i++)
                 {
                     Marshal.StructureToPtr(fAmArr[i], TempEnrolment, true);
-                    TempEnrolment = new IntPtr((Int32)TempEnrolment + Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
+                    TempEnrolment = new IntPtr((Int64)TempEnrolment + Marshal.SizeOf(typeof(AccessControlViewModel.SupremaStructures.BS2UserHdr)));
                 }
                 try
                 {
