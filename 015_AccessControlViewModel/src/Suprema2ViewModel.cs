@@ -23,7 +23,6 @@ namespace AccessControlViewModel
 
     public partial class DeviceSettingProperties
     {
-        public uint DevAddress;
         public byte ConnectionMode;
         public bool IsOperatorConfirmRequiredForCardType;
     }

@@ -138,6 +138,7 @@ namespace DAL
                     ReadSuprema2Faces(con, UserID, BioMetricFlag, Data);
                 }
                 Data.Infos.ZKTFace.FaceCount = Data.ZKTFace.Count;
+                Data.Infos.FP7000Finger = ReadFP7000Fingers(UserID);
                 return true;
             }
             catch (Exception)

@@ -29,22 +29,6 @@ namespace DAL
             return AccessControlCommon.GlobalVariabl.DeviceList.Find(x => x.Id == DevID);
         }
 
-        /// <summary>Stores the time of the newest log read from a device, in the table and in the loaded device list.</summary>
-        public static bool UpdateTblDeviceSetLastReadLog(int LogCount, int Unused, DateTime LastLogTime, uint DevID, bool Unused2)
-        {
-            if (!Execute("UPDATE tblDevices SET LastLogTime = @p0 WHERE Id = @p1", LastLogTime.ToString("yyyy-MM-dd HH:mm:ss"), (long)DevID)
-                || !Execute("INSERT INTO tblDeviceStatus (DevID, LastReadLogCount) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET LastReadLogCount = excluded.LastReadLogCount", (long)DevID, LogCount))
-            {
-                return false;
-            }
-            Device_DB device = Loaded(DevID);
-            if (device != null)
-            {
-                device.LastLogTime = LastLogTime;
-            }
-            return true;
-        }
-
         /// <summary>Stores the result of the last automatic operation on a device (1 = Farvardin, 2 = Mehr clock reset).</summary>
         public bool UpdateTblDeviceSetOperationResultWhereDevID(uint DevID, int Result, bool Unused)
         {

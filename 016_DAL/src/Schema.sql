@@ -15,6 +15,7 @@ CREATE TABLE IF NOT EXISTS tblDevices
     LastLogTime TEXT,
     IsActiveMehr INTEGER NOT NULL DEFAULT 0,
     IsActiveFarvardin INTEGER NOT NULL DEFAULT 0,
+    IsActivationOK INTEGER NOT NULL DEFAULT 0,
     SyncTimeWithServer INTEGER NOT NULL DEFAULT 0,
     Place TEXT
 );
@@ -98,26 +99,24 @@ CREATE TABLE IF NOT EXISTS tblDeviceOperations
     PRIMARY KEY (DevID, Operation)
 );
 
--- Suprema (BioStar 1): the logs read from the terminals, a device's status, FaceStation faces.
+-- Z84 part: the logs read from the devices (DAL.DataTransfer).
 CREATE TABLE IF NOT EXISTS tblLogs
 (
     LogID INTEGER PRIMARY KEY AUTOINCREMENT,
     DeviceID INTEGER NOT NULL,
-    UserID INTEGER NOT NULL DEFAULT 0,
+    UserID INTEGER NOT NULL,
     LogDateTime TEXT NOT NULL,
     EventID INTEGER NOT NULL DEFAULT 0,
-    TNA INTEGER NOT NULL DEFAULT 0,
-    DevIP TEXT,
-    CardNO TEXT,
+    DeviceTNA INTEGER NOT NULL DEFAULT 0,
     DeviceType INTEGER NOT NULL DEFAULT 0,
-    RelayActivity INTEGER NOT NULL DEFAULT -1,
-    UserLevel INTEGER NOT NULL DEFAULT -1
+    CardNO TEXT,
+    DevIP TEXT
 );
 
+-- Suprema (BioStar 1): a device's status, FaceStation faces.
 CREATE TABLE IF NOT EXISTS tblDeviceStatus
 (
     DevID INTEGER PRIMARY KEY,
-    LastReadLogCount INTEGER NOT NULL DEFAULT 0,
     OperationResult INTEGER NOT NULL DEFAULT 0,
     CommunicationStatus INTEGER NOT NULL DEFAULT 0,
     CardIDBitOrder INTEGER NOT NULL DEFAULT 0,
