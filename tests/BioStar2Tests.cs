@@ -148,6 +148,19 @@ namespace AccessControl.Tests
         }
 
         [Fact]
+        public void A_device_ID_connection_reaches_a_terminal_that_connects_itself_and_no_other()
+        {
+            Terminal(62022, setup: x => x.ServerMode = true);
+            Terminal(62023);
+            Suprema2BasicDeviceInfo info = new Suprema2BasicDeviceInfo();
+            ushort result = 0;
+            Assert.True(bs2.GetSuprema2SimpleDeviceInfo(62022, "127.0.0.1", 1, 2, ref info, ref result));
+            Assert.Equal(62022u, info.DevID);
+            Assert.False(bs2.GetSuprema2SimpleDeviceInfo(62023, "127.0.0.1", Port(62023), 2, ref info, ref result));
+            Assert.Equal(392, result);
+        }
+
+        [Fact]
         public void SetDevTime_then_GetDevTime_give_back_the_time_set()
         {
             Terminal(62031);

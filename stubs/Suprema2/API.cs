@@ -60,7 +60,7 @@ namespace Suprema
             }
         }
 
-        /// <summary>The terminal of an open connection.</summary>
+        /// <summary>The terminal of an open connection (or one in server mode).</summary>
         static int Device(IntPtr context, uint deviceId, out Suprema2Terminal terminal)
         {
             terminal = null;
@@ -69,14 +69,15 @@ namespace Suprema
             {
                 return Fail(BS2ErrorCode.BS_SDK_ERROR_NOT_INITIALIZED);
             }
+            terminal = Suprema2Terminals.Find(deviceId);
             lock (c)
             {
-                if (!c.Connected.Contains(deviceId))
+                if (!c.Connected.Contains(deviceId) && (terminal == null || !terminal.ServerMode))
                 {
+                    terminal = null;
                     return Fail(BS2ErrorCode.BS_SDK_ERROR_NOT_CONNECTED);
                 }
             }
-            terminal = Suprema2Terminals.Find(deviceId);
             return terminal == null ? Fail(BS2ErrorCode.BS_SDK_ERROR_CANNOT_FIND_DEVICE) : SUCCESS;
         }
 
@@ -161,7 +162,7 @@ namespace Suprema
             lock (contexts)
             {
                 monitoring = contexts.Values.Where(c => c.Initialised && c.LogCallback != null
-                    && (c.MonitoredDevice == 0 || c.MonitoredDevice == terminal.Id) && c.Connected.Contains(terminal.Id)).ToList();
+                    && (c.MonitoredDevice == 0 || c.MonitoredDevice == terminal.Id) && (c.Connected.Contains(terminal.Id) || terminal.ServerMode)).ToList();
             }
             foreach (Context c in monitoring)
             {
@@ -326,7 +327,7 @@ namespace Suprema
             }
         }
 
-        /// <summary>The info of a device the context knows (found by a search or connected once).</summary>
+        /// <summary>The info of a device the context knows (found by a search, connected once, or in server mode).</summary>
         public static int BS2_GetDeviceInfo(IntPtr context, uint deviceId, out BS2SimpleDeviceInfo deviceInfo)
         {
             deviceInfo = new BS2SimpleDeviceInfo();
@@ -338,7 +339,7 @@ namespace Suprema
             Suprema2Terminal t = Suprema2Terminals.Find(deviceId);
             lock (c)
             {
-                if (t == null || !c.Known.Contains(deviceId))
+                if (t == null || (!c.Known.Contains(deviceId) && !t.ServerMode))
                 {
                     return Fail(BS2ErrorCode.BS_SDK_ERROR_CANNOT_FIND_DEVICE);
                 }

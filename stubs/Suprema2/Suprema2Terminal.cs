@@ -37,6 +37,8 @@ namespace Suprema
         public bool Pin { get; set; } = true;
         public bool Wlan { get; set; }
         public bool Wiegand { get; set; } = true;
+        /// <summary>The terminal connects itself to the server: every context reaches it by its ID (device-ID connections).</summary>
+        public bool ServerMode { get; set; }
         /// <summary>Card numbers held to the reader, read one per scan.</summary>
         public List<ulong> PresentedCards { get; set; } = new List<ulong>();
         /// <summary>Fingers put on the sensor (each a number that stands for one finger), one per scan.</summary>
