@@ -5,7 +5,6 @@ using System.Linq;
 using System.Text;
 using AccessControlCommon;
 using AccessControlEnums;
-using AccessControlEnums.Events;
 using AccessControlViewModel;
 using System.Diagnostics;
 using System.Data;
@@ -147,9 +146,9 @@ namespace Suprema
                         user.UserID = Convert.ToUInt64(userRow["User_ID"]);
 
                         UserBiometricData userBiometricData = new UserBiometricData();
-                        int templateTypeFlag = 65;
+                        int templateTypeFlag = (int)Enums.UserBioMetricFlag.FaceSuprema;
 
-                        // This first fetch uses a fixed flag and only supplies the face count and
+                        // This first fetch uses the BioStar 2 face flag and only supplies the face count and
                         // the cards. The face templates themselves are fetched again later using
                         // the device's own template type.
                         if (!sqlSelect.GetBioMetricDataOfOneUserFromDB(user.UserID, templateTypeFlag, ref userBiometricData))
@@ -325,7 +324,7 @@ namespace Suprema
                     supUser.photo.data = new byte[16384];
                     Array.Clear(supUser.photo.data, 0, 16384);
 
-                    string photoPath = AppDomain.CurrentDomain.BaseDirectory + "\\UserImage\\" + user.UserID + ".jpg";
+                    string photoPath = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "UserImage", user.UserID + ".jpg");
 
                     // The recompressed image is used only for the JPEG format check. The bytes
                     // actually sent are the original file, and only when it is between 1 and 16384
@@ -362,9 +361,9 @@ namespace Suprema
                         var customID = Marshal.StringToHGlobalAnsi(user.password);
 
                         IntPtr pinData = Marshal.AllocHGlobal(32);
-                        var result = (BS2ErrorCode)API.BS2_MakePinCode(GlobalVariabl.Suprema2Context, customID, pinData);
+                        var pinResult = (BS2ErrorCode)API.BS2_MakePinCode(GlobalVariabl.Suprema2Context, customID, pinData);
 
-                        if (result == BS2ErrorCode.BS_SDK_SUCCESS)
+                        if (pinResult == BS2ErrorCode.BS_SDK_SUCCESS)
                             Marshal.Copy(pinData, supUser.pin, 0, 32);
 
                         Marshal.FreeHGlobal(customID);

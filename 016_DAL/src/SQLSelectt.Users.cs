@@ -144,6 +144,7 @@ namespace DAL
                         }
                     }
                     AddSupremaBiometrics(con, Data, BioMetricFlag);
+                    ReadSuprema2Faces(con, UserID, BioMetricFlag, Data);
                 }
                 Data.Infos.ZKTFace.FaceCount = Data.ZKTFace.Count;
                 Data.Infos.TalriliaFinger = Data.TalriliaFingers;
