@@ -1448,16 +1448,17 @@ namespace Suprema
             return SUCCESS;
         }
 
-        /// <summary>Captures the face before the camera into faces[0]: image and template.</summary>
-        public static int BS2_ScanFace(IntPtr context, uint deviceId, BS2Face[] faces, byte enrollmentThreshold, OnReadyToScan cbReadyToScan)
+        /// <summary>The face before the camera of a terminal that has the camera (has), for a capture into faces[0].</summary>
+        static int TakeFace(IntPtr context, uint deviceId, Func<Suprema2Terminal, bool> has, Array faces, OnReadyToScan cbReadyToScan, out int who)
         {
+            who = 0;
             Suprema2Terminal t;
             int r = Device(context, deviceId, out t);
             if (r != SUCCESS)
             {
                 return r;
             }
-            if (!t.Face)
+            if (!has(t))
             {
                 return Fail(BS2ErrorCode.BS_SDK_ERROR_NOT_SUPPORTED);
             }
@@ -1469,10 +1470,17 @@ namespace Suprema
             {
                 cbReadyToScan(deviceId, 0);
             }
+            return Take(t.PresentedFaces, out who) ? SUCCESS : Fail(BS2ErrorCode.BS_SDK_ERROR_CAPTURE_TIMEOUT);
+        }
+
+        /// <summary>Captures the face before the camera into faces[0]: image and template.</summary>
+        public static int BS2_ScanFace(IntPtr context, uint deviceId, BS2Face[] faces, byte enrollmentThreshold, OnReadyToScan cbReadyToScan)
+        {
             int who;
-            if (!Take(t.PresentedFaces, out who))
+            int r = TakeFace(context, deviceId, t => t.Face, faces, cbReadyToScan, out who);
+            if (r != SUCCESS)
             {
-                return Fail(BS2ErrorCode.BS_SDK_ERROR_CAPTURE_TIMEOUT);
+                return r;
             }
             BS2Face face = Util.AllocateStructure<BS2Face>();
             face.numOfTemplate = 1;
@@ -1486,28 +1494,11 @@ namespace Suprema
         /// <summary>Captures the face before the visual camera into faces[0]: image, IR image and a visual and an IR template.</summary>
         public static int BS2_ScanFaceEx(IntPtr context, uint deviceId, BS2FaceExWarped[] faces, byte enrollmentThreshold, OnReadyToScan cbReadyToScan)
         {
-            Suprema2Terminal t;
-            int r = Device(context, deviceId, out t);
+            int who;
+            int r = TakeFace(context, deviceId, t => t.FaceEx, faces, cbReadyToScan, out who);
             if (r != SUCCESS)
             {
                 return r;
-            }
-            if (!t.FaceEx)
-            {
-                return Fail(BS2ErrorCode.BS_SDK_ERROR_NOT_SUPPORTED);
-            }
-            if (faces == null || faces.Length < 1)
-            {
-                return Fail(BS2ErrorCode.BS_SDK_ERROR_INVALID_PARAM);
-            }
-            if (cbReadyToScan != null)
-            {
-                cbReadyToScan(deviceId, 0);
-            }
-            int who;
-            if (!Take(t.PresentedFaces, out who))
-            {
-                return Fail(BS2ErrorCode.BS_SDK_ERROR_CAPTURE_TIMEOUT);
             }
             BS2FaceExWarped face = Util.AllocateStructure<BS2FaceExWarped>();
             face.numOfTemplate = 2;
