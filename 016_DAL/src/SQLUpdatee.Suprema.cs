@@ -30,7 +30,7 @@ namespace DAL
         }
 
         /// <summary>Stores the time of the newest log read from a device, in the table and in the loaded device list.</summary>
-        public static bool UpdateTblDeviceSetLastReadLog(int LogCount, int Unused, DateTime LastLogTime, uint DevID, bool Unused2)
+        public static bool UpdateTblDeviceSetLastReadLog(int LogCount, uint LastLogID, DateTime LastLogTime, uint DevID, bool Unused)
         {
             if (!Execute("UPDATE tblDevices SET LastLogTime = @p0 WHERE Id = @p1", LastLogTime.ToString("yyyy-MM-dd HH:mm:ss"), (long)DevID)
                 || !Execute("INSERT INTO tblDeviceStatus (DevID, LastReadLogCount) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET LastReadLogCount = excluded.LastReadLogCount", (long)DevID, LogCount))
