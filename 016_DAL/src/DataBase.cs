@@ -30,6 +30,26 @@ namespace DAL
         }
 
         /// <summary>
+        /// Runs one statement with its values as parameters; false when it fails.
+        /// </summary>
+        public static bool Execute(string sql, params object[] values)
+        {
+            try
+            {
+                using (SqliteConnection con = Open())
+                using (SqliteCommand cmd = Command(con, sql, values))
+                {
+                    cmd.ExecuteNonQuery();
+                }
+                return true;
+            }
+            catch (Exception)
+            {
+                return false;
+            }
+        }
+
+        /// <summary>
         /// Makes a command on an open connection, each value given as a parameter (@p0, @p1 …).
         /// </summary>
         public static SqliteCommand Command(SqliteConnection con, string sql, params object[] values)

@@ -35,19 +35,7 @@ namespace DAL
         /// </summary>
         public bool DeleteFromTblUser_Cards(ulong UserID, ulong CardID)
         {
-            try
-            {
-                using (SqliteConnection con = DataBase.Open())
-                using (SqliteCommand cmd = DataBase.Command(con, "DELETE FROM tblUser_Cards WHERE CardID = @p1 AND (@p0 = 0 OR User_ID = @p0)", (long)UserID, (long)CardID))
-                {
-                    cmd.ExecuteNonQuery();
-                }
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return DataBase.Execute("DELETE FROM tblUser_Cards WHERE CardID = @p1 AND (@p0 = 0 OR User_ID = @p0)", (long)UserID, (long)CardID);
         }
 
         /// <summary>

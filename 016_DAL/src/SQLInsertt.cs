@@ -52,20 +52,8 @@ namespace DAL
         public bool InsertUserFingersIntoDB(ulong UserID, int FingerIndex, byte[] Template, int CheckSum, int Duress,
             int Reserved1, int Reserved2, int Reserved3, int Reserved4, Enums.UserBioMetricFlag TemplateType, int FingerFlag = 0, int Kind = 0)
         {
-            try
-            {
-                using (SqliteConnection con = DataBase.Open())
-                using (SqliteCommand cmd = DataBase.Command(con, "INSERT INTO tblUserFingers (User_ID, FingerIndex, Template, CheckSum, Duress, TemplateType, FingerFlag, Kind) "
-                    + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", (long)UserID, FingerIndex, Template, CheckSum, Duress, TemplateType, FingerFlag, Kind))
-                {
-                    cmd.ExecuteNonQuery();
-                }
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return DataBase.Execute("INSERT INTO tblUserFingers (User_ID, FingerIndex, Template, CheckSum, Duress, TemplateType, FingerFlag, Kind) "
+                + "VALUES (@p0, @p1, @p2, @p3, @p4, @p5, @p6, @p7)", (long)UserID, FingerIndex, Template, CheckSum, Duress, TemplateType, FingerFlag, Kind);
         }
 
         /// <summary>

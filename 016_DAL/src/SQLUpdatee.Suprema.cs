@@ -1,29 +1,10 @@
 using System;
 using AccessControlViewModel;
-using Microsoft.Data.Sqlite;
 
 namespace DAL
 {
     public partial class SQLUpdatee
     {
-        /// <summary>Runs one statement with its values as parameters; false when it fails.</summary>
-        internal static bool Execute(string sql, params object[] values)
-        {
-            try
-            {
-                using (SqliteConnection con = DataBase.Open())
-                using (SqliteCommand cmd = DataBase.Command(con, sql, values))
-                {
-                    cmd.ExecuteNonQuery();
-                }
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
-        }
-
         static Device_DB Loaded(uint DevID)
         {
             return AccessControlCommon.GlobalVariabl.DeviceList.Find(x => x.Id == DevID);
@@ -32,8 +13,8 @@ namespace DAL
         /// <summary>Stores the time of the newest log read from a device, in the table and in the loaded device list.</summary>
         public static bool UpdateTblDeviceSetLastReadLog(int LogCount, uint LastLogID, DateTime LastLogTime, uint DevID, bool Unused)
         {
-            if (!Execute("UPDATE tblDevices SET LastLogTime = @p0 WHERE Id = @p1", LastLogTime.ToString("yyyy-MM-dd HH:mm:ss"), (long)DevID)
-                || !Execute("INSERT INTO tblDeviceStatus (DevID, LastReadLogCount) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET LastReadLogCount = excluded.LastReadLogCount", (long)DevID, LogCount))
+            if (!DataBase.Execute("UPDATE tblDevices SET LastLogTime = @p0 WHERE Id = @p1", LastLogTime.ToString("yyyy-MM-dd HH:mm:ss"), (long)DevID)
+                || !DataBase.Execute("INSERT INTO tblDeviceStatus (DevID, LastReadLogCount) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET LastReadLogCount = excluded.LastReadLogCount", (long)DevID, LogCount))
             {
                 return false;
             }
@@ -48,12 +29,12 @@ namespace DAL
         /// <summary>Stores the result of the last automatic operation on a device (1 = Farvardin, 2 = Mehr clock reset).</summary>
         public bool UpdateTblDeviceSetOperationResultWhereDevID(uint DevID, int Result, bool Unused)
         {
-            return Execute("INSERT INTO tblDeviceStatus (DevID, OperationResult) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET OperationResult = excluded.OperationResult", (long)DevID, Result);
+            return DataBase.Execute("INSERT INTO tblDeviceStatus (DevID, OperationResult) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET OperationResult = excluded.OperationResult", (long)DevID, Result);
         }
 
         public bool SetDeviceCommunicationStatus(uint DevID, int Status)
         {
-            return Execute("INSERT INTO tblDeviceStatus (DevID, CommunicationStatus) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET CommunicationStatus = excluded.CommunicationStatus", (long)DevID, Status);
+            return DataBase.Execute("INSERT INTO tblDeviceStatus (DevID, CommunicationStatus) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET CommunicationStatus = excluded.CommunicationStatus", (long)DevID, Status);
         }
 
         /// <summary>Writes the card settings whose _Flag is set (card type in tblDevices and the loaded device list, card ID layout in tblDeviceStatus).</summary>
@@ -61,7 +42,7 @@ namespace DAL
         {
             if (Fields.CardType_Flag)
             {
-                if (!Execute("UPDATE tblDevices SET CardType = @p0 WHERE Id = @p1", Fields.CardType, (long)DevID))
+                if (!DataBase.Execute("UPDATE tblDevices SET CardType = @p0 WHERE Id = @p1", Fields.CardType, (long)DevID))
                 {
                     return false;
                 }
@@ -71,9 +52,9 @@ namespace DAL
                     device.CardType = Fields.CardType;
                 }
             }
-            return (!Fields.CardIDBitOrder_Flag || Execute("INSERT INTO tblDeviceStatus (DevID, CardIDBitOrder) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET CardIDBitOrder = excluded.CardIDBitOrder", (long)DevID, Fields.CardIDBitOrder))
-                && (!Fields.CardIDByteOrder_Flag || Execute("INSERT INTO tblDeviceStatus (DevID, CardIDByteOrder) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET CardIDByteOrder = excluded.CardIDByteOrder", (long)DevID, Fields.CardIDByteOrder))
-                && (!Fields.CardIDType_Flag || Execute("INSERT INTO tblDeviceStatus (DevID, CardIDType) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET CardIDType = excluded.CardIDType", (long)DevID, Fields.CardIDType));
+            return (!Fields.CardIDBitOrder_Flag || DataBase.Execute("INSERT INTO tblDeviceStatus (DevID, CardIDBitOrder) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET CardIDBitOrder = excluded.CardIDBitOrder", (long)DevID, Fields.CardIDBitOrder))
+                && (!Fields.CardIDByteOrder_Flag || DataBase.Execute("INSERT INTO tblDeviceStatus (DevID, CardIDByteOrder) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET CardIDByteOrder = excluded.CardIDByteOrder", (long)DevID, Fields.CardIDByteOrder))
+                && (!Fields.CardIDType_Flag || DataBase.Execute("INSERT INTO tblDeviceStatus (DevID, CardIDType) VALUES (@p0, @p1) ON CONFLICT (DevID) DO UPDATE SET CardIDType = excluded.CardIDType", (long)DevID, Fields.CardIDType));
         }
 
         public bool UpdateDeviceIPWhereID(uint DevID, string Ip)
@@ -83,7 +64,7 @@ namespace DAL
             {
                 device.Ip = Ip;
             }
-            return Execute("UPDATE tblDevices SET Ip = @p0 WHERE Id = @p1", Ip, (long)DevID);
+            return DataBase.Execute("UPDATE tblDevices SET Ip = @p0 WHERE Id = @p1", Ip, (long)DevID);
         }
 
         public bool UpdateDevicePortWhereID(uint DevID, int Port)
@@ -93,7 +74,7 @@ namespace DAL
             {
                 device.Port = (ushort)Port;
             }
-            return Execute("UPDATE tblDevices SET Port = @p0 WHERE Id = @p1", Port, (long)DevID);
+            return DataBase.Execute("UPDATE tblDevices SET Port = @p0 WHERE Id = @p1", Port, (long)DevID);
         }
     }
 }

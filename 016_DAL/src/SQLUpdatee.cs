@@ -10,20 +10,8 @@ namespace DAL
         /// </summary>
         public bool SetDeviceTemplateOperationIntoDB(uint DevID, int Operation, bool IsSet)
         {
-            try
-            {
-                using (SqliteConnection con = DataBase.Open())
-                using (SqliteCommand cmd = DataBase.Command(con, "INSERT INTO tblDeviceOperations (DevID, Operation, IsSet) VALUES (@p0, @p1, @p2) "
-                    + "ON CONFLICT (DevID, Operation) DO UPDATE SET IsSet = excluded.IsSet", (long)DevID, Operation, IsSet))
-                {
-                    cmd.ExecuteNonQuery();
-                }
-                return true;
-            }
-            catch (Exception)
-            {
-                return false;
-            }
+            return DataBase.Execute("INSERT INTO tblDeviceOperations (DevID, Operation, IsSet) VALUES (@p0, @p1, @p2) "
+                + "ON CONFLICT (DevID, Operation) DO UPDATE SET IsSet = excluded.IsSet", (long)DevID, Operation, IsSet);
         }
 
         /// <summary>
